@@ -1,0 +1,39 @@
+/*
+ * Keeps a static reference to the component that ran Start, returned by GetInstance, and on
+ * request runs the review-info coroutine on that component.
+ */
+using UnityEngine;
+
+public class PlayInAppReview : MonoBehaviour
+{
+    private static PlayInAppReview Instance;
+
+    private void Start()
+    {
+        Instance = this;
+    }
+
+    public static PlayInAppReview GetInstance()
+    {
+        if (Instance == null)
+        {
+            Instance = new PlayInAppReview();
+        }
+        return Instance;
+    }
+
+    public void DisplayReviewRequestFlow()
+    {
+        StartCoroutine(IERequestReviewInfoObject());
+    }
+
+    public System.Collections.IEnumerator IERequestReviewInfoObject()
+    {
+        yield break;
+    }
+
+    public System.Collections.IEnumerator IELaunchInAppReviewFlow()
+    {
+        yield break;
+    }
+}
