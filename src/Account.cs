@@ -1,4 +1,3 @@
-using HordeServer.Shared;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -4,12 +4,8 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using System.Linq;
-using UnityEngine.UIElements;
 using UnityEngine.UI;
-using static UnityEngine.GraphicsBuffer;
-using static System.Net.Mime.MediaTypeNames;
 using UnityEngine.EventSystems;
 
 public class CharacterContainer : MonoBehaviour

@@ -21,13 +21,8 @@ using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
-using Sentry;
 using TMPro;
-using Unity.Services.Analytics;
-using Unity.Services.Core;
-using Unity.Services.Core.Environments;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@
  * called.
  */
 using UnityEngine;
-using DanielLochner.Assets.SimpleScrollSnap;
 using System.Collections.Generic;
 using System;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Libs.Json;
 using Newtonsoft.Json;
 using System;
 

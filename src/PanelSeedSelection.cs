@@ -1,4 +1,3 @@
-using GameBackend;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Core;
-using Core.Map;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

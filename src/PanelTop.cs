@@ -1,10 +1,8 @@
 using System;
-using Core;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
-using Core.Map;
 using UnityEngine.EventSystems;
 using Random = UnityEngine.Random;
 

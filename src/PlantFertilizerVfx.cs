@@ -1,6 +1,4 @@
-using Assets.Scripts.Datacenter;
 using DG.Tweening;
-using UI.Fight.Battle.Plants;
 using UnityEngine;
 
 /// <summary>One-shot fertilizer particle when an in-world plant is fertilized.</summary>

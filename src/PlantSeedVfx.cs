@@ -1,6 +1,4 @@
-using Assets.Scripts.Datacenter;
 using DG.Tweening;
-using UI.Fight.Battle.Plants;
 using UnityEngine;
 
 /// <summary>One-shot seed particle when a player plants a crop on a PVM plant dirt.</summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using DG.Tweening;
-using GPNotifications;
-using GPNotifications.Base;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using PlayerControls;
 using UnityEngine;
 
 public class QuestsManager

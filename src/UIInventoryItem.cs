@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
-using GDBAPI.Data;
 
 public class UIInventoryItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
