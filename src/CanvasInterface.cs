@@ -2139,7 +2139,7 @@ public class CanvasInterface : MonoBehaviour
 					goButtonOpenLogin.SetActive(true);
 				}
 				break;
-			case EnumUserRole.CUSTOMER:
+			case EnumUserRole.USER:
 			case EnumUserRole.MODO:
 			case EnumUserRole.ADMIN:
 			case EnumUserRole.SUPERMODO:

@@ -407,16 +407,16 @@ public class CharacterContainer : MonoBehaviour
         if (hasShop)
         {
             Engine.DisplayActionButtonIfNearby(
-                gameObject, transform, nearHorizontalDistance: 1.0f, isZonalEnableSprites: true,
-                OnClickFirstActionButton: TryTalkWithNPC, firstActionSprite: talkSprite, gravitateTowardGiverDuringAction: false,
-                OnClickSecondActionButton: TryBuyOrSellNPC, secondActionSprite: shopSprite, gravitateRightActionButtonDuringSecondAction: false);
+                gameObject, transform, distanceMax: 1.0f, condition: true,
+                funcAction: TryTalkWithNPC, RessourcesManager_SPRITE_: talkSprite, fullColorInventoryIcon: false,
+                funcActionSecondary: TryBuyOrSellNPC, secondarySprite: shopSprite, secondaryFullColor: false);
         }
         else
         {
             Engine.DisplayActionButtonIfNearby(
-                gameObject, transform, nearHorizontalDistance: 1.0f, isZonalEnableSprites: true,
-                OnClickFirstActionButton: TryTalkWithNPC, firstActionSprite: talkSprite, gravitateTowardGiverDuringAction: false,
-                OnClickSecondActionButton: null, secondActionSprite: null, gravitateRightActionButtonDuringSecondAction: false);
+                gameObject, transform, distanceMax: 1.0f, condition: true,
+                funcAction: TryTalkWithNPC, RessourcesManager_SPRITE_: talkSprite, fullColorInventoryIcon: false,
+                funcActionSecondary: null, secondarySprite: null, secondaryFullColor: false);
         }
     }
 
@@ -790,17 +790,17 @@ public class CharacterContainer : MonoBehaviour
                 sRet = "#DDD";
                 break;
             case EnumUserRole.USER:
-                if (gender == (int)EnumGender.MALE)
+                if (gender == (int)EnumUserGender.BOY)
                 {
                     sRet = "blue";
                     sRet = "#84A2FF";
                 }
-                else if (gender == (int)EnumGender.FEMALE)
+                else if (gender == (int)EnumUserGender.GIRL)
                 {
                     sRet = "pink";
                     sRet = "#FF99CC";
                 }
-                else if (gender == (int)EnumGender.OTHER)
+                else if (gender == (int)EnumUserGender.UNKNOW)
                 {
                     sRet = "white";
                     sRet = "#FFFFFF";

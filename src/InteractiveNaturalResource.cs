@@ -291,7 +291,7 @@ public class InteractiveNaturalResource : MonoBehaviour
 
     private void UpdateHarvestingProgressUI(float progress)
     {
-        UIMapElementActionProgress progressUI = UIMapElementActionProgress.FindOrCreate(gameObject, createIfMissing: false);
+        UIMapElementActionProgress progressUI = UIMapElementActionProgress.FindOrCreate(gameObject, IsAutoCreateIfNotFoundEnabled: false);
         if (progressUI != null && progressUI.gameObjectContainerProgressBar != null && 
             progressUI.gameObjectContainerProgressBar.activeSelf)
         {
@@ -417,7 +417,7 @@ public class InteractiveNaturalResource : MonoBehaviour
 
     private void CleanupProgressUI()
     {
-        UIMapElementActionProgress progressUI = UIMapElementActionProgress.FindOrCreate(gameObject, createIfMissing: false);
+        UIMapElementActionProgress progressUI = UIMapElementActionProgress.FindOrCreate(gameObject, IsAutoCreateIfNotFoundEnabled: false);
         if (progressUI != null)
         {
             progressUI.StopGathering();

@@ -242,7 +242,7 @@ public class PanelPetManager : PanelBase
             };
 
             var uiInventoryItemComponent = foodItem.GetComponent<UIInventoryItem>();
-            uiInventoryItemComponent.Setup(tempItem.type, invQty, tempItem.sprite_id, tempItem.metadata, showStatistics: true);
+            uiInventoryItemComponent.Setup(tempItem.type, invQty, tempItem.sprite_id, tempItem.metadata, hasBackground: true);
             uiInventoryItemComponent.SetupFeedContext(1, feedContextLine);
 
             uiInventoryItemComponent.SetupButtonAction(RessourcesManager.Main.SPRITE_MAKE_ACTION_HAND_CIRCLED, (gameObject) =>

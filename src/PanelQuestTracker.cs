@@ -205,7 +205,7 @@ public class PanelQuestTracker : MonoBehaviour
             var item = go.GetComponent<UIItemPanelQuests>();
             if (item != null)
             {
-                item.Setup(data, OnLineClicked, isTrackerLine: true);
+                item.Setup(data, OnLineClicked, enableLocationLinks: true);
                 ApplyLineWidth(go);
                 return go;
             }

@@ -2894,11 +2894,11 @@ public class PetContainer : MonoBehaviour
 				() => OnClickPetAttack(),
 				transform,
 				attackSprite,
-				setSelectedThisObjectAfterMouseDown: false,
-				onSecondaryAction: () => OnClickPetManager(),
+				primaryFullColor: false,
+				onClickSecondary: () => OnClickPetManager(),
 				secondarySprite: manageSprite,
-				showPrimaryAndSecondaryDetails: false,
-				showPetDualActions: true);
+				secondaryFullColor: false,
+				secondaryUsesShortcut: true);
 			return;
 		}
 
@@ -2908,11 +2908,11 @@ public class PetContainer : MonoBehaviour
 				() => OnClickPetAttack(),
 				transform,
 				attackSprite,
-				setSelectedThisObjectAfterMouseDown: false,
-				onSecondaryAction: null,
+				primaryFullColor: false,
+				onClickSecondary: null,
 				secondarySprite: null,
-				showPrimaryAndSecondaryDetails: false,
-				showPetDualActions: true);
+				secondaryFullColor: false,
+				secondaryUsesShortcut: true);
 			return;
 		}
 
@@ -2920,11 +2920,11 @@ public class PetContainer : MonoBehaviour
 			() => OnClickPetManager(),
 			transform,
 			manageSprite,
-			setSelectedThisObjectAfterMouseDown: false,
-			onSecondaryAction: null,
+			primaryFullColor: false,
+			onClickSecondary: null,
 			secondarySprite: null,
-			showPrimaryAndSecondaryDetails: false,
-			showPetDualActions: true);
+			secondaryFullColor: false,
+			secondaryUsesShortcut: true);
 	}
 
 	/// <summary>

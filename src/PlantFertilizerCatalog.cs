@@ -12,11 +12,11 @@ public static class PlantFertilizerCatalog
     /// </summary>
     public static readonly int[] FertilizerSpriteIdsBestFirst = new[]
     {
-        (int)EnumRessourcesSpriteId.FERTILIZER_PREMIUM,
-        (int)EnumRessourcesSpriteId.FERTILIZER_RICH,
-        (int)EnumRessourcesSpriteId.FERTILIZER_HANDFUL,
-        (int)EnumRessourcesSpriteId.FERTILIZER_POWDER,
-        (int)EnumRessourcesSpriteId.FERTILIZER_DROP,
+        (int)EnumRessourcesSpriteId.DIVINE_FERTILIZER,
+        (int)EnumRessourcesSpriteId.MAGIC_FERTILIZER,
+        (int)EnumRessourcesSpriteId.TRIPLE_FERTILIZER,
+        (int)EnumRessourcesSpriteId.DOUBLE_FERTILIZER,
+        (int)EnumRessourcesSpriteId.SIMPLE_FERTILIZER,
     };
 
     /// <summary>Growth speed multiplier for a fertilizer, or 0 when the sprite is not a fertilizer.</summary>
@@ -24,11 +24,11 @@ public static class PlantFertilizerCatalog
     {
         switch (fertilizerSpriteId)
         {
-            case (int)EnumRessourcesSpriteId.FERTILIZER_DROP: return 2f;
-            case (int)EnumRessourcesSpriteId.FERTILIZER_POWDER: return 3.5f;
-            case (int)EnumRessourcesSpriteId.FERTILIZER_HANDFUL: return 6f;
-            case (int)EnumRessourcesSpriteId.FERTILIZER_RICH: return 15f;
-            case (int)EnumRessourcesSpriteId.FERTILIZER_PREMIUM: return 80f;
+            case (int)EnumRessourcesSpriteId.SIMPLE_FERTILIZER: return 2f;
+            case (int)EnumRessourcesSpriteId.DOUBLE_FERTILIZER: return 3.5f;
+            case (int)EnumRessourcesSpriteId.TRIPLE_FERTILIZER: return 6f;
+            case (int)EnumRessourcesSpriteId.MAGIC_FERTILIZER: return 15f;
+            case (int)EnumRessourcesSpriteId.DIVINE_FERTILIZER: return 80f;
             default: return 0f;
         }
     }

@@ -19,22 +19,22 @@ public static class PlantPadlockCatalog
     /// <summary>Best-protection first (Eternal down to Wooden).</summary>
     public static readonly int[] PadlockSpriteIdsBestFirst = new[]
     {
-        (int)EnumRessourcesSpriteId.PLANT_PADLOCK_ETERNAL,
-        (int)EnumRessourcesSpriteId.PLANT_PADLOCK_DIAMOND,
-        (int)EnumRessourcesSpriteId.PLANT_PADLOCK_GOLD,
-        (int)EnumRessourcesSpriteId.PLANT_PADLOCK_IRON,
-        (int)EnumRessourcesSpriteId.PLANT_PADLOCK_WOODEN,
+        (int)EnumRessourcesSpriteId.ETERNAL_PADLOCK,
+        (int)EnumRessourcesSpriteId.DIAMOND_PADLOCK,
+        (int)EnumRessourcesSpriteId.GOLD_PADLOCK,
+        (int)EnumRessourcesSpriteId.IRON_PADLOCK,
+        (int)EnumRessourcesSpriteId.WOODEN_PADLOCK,
     };
 
     public static int GetProtectionDurationSeconds(int padlockSpriteId)
     {
         switch (padlockSpriteId)
         {
-            case (int)EnumRessourcesSpriteId.PLANT_PADLOCK_WOODEN: return WOODEN_PROTECTION_SECONDS;
-            case (int)EnumRessourcesSpriteId.PLANT_PADLOCK_IRON: return IRON_PROTECTION_SECONDS;
-            case (int)EnumRessourcesSpriteId.PLANT_PADLOCK_GOLD: return GOLD_PROTECTION_SECONDS;
-            case (int)EnumRessourcesSpriteId.PLANT_PADLOCK_DIAMOND: return DIAMOND_PROTECTION_SECONDS;
-            case (int)EnumRessourcesSpriteId.PLANT_PADLOCK_ETERNAL: return ETERNAL_PROTECTION_SECONDS;
+            case (int)EnumRessourcesSpriteId.WOODEN_PADLOCK: return WOODEN_PROTECTION_SECONDS;
+            case (int)EnumRessourcesSpriteId.IRON_PADLOCK: return IRON_PROTECTION_SECONDS;
+            case (int)EnumRessourcesSpriteId.GOLD_PADLOCK: return GOLD_PROTECTION_SECONDS;
+            case (int)EnumRessourcesSpriteId.DIAMOND_PADLOCK: return DIAMOND_PROTECTION_SECONDS;
+            case (int)EnumRessourcesSpriteId.ETERNAL_PADLOCK: return ETERNAL_PROTECTION_SECONDS;
             default: return 0;
         }
     }

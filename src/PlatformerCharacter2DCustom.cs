@@ -255,7 +255,7 @@ public class PlatformerCharacter2DCustom : MonoBehaviour
                             new SkChestGain
                             {
                                 Type = "resource",
-                                Value = ((int)EnumRessourcesSpriteId.BUCKET_WATER).ToString(),
+                                Value = ((int)EnumRessourcesSpriteId.BUCKET_FULL_WATER).ToString(),
                                 Quantity = totalBucketsFilled
                             }
                         });

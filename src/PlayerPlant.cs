@@ -233,7 +233,7 @@ public class PlayerPlant : MonoBehaviour
     private int GetBestOwnedPadlockSpriteId()
     {
         // With no account, inv is null, and the catalog lookup then decides the result.
-        GdbCharacterItemsInventory inv = Engine.GetAccount()?.ItemsInventory;
+        System.Collections.Generic.List<GdbCharacterInventoryItem> inv = Engine.GetAccount()?.ItemsInventory;
         return PlantPadlockCatalog.GetBestOwnedPadlockSpriteId(inv);
     }
 
@@ -253,7 +253,7 @@ public class PlayerPlant : MonoBehaviour
 
     private int GetBestOwnedFertilizerSpriteId()
     {
-        GdbCharacterItemsInventory inv = Engine.GetAccount()?.ItemsInventory;
+        System.Collections.Generic.List<GdbCharacterInventoryItem> inv = Engine.GetAccount()?.ItemsInventory;
         return PlantFertilizerCatalog.GetBestOwnedFertilizerSpriteId(inv);
     }
 

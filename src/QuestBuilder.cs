@@ -58,6 +58,9 @@ public class QuestBuilder
 
     public QuestBuilder Title(string en, string fr = null) { _title = new QuestLocalizedText(en, fr); return this; }
     public QuestBuilder Summary(string en, string fr = null) { _objectiveSummary = new QuestLocalizedText(en, fr); return this; }
+    /// <summary>Set the French title or summary of what Title/Summary set.</summary>
+    public QuestBuilder TitleTr(string fr) { _title.fr = fr; return this; }
+    public QuestBuilder SummaryTr(string fr) { _objectiveSummary.fr = fr; return this; }
     public QuestBuilder Chapter(string chapter) { _chapter = chapter; return this; }
     public QuestBuilder Requires(string questKey) { _requiredQuestKey = questKey; return this; }
     public QuestBuilder MinLevel(int level) { _minLevel = level; return this; }

@@ -259,7 +259,7 @@ public static class QuestCatalog
             .PlantSeeds(1, "Plant 1 Tree Wood Seed", EnumRessourcesSpriteId.SEED_TREE_WOOD, "Planter 1 graine d arbre")
             .FertilizePlant(1, "Fertilize your growing tree", EnumRessourcesSpriteId.DIVINE_FERTILIZER, false,
                 EnumRessourcesSpriteId.SEED_TREE_WOOD, "Fertiliser ton arbre en croissance")
-            .Harvest(1, "Harvest your wood tree", EnumRessourcesSpriteId.LOGS.ToString(), "Recolter ton arbre")
+            .Harvest(1, "Harvest your wood tree", ((int)EnumRessourcesSpriteId.WOOD).ToString(), "Recolter ton arbre")
             .Craft(45, 1, "Craft {count} Wooden Pickaxe at the Anvil", "Craft {count} pioche en bois a l enclume")
             .Outro("Lumin", "Solid work - you've got a real tool. Next: open the Marketplace west past the castle.", "Claim reward",
                 "Beau travail - tu as un vrai outil. Ensuite: ouvre le Marche a l ouest apres le chateau.", "Recuperer la recompense")
@@ -298,7 +298,7 @@ public static class QuestCatalog
             .Intro("Lumin", "Here's the materials for the padlock recipes (you'll mine one iron rock yourself). Craft a Wooden Padlock at the Anvil, mine iron, smelt the ingots at the Furnace, then upgrade to an Iron Padlock.", "Let's lock it",
                 "Voici les mats pour les recettes de cadenas (tu mines un minerai de fer toi-meme). Craft un cadenas bois a l enclume, mine, fond a la forge, puis cadenas de fer.", "Verrouillons")
             .Craft(240, 1, "Craft {count} Wooden Padlock at the Anvil", "Craft {count} cadenas en bois a l enclume")
-            .Harvest(1, "Mine Iron Rock once", EnumRessourcesSpriteId.IRON_ROCK.ToString(), "Miner 1 minerai de fer")
+            .Harvest(1, "Mine Iron Rock once", ((int)EnumRessourcesSpriteId.IRON_ROCK).ToString(), "Miner 1 minerai de fer")
             .Craft(76, 1, "Craft {count} Iron Ingots at the Furnace", "Craft {count} lingots de fer a la forge")
             .Craft(241, 1, "Craft {count} Iron Padlock at the Anvil", "Craft {count} cadenas de fer a l enclume")
             .Outro("Lumin", "Iron Padlock ready - next I'll give you a slow crop so you can lock it down.", "Claim reward",

@@ -475,7 +475,7 @@ public static class QuestGpsTargetResolver
 
         // Wood is looked for in the world first, then as a ripe plant with seed filter 16, then an
         // empty plot, then a planting map for the wood seed.
-        if (spriteId == (int)EnumRessourcesSpriteId.TREE_WOOD
+        if (spriteId == (int)EnumRessourcesSpriteId.WOOD
             || spriteId == (int)EnumRessourcesSpriteId.SEED_TREE_WOOD)
         {
             if (TryResolveRipePlant(16, playerPos, out target))
@@ -509,8 +509,7 @@ public static class QuestGpsTargetResolver
         }
 
         InventoryItemSetting oreSetting = CommonSettings.GetInventoryItemBySpriteId("resource", spriteId);
-        if (oreSetting != null && oreSetting.itemType == InventoryItemTypeEnum.Ore
-            && spriteId != (int)EnumRessourcesSpriteId.APPLE)
+        if (oreSetting != null && oreSetting.itemType == InventoryItemTypeEnum.Ore)
         {
             return TryResolveNearestOreMap(spriteId, playerRoom, playerPos, out target);
         }
@@ -591,22 +590,13 @@ public static class QuestGpsTargetResolver
         }
 
         // Extra ids are always treated as forage, whatever the configured list holds.
-        return spriteId == (int)EnumRessourcesSpriteId.APPLE
-            || spriteId == (int)EnumRessourcesSpriteId.KIWI
-            || spriteId == (int)EnumRessourcesSpriteId.BERRY
-            || spriteId == (int)EnumRessourcesSpriteId.TOMATO;
+        return spriteId == (int)EnumRessourcesSpriteId.TOMATO;
     }
 
     private static bool TryGetSeedForHarvestItem(int harvestSpriteId, out int seedSpriteId)
     {
         seedSpriteId = -1;
-        if (harvestSpriteId == (int)EnumRessourcesSpriteId.TREE_WOOD_POWERFUL)
-        {
-            seedSpriteId = (int)EnumRessourcesSpriteId.SEED_TREE_WOOD_POWERFUL;
-            return true;
-        }
-
-        if (harvestSpriteId == (int)EnumRessourcesSpriteId.TREE_WOOD)
+        if (harvestSpriteId == (int)EnumRessourcesSpriteId.WOOD)
         {
             seedSpriteId = (int)EnumRessourcesSpriteId.SEED_TREE_WOOD;
             return true;

@@ -185,7 +185,7 @@ using UnityEngine.UI;
 		if (PlayerProgressionManager.IsActionBarSlotEmpty(s))
 			return;
 
-		if (s.kind == (int)SpellCatalog.ActionBarKind.Item)
+		if (s.kind == (int)SpellCatalog.SpellSlotKind.InventoryItem)
 		{
 			// An item with no type is treated as "resource" both for counting the quantity and for
 			// building the tooltip.
@@ -200,7 +200,7 @@ using UnityEngine.UI;
 			return;
 		}
 
-		if (s.kind == (int)SpellCatalog.ActionBarKind.Spell && !string.IsNullOrEmpty(s.spellId))
+		if (s.kind == (int)SpellCatalog.SpellSlotKind.Spell && !string.IsNullOrEmpty(s.spellId))
 		{
 			var def = SpellCatalog.Get(s.spellId);
 			if (def == null) return;

@@ -676,8 +676,8 @@ public class UIInventoryItem : MonoBehaviour, IPointerEnterHandler, IPointerExit
             return;
 
         // Read durability from metadata (Float type, -1 if absent)
-        float durability = (float)GDBAPI.Data.GdbCharacterInventoryItem.ReadMetadataIfExists(
-            metadata, "durability", GDBAPI.Data.MetadataValueType.Float);
+        float durability = (float)GdbCharacterInventoryItem.ReadMetadataIfExists(
+            metadata, "durability", MetadataValueType.Float);
 
         // Meta not found / not applicable
         if (durability < 0f)
@@ -721,8 +721,8 @@ public class UIInventoryItem : MonoBehaviour, IPointerEnterHandler, IPointerExit
         float currentDurability = -1f;
         if (!string.IsNullOrEmpty(_metadata))
         {
-            currentDurability = (float)GDBAPI.Data.GdbCharacterInventoryItem.ReadMetadataIfExists(
-                _metadata, "durability", GDBAPI.Data.MetadataValueType.Float);
+            currentDurability = (float)GdbCharacterInventoryItem.ReadMetadataIfExists(
+                _metadata, "durability", MetadataValueType.Float);
         }
         
         int profLevelForTip = -1;
@@ -751,7 +751,7 @@ public class UIInventoryItem : MonoBehaviour, IPointerEnterHandler, IPointerExit
         // Value was stored by Setup as spriteId.ToString(), so this parse reads back the same id.
         // Slots cleared by ShowEmptySellInvite have a null gain and have already returned above.
         int spriteId = int.Parse(_SkChestGain.Value);
-        string newTooltipText = GameData.Inventory.InventoryItemTooltip.Build(
+        string newTooltipText = InventoryItemTooltip.Build(
             _SkChestGain.Type,
             spriteId,
             _quantity,

@@ -175,7 +175,7 @@ public static class UseHealItemVfx
         go.transform.localScale = Vector3.zero;
 
         AudioManager.Instance?.PlaySfxOrFallback(
-            EnumSfx.CHARACTER_GET_ITEM, EnumSfx.GET_SOMETHING, allowInterruption: true);
+            EnumSfx.CHARACTER_GET_ITEM, EnumSfx.GET_SOMETHING, randomizePitch: true);
 
         Sequence seq = DOTween.Sequence().SetTarget(go);
         seq.Append(go.transform.DOScale(peakScale, 0.12f).SetEase(Ease.OutBack));

@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Networking;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Windows auto update：背景靜默下載 → 擱置安裝 /或立刻更新 → Inno DranonoUpdate.exe。

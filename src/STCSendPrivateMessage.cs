@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class STCSendPrivateMessage
+{
+    public string From;
+    public string Message;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class STCSendRoomMessage
+{
+    public string Username;
+    public string Message;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class STCWildPetAggroTarget
+{
+    public int ServerDBPetId;
+    public string CurrentPlayernamePetTarget;
+}
