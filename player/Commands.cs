@@ -82,7 +82,7 @@ namespace Player
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             if (parts.Length > 1)
             {
-                var text = go.GetComponentInChildren<TMP_Text>() ?? throw new ArgumentException("no text at " + parts[0]);
+                var text = go.GetComponentsInChildren<TMP_Text>().FirstOrDefault() ?? throw new ArgumentException("no text at " + parts[0]);
                 var info = text.textInfo;
                 var link = info.linkInfo.FirstOrDefault(l => l.GetLinkID() == parts[1]);
                 if (link.GetLinkID() != parts[1]) throw new ArgumentException("no link " + parts[1]);
@@ -131,8 +131,8 @@ namespace Player
             var parts = args.Split(new[] { ' ' }, 2);
             var go = Find(parts[0]);
             string text = parts.Length > 1 ? parts[1] : "";
-            var tmp = go.GetComponentInChildren<TMP_InputField>();
-            var legacy = go.GetComponentInChildren<InputField>();
+            var tmp = go.GetComponentsInChildren<TMP_InputField>().FirstOrDefault();
+            var legacy = go.GetComponentsInChildren<InputField>().FirstOrDefault();
             if (tmp != null) { tmp.ActivateInputField(); tmp.text = text; }
             else if (legacy != null) { legacy.ActivateInputField(); legacy.text = text; }
             else throw new ArgumentException("no input field at " + parts[0]);
@@ -153,11 +153,12 @@ namespace Player
         private static void Collect(Transform t, string path, List<string> lines)
         {
             if (!t.gameObject.activeInHierarchy) return;
-            var group = t.GetComponent<CanvasGroup>();
+            // GetComponents, not GetComponent: reading the screen must not add blanks to placeholders.
+            var group = t.GetComponents<CanvasGroup>().FirstOrDefault();
             if (group != null && group.enabled && group.alpha <= 0f) return;
-            string text = t.GetComponent<TMP_InputField>()?.text ?? t.GetComponent<InputField>()?.text
-                ?? (t.GetComponent<TMP_Text>() is TMP_Text tt && tt.enabled ? tt.GetParsedText() : null)
-                ?? (t.GetComponent<Text>() is Text lt && lt.enabled ? lt.text : null);
+            string text = t.GetComponents<TMP_InputField>().FirstOrDefault()?.text ?? t.GetComponents<InputField>().FirstOrDefault()?.text
+                ?? (t.GetComponents<TMP_Text>().FirstOrDefault() is TMP_Text tt && tt.enabled ? tt.GetParsedText() : null)
+                ?? (t.GetComponents<Text>().FirstOrDefault() is Text lt && lt.enabled ? lt.text : null);
             if (!string.IsNullOrWhiteSpace(text)) lines.Add(path + ": " + text.Trim());
             foreach (Transform c in t) Collect(c, path + "/" + c.name, lines);
         }

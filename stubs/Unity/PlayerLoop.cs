@@ -56,6 +56,8 @@ namespace UnityEngine
         public readonly string Name;
         public readonly Type[] Components;
         public readonly SceneRoot[] Children;
+        /// <summary>What the scene file would set on the object (position, tag, field values), run before it wakes.</summary>
+        public Action<GameObject> Setup;
         public SceneRoot(string name, params Type[] components) { Name = name; Components = components; Children = new SceneRoot[0]; }
         public SceneRoot(string name, Type[] components, params SceneRoot[] children) { Name = name; Components = components; Children = children; }
     }

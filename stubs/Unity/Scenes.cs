@@ -205,9 +205,10 @@ namespace UnityEngine.SceneManagement
             foreach (var t in root.Components)
             {
                 if (t == typeof(RectTransform) || t == typeof(Transform)) continue;
-                var c = go.AddComponent(t);
-                if (c is MonoBehaviour mb) behaviours.Add(mb);
+                go.AddComponent(t);
             }
+            behaviours.AddRange(go.m_Components.OfType<MonoBehaviour>().Where(mb => !behaviours.Contains(mb)));
+            root.Setup?.Invoke(go);
             foreach (var ch in root.Children) Build(ch, go.transform, behaviours);
             PlayerLoop.RefreshLive(go);
         }

@@ -200,6 +200,10 @@ namespace UnityEngine
             if (t == typeof(string)) return "";
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+            var named = Named(fieldName, owner);
+            if (named != null && (t == typeof(GameObject) || t == typeof(Transform) || t == typeof(RectTransform) || typeof(Component).IsAssignableFrom(t) && !t.IsAbstract))
+                return t == typeof(GameObject) ? named.gameObject : t == typeof(Transform) ? named
+                    : (object)(named.gameObject.GetComponent(t) ?? named.gameObject.AddComponent(t));
             if (t == typeof(GameObject)) return Child(fieldName, owner).gameObject;
             if (t == typeof(Transform)) return Child(fieldName, owner);
             if (t == typeof(RectTransform)) return Child(fieldName, owner, true);
@@ -233,6 +237,23 @@ namespace UnityEngine
                         if (v != null) fi.SetValue(n, v);
                     }
                 return n;
+            }
+            return null;
+        }
+
+        /// <summary>A descendant the scene names after the field is what the field refers to.</summary>
+        private static Transform Named(string fieldName, MonoBehaviour owner)
+        {
+            var queue = new Queue<Transform>();
+            queue.Enqueue(owner.transform);
+            while (queue.Count > 0)
+            {
+                var t = queue.Dequeue();
+                foreach (var c in t.m_Children)
+                {
+                    if (c.gameObject.name == fieldName && !c.gameObject.m_IsPlaceholder) return c;
+                    queue.Enqueue(c);
+                }
             }
             return null;
         }
