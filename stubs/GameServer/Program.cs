@@ -1,0 +1,93 @@
+// Stand-in for the game's server: the console start.
+//   dotnet run --project stubs/GameServer -- [--port 9875] [--admin NAME]... [--role NAME=MODO]...
+//       [--account NAME:PASSWORD]... [--min-version 1.2] [--soft-reconnect 20] [--verbose] [--commands]
+// It listens on 127.0.0.1 only and runs until Ctrl+C (or "quit" with --commands).
+using System;
+using System.Threading;
+
+namespace GameServer
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            GameServerOptions options;
+            try
+            {
+                options = GameServerOptions.Parse(args);
+            }
+            catch (ArgumentException e)
+            {
+                Console.Error.WriteLine(e.Message);
+                Console.Error.WriteLine(GameServerOptions.Usage);
+                return 2;
+            }
+
+            GameServerHost host;
+            try
+            {
+                host = GameServerHost.Start(options.Port, options);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("GameServer could not start on port " + options.Port + ": " + e.Message);
+                return 1;
+            }
+
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
+
+            if (options.ReadCommands)
+            {
+                var reader = new Thread(() =>
+                {
+                    string line;
+                    while ((line = Console.In.ReadLine()) != null)
+                    {
+                        if (!ServerConsole.Run(host, line)) break;
+                    }
+                    stop.Set();
+                }) { IsBackground = true };
+                reader.Start();
+            }
+
+            stop.Wait();
+            host.Stop();
+            return 0;
+        }
+    }
+
+    /// <summary>
+    /// The operator's typed commands (with --commands): who, drop NAME (cuts the socket as a network
+    /// loss would, so the soft reconnect can be seen), kick NAME [reason], quit.
+    /// </summary>
+    public static class ServerConsole
+    {
+        public static bool Run(GameServerHost host, string line)
+        {
+            string[] parts = (line ?? "").Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return true;
+            switch (parts[0])
+            {
+                case "quit":
+                    return false;
+                case "who":
+                    foreach (string row in host.Query(s => s.DescribeSessions())) host.Log(row);
+                    return true;
+                case "drop":
+                    if (parts.Length < 2) { host.Log("usage: drop NAME"); return true; }
+                    host.Log(host.DropSocket(parts[1]) ? "dropped the socket of " + parts[1] : "no open session named " + parts[1]);
+                    return true;
+                case "kick":
+                    if (parts.Length < 2) { host.Log("usage: kick NAME [reason]"); return true; }
+                    string reason = parts.Length > 2 ? parts[2] : "";
+                    host.Log(host.Query(s => s.KickByServer(parts[1], reason)) ? "kicked " + parts[1] : "no open session named " + parts[1]);
+                    return true;
+                default:
+                    host.Log("commands: who | drop NAME | kick NAME [reason] | quit");
+                    return true;
+            }
+        }
+    }
+}
