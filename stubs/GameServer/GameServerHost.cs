@@ -202,6 +202,7 @@ namespace GameServer
             {
                 ServerSession session = s.FindOpenSession(username);
                 if (session == null) return false;
+                session.DropRequested = true;
                 session.Socket.CloseSoon();
                 return true;
             });

@@ -50,6 +50,8 @@ namespace GameServer
         public bool SocketClosed;
         /// <summary>Left for good: CTSEndSession, kicked, replaced by another login, or the resume window ran out.</summary>
         public bool Removed;
+        /// <summary>The server cut this socket to stand for a network loss (GameServerHost.DropSocket).</summary>
+        public volatile bool DropRequested;
         /// <summary>The socket dropped under a logged-in player that stays in its room for a while (soft reconnect).</summary>
         public bool IsWaitingForResume;
         public DateTime DroppedAt;
@@ -122,7 +124,11 @@ namespace GameServer
         {
             ServerSession s = m_Session;
             if (s == null) return;
-            m_Host.Post(state => state.OnSocketClosed(s));
+            // A close frame from the client means it closed on purpose (the game only closes a live
+            // socket when it quits, reloads, logs out or is kicked); a lost connection (1006) or a
+            // drop the server made itself leaves the player waiting for a soft reconnect.
+            bool closedByClient = e.WasClean && e.Code != (ushort)CloseStatusCode.Abnormal && !s.DropRequested;
+            m_Host.Post(state => state.OnSocketClosed(s, closedByClient));
         }
 
         protected override void OnError(ErrorEventArgs e)

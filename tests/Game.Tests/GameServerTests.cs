@@ -183,6 +183,21 @@ public class GameServerTests
     }
 
     [Fact]
+    public void ClosingTheSocketOnPurposeLeavesAtOnce()
+    {
+        // The game sends CTSEndSession and closes at once; the frame may be lost with the close.
+        using var host = StartServer(o => o.WithAccount("A", "a").WithAccount("B", "b"));
+        using var a = Login(host, "A", "a");
+        var b = Login(host, "B", "b");
+        Join(a, "Map_0_0");
+        Join(b, "Map_0_0");
+        int ma = a.Mark();
+        b.Dispose();
+        Assert.Equal("B", a.WaitFor<STCLeaveRoom>(ma, timeoutMs: 3000).Username);
+        Assert.True(host.WaitUntil(s => s.Sessions.All(x => x.Username != "B")));
+    }
+
+    [Fact]
     public void OnlyStaffCanKick()
     {
         using var host = StartServer(o => o.WithAccount("Mod", "m").WithRole("Mod", EnumUserRole.ANIMATOR).WithAccount("A", "a").WithAccount("B", "b"));

@@ -63,11 +63,16 @@ namespace GameServer
             Host.CloseSocket(s);
         }
 
-        internal void OnSocketClosed(ServerSession s)
+        /// <summary>
+        /// The socket closed. Closed by the client (it quits, reloads or logs out; its CTSEndSession
+        /// may be lost with the close): the player leaves. Lost, or cut by DropSocket: a logged-in
+        /// player in a room stays there for the soft-reconnect window.
+        /// </summary>
+        internal void OnSocketClosed(ServerSession s, bool closedByClient)
         {
             s.SocketClosed = true;
             if (s.Removed) return;
-            if (!s.IsGuest && s.Room != null && Options.SoftReconnectSeconds > 0)
+            if (!closedByClient && !s.IsGuest && s.Room != null && Options.SoftReconnectSeconds > 0)
             {
                 s.IsWaitingForResume = true;
                 s.DroppedAt = DateTime.UtcNow;
@@ -75,7 +80,7 @@ namespace GameServer
                 Host.Schedule(TimeSpan.FromSeconds(Options.SoftReconnectSeconds), st => st.ExpireResume(s));
                 return;
             }
-            RemoveSession(s, "disconnected");
+            RemoveSession(s, closedByClient ? "closed its socket" : "disconnected");
         }
 
         private void ExpireResume(ServerSession s)
