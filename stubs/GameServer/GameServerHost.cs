@@ -220,7 +220,8 @@ namespace GameServer
             };
             m_Received.Enqueue(packet);
             if (m_Options.Verbose) Log("RECV " + session + ": " + packet.TypeName);
-            Received?.Invoke(packet);
+            try { Received?.Invoke(packet); }
+            catch (Exception e) { Log("a Received listener failed: " + e.Message); }
         }
 
         // ---------------- sending ----------------

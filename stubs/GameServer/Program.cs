@@ -3,6 +3,7 @@
 //       [--account NAME:PASSWORD]... [--min-version 1.2] [--soft-reconnect 20] [--verbose] [--commands]
 // It listens on 127.0.0.1 only and runs until Ctrl+C (or "quit" with --commands).
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace GameServer
@@ -35,8 +36,10 @@ namespace GameServer
             }
 
             var stop = new ManualResetEventSlim();
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
+            // Ctrl+C, kill (SIGTERM) and a closed terminal stop the server the same way.
+            using var onInt = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stop.Set(); });
+            using var onTerm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stop.Set(); });
+            using var onHup = PosixSignalRegistration.Create(PosixSignal.SIGHUP, c => { c.Cancel = true; stop.Set(); });
 
             if (options.ReadCommands)
             {
