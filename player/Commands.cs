@@ -156,6 +156,8 @@ namespace Player
             // GetComponents, not GetComponent: reading the screen must not add blanks to placeholders.
             var group = t.GetComponents<CanvasGroup>().FirstOrDefault();
             if (group != null && group.enabled && group.alpha <= 0f) return;
+            var canvas = t.GetComponents<Canvas>().FirstOrDefault();
+            if (canvas != null && !canvas.enabled) return;
             string text = t.GetComponents<TMP_InputField>().FirstOrDefault()?.text ?? t.GetComponents<InputField>().FirstOrDefault()?.text
                 ?? (t.GetComponents<TMP_Text>().FirstOrDefault() is TMP_Text tt && tt.enabled ? tt.GetParsedText() : null)
                 ?? (t.GetComponents<Text>().FirstOrDefault() is Text lt && lt.enabled ? lt.text : null);

@@ -120,7 +120,17 @@ namespace UnityEngine
                 if (part.Length == 0) continue;
                 Transform next = null;
                 foreach (var c in t.m_Children) if (!IsNull(c) && c.gameObject.name == part) { next = c; break; }
-                if (next == null) return null;
+                if (next == null)
+                {
+                    if (!gameObject.m_IsPlaceholder) return null;
+                    // A placeholder stands for content no scene gave: a named child is answered
+                    // with a blank placeholder child.
+                    var go = new GameObject(part, t is RectTransform, asAsset: true) { m_IsPlaceholder = true };
+                    go.transform.m_Parent = t;
+                    t.m_Children.Add(go.transform);
+                    PlayerLoop.RefreshLive(go);
+                    next = go.transform;
+                }
                 t = next;
             }
             return t;
