@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using GameServer;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -16,13 +17,44 @@ public sealed class GameRun : IDisposable
     private readonly StringWriter m_Out = new StringWriter();
     private readonly Commands m_Commands;
 
+    /// <summary>The server stand-in this run plays against (null when started on a bare port).</summary>
+    public GameServerHost Server { get; private set; }
+
+    /// <summary>Starts the server stand-in in-process on a free port, then boots the game against it.</summary>
+    public static GameRun WithServer(GameServerOptions options = null, string dataFolder = null)
+    {
+        options = options ?? new GameServerOptions();
+        options.Log = null;
+        var server = GameServerHost.Start(0, options);
+        var run = new GameRun(server.Port, dataFolder) { Server = server };
+        return run;
+    }
+
+    /// <summary>Waits for the guest session: login info read, room joined, login panel up.</summary>
+    public GameRun AsGuest()
+    {
+        Assert.True(WaitFor(() => Engine.GetAccount()?.roomName != null && CharacterContainer.Mine != null), "no guest session");
+        return this;
+    }
+
+    /// <summary>Logs in through the login panel as a player would.</summary>
+    public GameRun LoginAs(string name, string password)
+    {
+        AsGuest();
+        Do("type CanvasInterface/goPanelLogin/goInputUsername " + name);
+        Do("type CanvasInterface/goPanelLogin/goInputPassword " + password);
+        Do("click CanvasInterface/goPanelLogin/goButtonLogin");
+        Assert.True(WaitFor(() => Engine.GetMyPlayername() == name && CharacterContainer.Mine != null && CharacterContainer.Mine.GetUsername() == name), "login as " + name + " failed");
+        return this;
+    }
+
     public GameRun(int port, string dataFolder = null)
     {
         UnityPlayer.Reset();
         DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Debug.logged += OnLog;
         m_Commands = new Commands(m_Out);
-        Program.Start("127.0.0.1", port, DataFolder);
+        Player.Program.Start("127.0.0.1", port, DataFolder);
     }
 
     private void OnLog(string line, LogType type) => Log.Enqueue(line);
@@ -42,5 +74,6 @@ public sealed class GameRun : IDisposable
     {
         Debug.logged -= OnLog;
         UnityPlayer.Reset();
+        Server?.Dispose();
     }
 }
