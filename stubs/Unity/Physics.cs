@@ -78,7 +78,7 @@ namespace UnityEngine
         public bool IsTouching(Collider2D c) => false;
         public bool IsTouchingLayers(int mask = -1) => false;
 
-        static Rigidbody2D() { PlayerLoop.s_FixedHooks.Add(Step); }
+        static Rigidbody2D() { PlayerLoop.s_FixedHooks.Add(Step); PlayerLoop.s_FixedHooks.Add(Physics2D.RaiseTriggers); }
         private static void Step()
         {
             foreach (Rigidbody2D rb in PlayerLoop.FindAll(typeof(Rigidbody2D), false))
@@ -210,17 +210,54 @@ namespace UnityEngine
         public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) => default;
         public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => default;
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => default;
-        public static Collider2D OverlapCircle(Vector2 point, float radius) => null;
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) => null;
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => new Collider2D[0];
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) => new Collider2D[0];
-        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers) => 0;
-        public static Collider2D OverlapPoint(Vector2 point) => null;
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) => null;
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) => new Collider2D[0];
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers) => null;
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers) => new Collider2D[0];
-        public static Collider2D OverlapArea(Vector2 a, Vector2 b, int layerMask = DefaultRaycastLayers) => null;
+        // Overlap queries test the colliders' axis-aligned bounds; casts hit nothing.
+        private static IEnumerable<Collider2D> Live(int layerMask)
+            => PlayerLoop.FindAll(typeof(Collider2D), false).Cast<Collider2D>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger));
+        private static bool CircleHits(Collider2D c, Vector2 p, float r) { var b = c.bounds; return ((Vector2)b.ClosestPoint(p) - p).sqrMagnitude <= r * r; }
+        private static bool BoxHits(Collider2D c, Vector2 min, Vector2 max) { var b = c.bounds; return b.min.x <= max.x && b.max.x >= min.x && b.min.y <= max.y && b.max.y >= min.y; }
+        public static Collider2D OverlapCircle(Vector2 point, float radius) => OverlapCircle(point, radius, DefaultRaycastLayers);
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) => OverlapCircleAll(point, radius, layerMask).FirstOrDefault();
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => OverlapCircleAll(point, radius, DefaultRaycastLayers);
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) => Live(layerMask).Where(c => CircleHits(c, point, radius)).ToArray();
+        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers) => Fill(OverlapCircleAll(point, radius, layerMask), results);
+        public static Collider2D OverlapPoint(Vector2 point) => OverlapPoint(point, DefaultRaycastLayers);
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask) => OverlapPointAll(point, layerMask).FirstOrDefault();
+        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) => Live(layerMask).Where(c => c.OverlapPoint(point)).ToArray();
+        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers) => OverlapBoxAll(point, size, angle, layerMask).FirstOrDefault();
+        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers) => Live(layerMask).Where(c => BoxHits(c, point - size / 2f, point + size / 2f)).ToArray();
+        public static Collider2D OverlapArea(Vector2 a, Vector2 b, int layerMask = DefaultRaycastLayers) => Live(layerMask).FirstOrDefault(c => BoxHits(c, Vector2.Min(a, b), Vector2.Max(a, b)));
+        private static int Fill(Collider2D[] found, Collider2D[] results) { int n = Math.Min(found.Length, results.Length); Array.Copy(found, results, n); return n; }
+
+        private static readonly HashSet<(Collider2D, Collider2D)> s_Touching = new HashSet<(Collider2D, Collider2D)>();
+        static Physics2D() { PlayerLoop.s_ResetHooks.Add(() => s_Touching.Clear()); }
+
+        /// <summary>After each fixed step: OnTriggerEnter2D/Exit2D for trigger colliders whose bounds begin or stop overlapping another's (one of the two having a Rigidbody2D, as in Unity).</summary>
+        internal static void RaiseTriggers()
+        {
+            var all = PlayerLoop.FindAll(typeof(Collider2D), false).Cast<Collider2D>().Where(c => c.enabled).ToList();
+            var now = new HashSet<(Collider2D, Collider2D)>();
+            for (int i = 0; i < all.Count; i++)
+                for (int j = i + 1; j < all.Count; j++)
+                {
+                    Collider2D a = all[i], b = all[j];
+                    if (!(a.isTrigger || b.isTrigger) || a.attachedRigidbody == null && b.attachedRigidbody == null) continue;
+                    if (a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody) continue;
+                    if (BoxHits(a, a.bounds.min, a.bounds.max) && BoxHits(b, a.bounds.min, a.bounds.max))
+                        now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
+                }
+            foreach (var pair in now) if (!s_Touching.Contains(pair)) { Send(pair.Item1, pair.Item2, "OnTriggerEnter2D"); Send(pair.Item2, pair.Item1, "OnTriggerEnter2D"); }
+            foreach (var pair in s_Touching.ToList()) if (!now.Contains(pair)) { Send(pair.Item1, pair.Item2, "OnTriggerExit2D"); Send(pair.Item2, pair.Item1, "OnTriggerExit2D"); }
+            s_Touching.Clear();
+            s_Touching.UnionWith(now);
+        }
+        private static void Send(Collider2D self, Collider2D other, string message)
+        {
+            if (Object.IsNull(self) || Object.IsNull(other)) return;
+            var targets = self.gameObject.GetComponents<MonoBehaviour>().ToList();
+            var rb = self.attachedRigidbody;
+            if (rb != null && rb.gameObject != self.gameObject) targets.AddRange(rb.gameObject.GetComponents<MonoBehaviour>());
+            foreach (var mb in targets) if (mb.isActiveAndEnabled) PlayerLoop.CallByName(mb, message, other);
+        }
     }
 
     // ---- the 3D part the files touch ----

@@ -197,17 +197,24 @@ namespace UnityEngine.SceneManagement
             return new Scene(data.handle);
         }
 
+        private static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
+        /// <summary>A prefab the scene table describes under the name of the field that refers to it.</summary>
+        internal static GameObject FindPrefab(string name) => s_Building != null && s_Prefabs.TryGetValue(name, out var go) ? go : null;
+
         private static void Build(SceneRoot root, Transform parent, List<MonoBehaviour> behaviours)
         {
             bool rect = root.Components.Any(t => typeof(RectTransform) == t || typeof(UI.Graphic).IsAssignableFrom(t) || typeof(Canvas) == t);
-            var go = new GameObject(root.Name, rect, asAsset: parent != null);
-            if (parent != null) { go.transform.m_Parent = parent; parent.m_Children.Add(go.transform); }
+            // A child named "...Prefab" is an asset: not in the scene, cloned by Instantiate.
+            bool prefab = parent != null && root.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            var go = new GameObject(root.Name, rect, asAsset: parent != null) { m_IsPlaceholder = prefab };
+            if (prefab) s_Prefabs[root.Name] = go;
+            else if (parent != null) { go.transform.m_Parent = parent; parent.m_Children.Add(go.transform); }
             foreach (var t in root.Components)
             {
                 if (t == typeof(RectTransform) || t == typeof(Transform)) continue;
                 go.AddComponent(t);
             }
-            behaviours.AddRange(go.m_Components.OfType<MonoBehaviour>().Where(mb => !behaviours.Contains(mb)));
+            if (!prefab) behaviours.AddRange(go.m_Components.OfType<MonoBehaviour>().Where(mb => !behaviours.Contains(mb)));
             root.Setup?.Invoke(go);
             foreach (var ch in root.Children) Build(ch, go.transform, behaviours);
             PlayerLoop.RefreshLive(go);

@@ -255,7 +255,7 @@ namespace UnityEngine
                     queue.Enqueue(c);
                 }
             }
-            return null;
+            return SceneManagement.SceneManager.FindPrefab(fieldName)?.transform;
         }
 
         private static Transform Child(string fieldName, MonoBehaviour owner, bool rect = false)
