@@ -141,7 +141,9 @@ namespace UnityEngine
 
         internal void MoveToScene(int handle)
         {
+            PlayerLoop.RemoveRoot(this);
             m_SceneHandle = handle;
+            PlayerLoop.AddRoot(this);
             PlayerLoop.RefreshLive(this);
         }
 

@@ -388,6 +388,7 @@ namespace UnityEngine
             SceneManager.ResetAll();
             Time.Reset();
             Input.Reset();
+            PlayerPrefs.Forget();
         }
     }
 
