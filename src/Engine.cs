@@ -2251,10 +2251,13 @@ public class Engine : MonoBehaviour
                         CanvasInterface.Instance.AddCanalMessage(sData.From + " disconnected you for " + sData.Message + " !", EnumCanalMessageType.INFO_GAME);
                     
                         // Disconnects before loading the kick scene. IEKickScene then waits for
-                        // the kick panel to exist to show the reason.
+                        // the kick panel to exist to show the reason; it runs on an object kept
+                        // across the load, since the kick scene replaces this Engine's scene.
                         DisconnectSocket();
                         SceneManager.LoadScene("#KickScene", LoadSceneMode.Single);
-                        StartCoroutine(IEKickScene(sData.Message));
+                        GameObject kickMessageHost = new GameObject("KickMessageHost");
+                        DontDestroyOnLoad(kickMessageHost);
+                        kickMessageHost.AddComponent<KickScene>().StartCoroutine(IEKickScene(sData.Message));
                     }
                     
                 },
