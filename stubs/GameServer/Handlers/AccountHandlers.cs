@@ -177,13 +177,13 @@ namespace GameServer
         {
             if (!Tokens.TryValidate(p.Jwt, out string name, out string reason))
             {
-                LoginFail(s, "login.check_info", "token refused (" + reason + ")");
+                RefuseToken(s, "token refused (" + reason + ")");
                 return;
             }
             ServerAccount account = FindAccount(name);
             if (account == null)
             {
-                LoginFail(s, "login.check_info", "token refused (no account " + name + ")");
+                RefuseToken(s, "token refused (no account " + name + ")");
                 return;
             }
             ServerSession waiting = FindSessionWaitingForResume(account);
@@ -193,6 +193,17 @@ namespace GameServer
                 return;
             }
             LoginAs(s, account, "token");
+        }
+
+        /// <summary>
+        /// A refused token: STCLoginFail (the client clears its token), then, for a session still a
+        /// guest, its guest STCSendLoginInfo again: the client skipped the first one to try the
+        /// token and waits for a login info to show the guest session.
+        /// </summary>
+        private void RefuseToken(ServerSession s, string why)
+        {
+            LoginFail(s, "login.check_info", why);
+            if (s.Account != null && s.IsGuest) s.Send(BuildLoginInfo(s, s.Account, ""));
         }
 
         private void LoginFail(ServerSession s, string key, string why)
