@@ -3,7 +3,7 @@
  * GetInstance. The instance is only registered in Start, so a test notification requested before
  * then is skipped. SetupAllNotifications hands boot-time setup to PlayerPushNotifications.
  * SetNotification accepts a channel, a title, text, a fire time and a repeat interval, but
- * schedules nothing and always returns 0.
+ * schedules nothing (a stand-in: it prints what it was given) and always returns 0.
  */
 using System;
 using Newtonsoft.Json.Linq;
@@ -55,6 +55,8 @@ public class AndroidCustomNotificationsManager : MonoBehaviour{
 
 	public int SetNotification(string ANDROID_NOTIF_CHANNEL_TYPE, string Title, string Text, DateTime FireTime,int? daysRepeatInterval = 7)
 	{
+		// No notification service here: a stand-in that only says what it would schedule.
+		Debug.Log("[Notifications] stand-in, nothing scheduled: " + ANDROID_NOTIF_CHANNEL_TYPE + " \"" + Title + "\" \"" + Text + "\" at " + FireTime.ToString("yyyy-MM-dd HH:mm:ss") + (daysRepeatInterval.HasValue ? ", every " + daysRepeatInterval + " days" : ""));
 		return 0;
 	}
 }

@@ -29,6 +29,8 @@ public class PlayInAppReview : MonoBehaviour
 
     public System.Collections.IEnumerator IERequestReviewInfoObject()
     {
+        // No in-app review service here: a stand-in that only says it was asked.
+        Debug.Log("[Review] stand-in: in-app review requested, no review service here");
         yield break;
     }
 
