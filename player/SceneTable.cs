@@ -24,6 +24,12 @@ namespace Player
             return root;
         }
 
+        private static SceneRoot With(this SceneRoot root, Action<GameObject> setup)
+        {
+            root.Setup = setup;
+            return root;
+        }
+
         public static void Register()
         {
             UnityPlayer.RegisterScene("Boot",
@@ -43,8 +49,11 @@ namespace Player
                     Panel("goPanelWardrobe", typeof(PanelWardrobe)),
                     Panel("goPanelTop", typeof(PanelTop)),
                     Panel("PanelRegister", typeof(PanelRegister)),
-                    Panel("PanelIntro", typeof(PanelIntro)),
-                    Panel("PanelMenu", typeof(PanelMenu)),
+                    Root("PanelIntro", new[] { typeof(RectTransform), typeof(PanelIntro) }, Root("goInputUsername", typeof(RectTransform), typeof(InputField))),
+                    // The menu's opener sits outside the panel (a hidden panel's buttons take no clicks).
+                    Root("goButtonMenu", typeof(RectTransform), typeof(Button)),
+                    Panel("PanelMenu", typeof(PanelMenu)).With(go => go.GetComponent<PanelMenu>().goExternalButtonOpener = go.transform.parent.Find("goButtonMenu").gameObject),
+                    Panel("PanelSettings", typeof(PanelSettings)),
                     Panel("PanelAlert", typeof(PanelAlert)),
                     Panel("PanelGameSentenceAlert", typeof(PanelGameSentenceAlert)),
                     Panel("PanelProfilPlayerCharacter", typeof(PanelProfilPlayerCharacter)),
