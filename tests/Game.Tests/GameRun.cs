@@ -48,6 +48,18 @@ public sealed class GameRun : IDisposable
         return this;
     }
 
+    /// <summary>
+    /// The player starts the game again: a new run on the same data folder and server (quit first,
+    /// as a player would, so PlayerPrefs are saved).
+    /// </summary>
+    public GameRun Restart()
+    {
+        var server = Server;
+        Server = null;
+        Dispose();
+        return new GameRun(server.Port, DataFolder) { Server = server };
+    }
+
     public GameRun(int port, string dataFolder = null)
     {
         UnityPlayer.Reset();
