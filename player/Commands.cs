@@ -4,11 +4,13 @@
  *                              <link> of its text
  *   call <Component>.<Method> [args]   calls the method a scene would have wired
  *   type <path> <text>         types the text into the input field at the path
+ *   drag <path> <path>         presses on the first object long enough to drag it, and drops it on
+ *                              the second
  *   key <KeyCode>              holds the key for one frame
  *   wait <seconds>             runs frames for that long
  *   show [path]                prints the texts of the active objects (the screen)
  *   quit
- * Paths are GameObject names from the root, '/'-separated.
+ * Paths are GameObject names from the root, '/'-separated; "Name#2" is the second child so named.
  */
 using System;
 using System.Collections.Generic;
@@ -42,6 +44,7 @@ namespace Player
                     case "click": Click(rest); break;
                     case "call": Call(rest); break;
                     case "type": Type(rest); break;
+                    case "drag": Drag(rest); break;
                     case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); UnityPlayer.Frame(); break;
                     case "wait": UnityPlayer.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "show": m_Out.WriteLine(Show(rest)); break;
@@ -60,16 +63,28 @@ namespace Player
                 foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
                 {
                     if (root.name != parts[0] || !root.activeInHierarchy) continue;
-                    var t = parts.Length > 1 ? root.transform.Find(string.Join("/", parts.Skip(1))) : root.transform;
+                    var t = Descend(root.transform, parts.Skip(1));
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
             foreach (var root in DontDestroyRoots())
                 if (root.name == parts[0])
                 {
-                    var t = parts.Length > 1 ? root.transform.Find(string.Join("/", parts.Skip(1))) : root.transform;
+                    var t = Descend(root.transform, parts.Skip(1));
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
             throw new ArgumentException("no active object at " + path);
+        }
+
+        private static Transform Descend(Transform t, IEnumerable<string> names)
+        {
+            foreach (var name in names)
+            {
+                int hash = name.LastIndexOf('#');
+                if (t == null) return null;
+                t = hash < 0 ? t.Find(name)
+                    : t.Cast<Transform>().Where(c => c.name == name.Substring(0, hash)).ElementAtOrDefault(int.Parse(name.Substring(hash + 1)) - 1);
+            }
+            return t;
         }
 
         private static IEnumerable<GameObject> DontDestroyRoots()
@@ -94,6 +109,24 @@ namespace Player
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler))
                 throw new ArgumentException("nothing to click at " + parts[0]);
+            UnityPlayer.Frame();
+        }
+
+        /// <summary>A long press on the source, a drag onto the target, and the release there, in the event system's order.</summary>
+        private void Drag(string args)
+        {
+            var parts = args.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            var from = Find(parts[0]);
+            var to = Find(parts[1]);
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerDrag = from };
+            ExecuteEvents.Execute(from, data, ExecuteEvents.pointerDownHandler);
+            UnityPlayer.Run(0.5f);
+            ExecuteEvents.Execute(from, data, ExecuteEvents.initializePotentialDrag);
+            ExecuteEvents.Execute(from, data, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.Execute(from, data, ExecuteEvents.dragHandler);
+            ExecuteEvents.Execute(from, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(to, data, ExecuteEvents.dropHandler);
+            ExecuteEvents.Execute(from, data, ExecuteEvents.endDragHandler);
             UnityPlayer.Frame();
         }
 

@@ -26,6 +26,11 @@ namespace Player
 
         public static void Register()
         {
+            // The world-action button asks any object whether it is a plot or a resource; a character never is.
+            UnityPlayer.NeverTogether(typeof(CharacterContainer), typeof(PlayerPlant), typeof(InteractiveNaturalResource));
+            // Keys are shortcuts unless an input field is selected; a clicked button never is one.
+            UnityPlayer.NeverTogether(typeof(Button), typeof(InputField), typeof(TMPro.TMP_InputField));
+
             UnityPlayer.RegisterScene("Boot",
                 Root("Engine", typeof(Engine), typeof(AndroidCustomNotificationsManager), typeof(AudioSource)),
                 Root("Main Camera", typeof(Camera), typeof(PixelPerfectCamera), typeof(Camera2DFollowCustom)),
@@ -67,6 +72,9 @@ namespace Player
                     Panel("PanelSmileys", typeof(PanelSmileys)),
                     Panel("PanelHelpBook", typeof(PanelHelpBook)),
                     Panel("PanelAchievements", typeof(PanelAchievements)),
+                    Panel("PanelSkills", typeof(PanelSkills)),
+                    Panel("PanelSpellBook", typeof(PanelSpellBook)),
+                    Panel("PanelProfessions", typeof(PanelProfessions)),
                     Panel("PanelTooltip", typeof(PanelTooltip)),
                     Panel("PanelUIGame", typeof(PanelUIGame)),
                     Root("___MaxZIndexPanels", typeof(RectTransform))));

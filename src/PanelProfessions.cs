@@ -28,7 +28,7 @@ public class PanelProfessions : PanelBase
         {
             closeButton.onClick.RemoveAllListeners();
             closeButton.onClick.AddListener(Hide);
-            TooltipSourceHandler.Bind(closeButton, "Close professions", KeyCode.J);
+            TooltipSourceHandler.Bind(closeButton, "Close professions");
         }
     }
 

@@ -333,6 +333,8 @@ public class PanelRPCMessage : PanelBase
                 }
                 else if (opt.finishQuest)
                     msg += LinkLine(label, LINK_ID_FINISH_QUEST + quest.quest_global_key);
+                else if (opt.openTrade)
+                    msg += LinkLine(label, LINK_ID_OPEN_TRADE);
                 else if (!opt.openTrade && opt.nextStepId.HasValue)
                     msg += LinkLine(label, LINK_ID_OPEN_NEXT_STEP_QUEST + opt.nextStepId.Value);
             }

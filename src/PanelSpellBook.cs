@@ -25,7 +25,7 @@ public class PanelSpellBook : PanelBase
         if (closeButton != null)
         {
             closeButton.onClick.RemoveAllListeners();
-            closeButton.onClick.AddListener(Hide);
+            closeButton.onClick.AddListener(Toggle);
             TooltipSourceHandler.Bind(closeButton, "Close spell book", KeyCode.P, TooltipPlacement.AboveCursor);
         }
         if (titleLabel != null)

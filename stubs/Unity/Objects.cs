@@ -175,10 +175,12 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             foreach (var c in m_Components) if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
-            if (m_IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
+            if (m_IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface && !NeverHolds(type))
                 return AddComponent(type);
             return null;
         }
+        internal static readonly Dictionary<Type, HashSet<Type>> s_NeverTogether = new Dictionary<Type, HashSet<Type>>();
+        private bool NeverHolds(Type type) => m_Components.Any(c => !IsNull(c) && s_NeverTogether.TryGetValue(c.GetType(), out var never) && never.Contains(type));
         public Component GetComponent(string typeName) => m_Components.FirstOrDefault(c => !IsNull(c) && c.GetType().Name == typeName);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null && !(component is Object o && IsNull(o)); }
         public T[] GetComponents<T>() => m_Components.Where(c => !IsNull(c) && c is T).Cast<T>().ToArray();
@@ -188,7 +190,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             var found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-            if (found == null && m_IsPlaceholder && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract && !typeof(T).IsInterface)
+            if (found == null && m_IsPlaceholder && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract && !typeof(T).IsInterface && !NeverHolds(typeof(T)))
                 return (T)(object)AddComponent(typeof(T));
             return found;
         }

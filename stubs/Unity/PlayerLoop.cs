@@ -46,6 +46,16 @@ namespace UnityEngine
             }
             return condition();
         }
+        /// <summary>
+        /// Kinds of object that never carry each other's behaviour (a character is never a plot):
+        /// a placeholder holding the first answers a probe for the others with no, as the real
+        /// prefab would, instead of growing a blank one. The start names them.
+        /// </summary>
+        public static void NeverTogether(Type holder, params Type[] others)
+        {
+            if (!GameObject.s_NeverTogether.TryGetValue(holder, out var set)) GameObject.s_NeverTogether[holder] = set = new HashSet<Type>();
+            set.UnionWith(others);
+        }
         /// <summary>Destroys every object and scene and clears the clock, the input and the scene table (for tests).</summary>
         public static void Reset() => PlayerLoop.Reset();
     }

@@ -75,7 +75,7 @@ namespace GameServer
             a.LastY = StartY;
             a.SkinConfig = NewSkinConfig();
             a.Wardrobe = new SkWardrobe();
-            a.Wardrobe.EnsureLists();
+            GiveStartingWardrobe(a);
         }
 
         /// <summary>Nothing worn (-1 in every slot) and the first skin colour, as SkSkinConfig.Parse's default.</summary>
