@@ -63,7 +63,8 @@ namespace GameServer
 
     /// <summary>
     /// The operator's typed commands (with --commands): who, drop NAME (cuts the socket as a network
-    /// loss would, so the soft reconnect can be seen), kick NAME [reason], quit.
+    /// loss would, so the soft reconnect can be seen), kick NAME [reason], xp NAME AMOUNT (grants XP
+    /// as a kill would, so a level-up can be seen), quit.
     /// </summary>
     public static class ServerConsole
     {
@@ -87,8 +88,12 @@ namespace GameServer
                     string reason = parts.Length > 2 ? parts[2] : "";
                     host.Log(host.Query(s => s.KickByServer(parts[1], reason)) ? "kicked " + parts[1] : "no open session named " + parts[1]);
                     return true;
+                case "xp":
+                    if (parts.Length < 3 || !int.TryParse(parts[2], out int xp)) { host.Log("usage: xp NAME AMOUNT"); return true; }
+                    host.Log(host.Query(s => s.GrantXP(s.FindOpenSession(parts[1]), xp, "Server")) > 0 ? "gave " + parts[1] + " " + xp + " XP" : "no open player session named " + parts[1]);
+                    return true;
                 default:
-                    host.Log("commands: who | drop NAME | kick NAME [reason] | quit");
+                    host.Log("commands: who | drop NAME | kick NAME [reason] | xp NAME AMOUNT | quit");
                     return true;
             }
         }

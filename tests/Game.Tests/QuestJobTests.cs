@@ -17,9 +17,14 @@ public class QuestJobTests
         using var game = GameRun.WithServer(new GameServerOptions().WithAccount("bob", "secret"));
         game.LoginAs("bob", "secret");
 
-        // Q1: the log offers First Steps; accepting it starts it.
+        // Q1: the log offers First Steps; the server refuses it while three quests run elsewhere, then starts it.
         game.Do("click CanvasInterface/goButtonOpenQuests");
         Assert.Contains("First Steps", game.Screen("CanvasInterface/PanelQuests"));
+        string[] elsewhere = { "pest_control", "stone_gatherer", "neighbor_map" };
+        game.Server.Run(s => s.FindAccount("bob").QuestsProgress.AddRange(elsewhere.Select(k => new GdbCharacterQuest { quest_global_key = k, status = GdbCharacterQuest.STATUS_IN_PROGRESS })));
+        game.Do("click CanvasInterface/PanelQuests/goGridLayout/UIItemPanelQuests(Clone)/goButtonQuestAction");
+        Assert.True(game.WaitFor(() => game.Screen(Chat).Contains("Maximum 3 active quests.")));
+        game.Server.Run(s => s.FindAccount("bob").QuestsProgress.Clear());
         game.Do("click CanvasInterface/PanelQuests/goGridLayout/UIItemPanelQuests(Clone)/goButtonQuestAction");
         Assert.True(game.WaitFor(() => game.Screen(Chat).Contains("Quest accepted: First Steps")));
 
