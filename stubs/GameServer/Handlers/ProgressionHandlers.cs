@@ -14,6 +14,7 @@
 //   GrantCraftXp(s, recipe)                  an item crafted
 //   IsProtected(s), IsWildPetFrozen(petId)   spell effects that damage rules should honour
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace GameServer
@@ -22,17 +23,14 @@ namespace GameServer
     {
         // ---------------- XP and levels (G1) ----------------
 
-        /// <summary>
-        /// Adds player XP (raised by the xp_gain skill) and returns what was added. With announce the
-        /// player gets STCAddXP; a quest turn-in carries its XP in its own packet instead.
-        /// </summary>
-        public int GrantXP(ServerSession s, int amount, string from, bool announce = true)
+        /// <summary>Adds player XP (raised by the xp_gain skill), tells the player, and returns what was added.</summary>
+        public int GrantXP(ServerSession s, int amount, string from)
         {
             ServerAccount a = s?.Account;
             if (a == null || a.IsGuest || amount <= 0) return 0;
             int previousLevel = a.Level;
             amount = AddXPPoints(a, amount);
-            if (announce) s.Send(new STCAddXP { From = from ?? "", To = a.Username, XPTotal = a.XP, XPAdded = amount });
+            s.Send(new STCAddXP { From = from ?? "", To = a.Username, XPTotal = a.XP, XPAdded = amount });
             if (a.Level > previousLevel) LevelUp(s, previousLevel);
             return amount;
         }
@@ -61,7 +59,7 @@ namespace GameServer
             else s.Send(levelUp);
             Log(a.Username + " reached level " + a.Level + " (from " + previousLevel + ")");
             s.Send(BuildSyncSkills(a));
-            OnQuestLevelChanged(s);
+            RefreshQuestProgress(s);
         }
 
         // ---------------- skills (G2) ----------------
@@ -114,7 +112,7 @@ namespace GameServer
         // ---------------- spells (G3) ----------------
 
         /// <summary>Wild pets frozen by the freeze spell, with the time the freeze ends (UTC).</summary>
-        private readonly System.Collections.Generic.Dictionary<int, DateTime> m_FrozenPets = new System.Collections.Generic.Dictionary<int, DateTime>();
+        private readonly Dictionary<int, DateTime> m_FrozenPets = new Dictionary<int, DateTime>();
 
         public bool IsProtected(ServerSession s) => s?.Account != null && s.Account.ProtectedUntil > DateTime.UtcNow;
         public bool IsWildPetFrozen(int petId) => m_FrozenPets.TryGetValue(petId, out DateTime until) && until > DateTime.UtcNow;
@@ -199,7 +197,7 @@ namespace GameServer
 
         /// <summary>After a login: the professions (the client never asks for them).</summary>
         [ServerHook(ServerHook.AfterLogin)]
-        void SendProgressionAfterLogin(ServerSession s, bool resumed)
+        void SendProfessionsAfterLogin(ServerSession s, bool resumed)
         {
             s.Send(BuildSyncProfessions(s.Account));
         }

@@ -69,6 +69,13 @@ namespace GameServer
             return null;
         }
 
+        private static SkChestGain[] ToGains(IEnumerable<QuestRewardItemDef> items)
+        {
+            return items.Where(g => g != null && g.quantity > 0)
+                .Select(g => new SkChestGain { Type = SkChestGain.TYPE_RESOURCE, Value = g.spriteId.ToString(CultureInfo.InvariantCulture), Quantity = g.quantity })
+                .ToArray();
+        }
+
         private void QuestError(ServerSession s, string message, string what)
         {
             s.Send(new STCModuleQuests_QuestError { message = message });
@@ -92,6 +99,9 @@ namespace GameServer
                 QuestError(s, error, "quest " + (quest?.quest_global_key ?? "?"));
                 return;
             }
+            // The supplies go in the bag first, so the progress they count for goes out once, with them.
+            SkChestGain[] grants = ToGains(QuestRuntime.ParseSettings(quest).start_grant_items);
+            GrantItems(s, grants);
             a.QuestsProgress.RemoveAll(q => q.quest_global_key == quest.quest_global_key);
             a.QuestsProgress.Add(new GdbCharacterQuest
             {
@@ -101,11 +111,6 @@ namespace GameServer
                 quest_global_key = quest.quest_global_key,
                 status = GdbCharacterQuest.STATUS_IN_PROGRESS,
             });
-            SkChestGain[] grants = QuestRuntime.ParseSettings(quest).start_grant_items
-                .Where(g => g != null && g.quantity > 0)
-                .Select(g => new SkChestGain { Type = SkChestGain.TYPE_RESOURCE, Value = g.spriteId.ToString(CultureInfo.InvariantCulture), Quantity = g.quantity })
-                .ToArray();
-            GrantItems(s, grants);
             Log(a.Username + " accepted quest " + quest.quest_global_key + (grants.Length > 0 ? " (+" + grants.Length + " supplies)" : ""));
             MoveMetObjectives(s);
             s.Send(new STCModuleQuests_UpdatePlayerQuestsProgress
@@ -217,8 +222,6 @@ namespace GameServer
         {
             s.Send(new STCModuleQuests_UpdatePlayerQuestsProgress { QuestsProgress = s.Account.QuestsProgress, startGrantGains = new SkChestGain[0], startGrantQuestKey = "" });
         }
-
-        private void OnQuestLevelChanged(ServerSession s) => RefreshQuestProgress(s);
 
         [ServerHook(ServerHook.AfterJoinRoom)]
         void AdvanceQuestsAfterJoinRoom(ServerSession s, string previousRoom)
@@ -355,10 +358,7 @@ namespace GameServer
 
             int money = (int)Math.Floor(reward.money * SkillCatalog.MultFromPercentBonus(a.GetSkillBonusPercent(SkillCatalog.QuestGoldBonus)));
             a.Money += money;
-            SkChestGain[] items = settings.bonus_reward_items
-                .Where(g => g != null && g.quantity > 0)
-                .Select(g => new SkChestGain { Type = SkChestGain.TYPE_RESOURCE, Value = g.spriteId.ToString(CultureInfo.InvariantCulture), Quantity = g.quantity })
-                .ToArray();
+            SkChestGain[] items = ToGains(settings.bonus_reward_items);
             GrantItems(s, items);
             int previousLevel = a.Level;
             int xp = AddXPPoints(a, reward.xp);
