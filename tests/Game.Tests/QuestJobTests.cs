@@ -28,6 +28,10 @@ public class QuestJobTests
         game.Do("click CanvasInterface/PanelQuests/goGridLayout/UIItemPanelQuests(Clone)/goButtonQuestAction");
         Assert.True(game.WaitFor(() => game.Screen(Chat).Contains("Quest accepted: First Steps")));
 
+        game.Do("click CanvasInterface/PanelQuests/goGridLayout/UIItemPanelQuests(Clone)/goButtonQuestAction");
+        Assert.Contains("Current: Move left (0/1)", game.Screen(Dialogue));
+        Assert.Contains("Rewards: ~25 XP, 7 gold", game.Screen(Dialogue));
+
         // Q3: the tracker line with its counter; its follow link toggles the GPS.
         Assert.Contains("Quests (1/3)", game.Screen(Tracker));
         Assert.Contains("Move left · Unfollow", game.Screen(TrackerLine));
