@@ -101,7 +101,7 @@ public class InteractiveNaturalResource : MonoBehaviour
             });
 
             Sprite progressSprite = toolSpriteId >= 0 ? interactionSprite : null;
-            UIMapElementActionProgress progressUI = UIMapElementActionProgress.FindOrCreate(gameObject);
+            UIMapElementActionProgress progressUI = UIMapElementActionProgress.FindOrCreate(gameObject, true);
             // The button action stays TryPickUpResource. Because the node is still available it
             // starts again; it returns true only once the node is unavailable.
             progressUI.SetActionAndShow(
@@ -263,7 +263,7 @@ public class InteractiveNaturalResource : MonoBehaviour
         if (Engine.GetAccount() == null || username != Engine.GetAccount().playername)
         {
             Sprite progressBg = toolSpriteId >= 0 ? GetToolSprite(toolSpriteId) : null;
-            UIMapElementActionProgress progressUI = UIMapElementActionProgress.FindOrCreate(gameObject);
+            UIMapElementActionProgress progressUI = UIMapElementActionProgress.FindOrCreate(gameObject, true);
             progressUI.SetActionAndShow(null, transform, progressBg);
             if (progressUI.gameObjectContainerProgressBar != null)
             {
