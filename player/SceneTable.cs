@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -23,6 +24,12 @@ namespace Player
             root.Setup = go => { go.transform.position = new Vector3(x, y, 0); setup?.Invoke(go); };
             return root;
         }
+        /// <summary>What the scene (or prefab) file sets on the object's components.</summary>
+        private static SceneRoot With(this SceneRoot root, Action<GameObject> setup)
+        {
+            root.Setup = setup;
+            return root;
+        }
 
         public static void Register()
         {
@@ -31,8 +38,18 @@ namespace Player
                 Root("Main Camera", typeof(Camera), typeof(PixelPerfectCamera), typeof(Camera2DFollowCustom)),
                 Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule)),
                 Root("CanvasLoading", typeof(Canvas), typeof(CanvasLoading)),
-                Root("Managers", typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
-                    typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager)));
+                Root("Managers", new[] { typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
+                    typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager) },
+                    // The character's ground check touches what lies on the game's ground layers (Water, Jail, PaintBucket zones).
+                    Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(PlatformerCharacter2DCustom)).With(go =>
+                        typeof(PlatformerCharacter2DCustom).GetField("m_WhatIsGround", BindingFlags.Instance | BindingFlags.NonPublic)
+                            .SetValue(go.GetComponent<PlatformerCharacter2DCustom>(), (LayerMask)GroundLayers)),
+                    Root("StickyDecorationPrefab", typeof(StickyDecorationPrefab), typeof(BoxCollider2D)))
+                    .With(go => go.GetComponent<PlantsManager>().plants = CommonPlantsSeedsSettings.SeedsList.Select(seed => new PlantSpritesSetting
+                    {
+                        ResourcesSpriteId = seed,
+                        Steps = Enumerable.Range(1, PlantGrowthSteps).Select(step => new PlantStepSetting { Sprite = Resources.Load<Sprite>("Plants/" + seed + "_" + step) }).ToList(),
+                    }).ToList()));
 
             // The interface: the canvas and the panels and HUD parts the code reaches through
             // Instance/Main, each named after the CanvasInterface field that refers to it.
@@ -102,6 +119,68 @@ namespace Player
                 if (entry != null && entry.locations.Any(l => l.tileX == x && l.tileY == y))
                     yield return Root(key, type).At(offset += 1.5f, 0);
             }
+
+            // Plant plots on the tiles MapPlantingCatalog lists, right of the spawn point.
+            if (MapPlantingCatalog.TryGetNearestPlantingTile(x, y, null, out _, out _, out int plantingDistance) && plantingDistance == 0)
+                for (int i = 0; i < PlotsPerPlantingMap; i++)
+                {
+                    string idsid = map + "_Plot" + (i + 1);
+                    yield return Root(idsid, typeof(InteractiveDecorSID), typeof(PlayerPlant)).At(2f + i, GroundY, go => go.GetComponent<InteractiveDecorSID>().IDSID = idsid);
+                }
+
+            // Ore nodes on the ore tiles the quest GPS sends players to (QuestGpsTargetResolver.OreMapTiles),
+            // the catalogue's natural resources dealt out over them in turn, left of the spawn point.
+            int oreTile = Array.IndexOf(OreMapTiles, (x, y));
+            if (oreTile >= 0)
+            {
+                var ores = CommonSettings.GetServerInventoryItemSettings().Where(s => s.naturalResourceRewardSetting != null).ToList();
+                for (int i = oreTile, n = 0; i < ores.Count; i += OreMapTiles.Length, n++)
+                {
+                    var ore = (EnumRessourcesSpriteId)ores[i].SpriteId;
+                    yield return Root("Ore_" + ore, typeof(InteractiveNaturalResource)).At(-2f - n, GroundY, go => go.GetComponent<InteractiveNaturalResource>().resourceGainSpriteId = ore);
+                }
+            }
+
+            // Where decorations stick: beside the decoration table (MapSpecialObjectCatalog).
+            if (MapSpecialObjectCatalog.Get(MapSpecialObjectCatalog.KeyStickyDecorationTable).locations.Any(l => l.tileX == x && l.tileY == y))
+                yield return Root("StickyDecorationZone", new[] { typeof(StickyDecorationCollider), typeof(BoxCollider2D) }, Root("Display", typeof(MeshRenderer)))
+                    .At(6f, 0f, go => go.GetComponent<BoxCollider2D>().size = new Vector2(4f, 3f));
+
+            // The spawn tile is the starter island (Sandjima, QuestGpsTargetResolver): the sea on its
+            // left, and paint buckets of the catalogue's paint colours by the spawn point.
+            if (x == 0 && y == 0)
+            {
+                yield return Zone("Water", "Water", -8f, new Vector2(3f, 2f));
+                float bucketX = -1f;
+                foreach (var bucket in CommonSettings.GetServerInventoryItemSettings().Where(s => s.itemType == InventoryItemTypeEnum.Buckets && s.usableFor == EnumInventoryItemUsableFor.SetPlayerEffectColor))
+                {
+                    ColorUtility.TryParseHtmlString(bucket.usableParam, out Color color);
+                    yield return Zone(bucket.Name.Replace(" ", ""), "PaintBucket", bucketX -= 1f, new Vector2(0.4f, 0.4f), typeof(BucketPrefab), go => go.GetComponent<BucketPrefab>().color = color);
+                }
+            }
+
+            // The jail is in the town of the release point (CanvasInterface.FreeSomeone sends a freed player to Map_-2_0).
+            if (x == -2 && y == 0)
+                yield return Zone("Jail", "Jail", -7f, new Vector2(3f, 2f));
         }
+
+        /// <summary>A trigger zone on the ground that the character's ground check finds by its tag.</summary>
+        private static SceneRoot Zone(string name, string tag, float x, Vector2 size, Type component = null, Action<GameObject> setup = null)
+            => Root(name, component == null ? new[] { typeof(BoxCollider2D) } : new[] { component, typeof(BoxCollider2D) }).At(x, GroundY, go =>
+            {
+                go.tag = tag;
+                var box = go.GetComponent<BoxCollider2D>();
+                box.size = size;
+                box.isTrigger = true;
+                setup?.Invoke(go);
+            });
+
+        /// <summary>The height the characters stand at on a map (AccountHandlers.StartY on the spawn tile).</summary>
+        private const float GroundY = -3f;
+        private const int PlotsPerPlantingMap = 3;
+        private const int PlantGrowthSteps = 4;
+        /// <summary>The game's ground layers (PetContainer.PetGroundMask): Default, 8 and 17.</summary>
+        private const int GroundLayers = 131329;
+        private static readonly (int, int)[] OreMapTiles = { (-1, 0), (-1, 1), (1, 0) };
     }
 }
