@@ -79,7 +79,7 @@ namespace GameServer
                 PremiumType = a.PremiumType,
                 ColorEventTeam = a.TeamColor,
                 RoomName = o.Room,
-                Effects = new STCApplyEffect[0],
+                Effects = o.AppliedEffects.ToArray(),
                 SkinConfig = a.SkinConfig,
             };
         }
