@@ -177,9 +177,23 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             foreach (var c in m_Components) if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
-            if (m_IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface && !NeverHolds(type))
+            if (AnswersBlank(type))
                 return AddComponent(type);
             return null;
+        }
+        // A placeholder is taken to carry any component asked of it, but not a game base class
+        // (PanelBase, ...): a lookup of one up the parents would otherwise make every placeholder
+        // on the way a blank panel of its own; nor a second kind of control (a button is no input
+        // field).
+        private static readonly Dictionary<Type, bool> s_GameBaseTypes = new Dictionary<Type, bool>();
+        private bool AnswersBlank(Type type)
+        {
+            if (!m_IsPlaceholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || NeverHolds(type)) return false;
+            if (typeof(UI.Selectable).IsAssignableFrom(type) && m_Components.Any(c => c is UI.Selectable)) return false;
+            if (type.Assembly == typeof(GameObject).Assembly) return true;
+            if (!s_GameBaseTypes.TryGetValue(type, out bool isBase))
+                s_GameBaseTypes[type] = isBase = type.Assembly.GetTypes().Any(t => t.BaseType == type);
+            return !isBase;
         }
         internal static readonly Dictionary<Type, HashSet<Type>> s_NeverTogether = new Dictionary<Type, HashSet<Type>>();
         private bool NeverHolds(Type type) => m_Components.Any(c => !IsNull(c) && s_NeverTogether.TryGetValue(c.GetType(), out var never) && never.Contains(type));
@@ -192,7 +206,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             var found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-            if (found == null && m_IsPlaceholder && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract && !typeof(T).IsInterface && !NeverHolds(typeof(T)))
+            if (found == null && AnswersBlank(typeof(T)))
                 return (T)(object)AddComponent(typeof(T));
             return found;
         }
