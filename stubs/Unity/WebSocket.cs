@@ -92,6 +92,7 @@ public class WebSocket
         var s = m_Socket;
         m_IsConnected = false;
         if (s == null) return;
-        Task.Run(() => { try { s.Close(); } catch (Exception) { } });
+        // The close frame waits a moment so the frames just sent are read before it.
+        Task.Run(async () => { await Task.Delay(200); try { s.Close(); } catch (Exception) { } });
     }
 }
