@@ -2,13 +2,15 @@
  * The player's hands: each typed line is one command run between frames.
  *   click <path> [link]        raises the pointer click on the object (a Button's onClick), or on a
  *                              <link> of its text
+ *   drag <path> <path>         presses the first object, holds it for a long press, drags it onto
+ *                              the second and lets go there (drop)
  *   call <Component>.<Method> [args]   calls the method a scene would have wired
  *   type <path> <text>         types the text into the input field at the path
  *   key <KeyCode>              holds the key for one frame
  *   wait <seconds>             runs frames for that long
  *   show [path]                prints the texts of the active objects (the screen)
  *   quit
- * Paths are GameObject names from the root, '/'-separated.
+ * Paths are GameObject names from the root, '/'-separated; "Name[i]" is the i-th child of that name.
  */
 using System;
 using System.Collections.Generic;
@@ -40,6 +42,7 @@ namespace Player
                 switch (verb)
                 {
                     case "click": Click(rest); break;
+                    case "drag": Drag(rest); break;
                     case "call": Call(rest); break;
                     case "type": Type(rest); break;
                     case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); UnityPlayer.Frame(); break;
@@ -60,16 +63,30 @@ namespace Player
                 foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
                 {
                     if (root.name != parts[0] || !root.activeInHierarchy) continue;
-                    var t = parts.Length > 1 ? root.transform.Find(string.Join("/", parts.Skip(1))) : root.transform;
+                    var t = Descend(root.transform, parts);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
             foreach (var root in DontDestroyRoots())
                 if (root.name == parts[0])
                 {
-                    var t = parts.Length > 1 ? root.transform.Find(string.Join("/", parts.Skip(1))) : root.transform;
+                    var t = Descend(root.transform, parts);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
             throw new ArgumentException("no active object at " + path);
+        }
+
+        /// <summary>Follows the names below the root; "Name[i]" is the i-th child of that name (from 0), as in a grid of clones.</summary>
+        private static Transform Descend(Transform t, string[] parts)
+        {
+            foreach (var part in parts.Skip(1))
+            {
+                int open = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
+                if (open < 0) { t = t?.Find(part); continue; }
+                string name = part.Substring(0, open);
+                int index = int.Parse(part.Substring(open + 1, part.Length - open - 2));
+                t = t?.Cast<Transform>().Where(c => c.name == name).Skip(index).FirstOrDefault();
+            }
+            return t;
         }
 
         private static IEnumerable<GameObject> DontDestroyRoots()
@@ -94,6 +111,26 @@ namespace Player
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler))
                 throw new ArgumentException("nothing to click at " + parts[0]);
+            UnityPlayer.Frame();
+        }
+
+        /// <summary>The event system's press, long hold, drag and release over another object.</summary>
+        private void Drag(string args)
+        {
+            var parts = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            GameObject from = Find(parts[0]), to = Find(parts[1]);
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = from.transform.position };
+            var press = ExecuteEvents.ExecuteHierarchy(from, data, ExecuteEvents.pointerDownHandler);
+            data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(from) ?? throw new ArgumentException("nothing to drag at " + parts[0]);
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
+            UnityPlayer.Run(0.5f);
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+            data.position = to.transform.position;
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+            UnityPlayer.Frame();
+            ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler);
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
             UnityPlayer.Frame();
         }
 

@@ -288,6 +288,7 @@ public class InventoryItemPreviewPanel : MonoBehaviour
                 if (!StickyDecorationCollider.HasAnyStickyDecorationCollider())
                 {
                     CanvasInterface.Instance.AddCanalMessage("This item can't be used in this room", EnumCanalMessageType.SYSTEM);
+                    return false;
                 }
                 else
                 {

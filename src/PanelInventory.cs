@@ -182,9 +182,8 @@ public class PanelInventory : PanelBase
         if (needsRefresh || cachedWeight == -1)
         {
             cachedWeight = CommonSettings.GetInventoryTotalWeight(itemsInfo);
-            // This copies the list but not the items. Adding, removing or reordering entries in
-            // the account list is detected, but a field changed in place on a shared item is not.
-            lastItemsInfo = new List<GdbCharacterInventoryItem>(itemsInfo);
+            // The items are copied too, so a quantity changed in place on a stack is detected.
+            lastItemsInfo = itemsInfo.ConvertAll(i => new GdbCharacterInventoryItem { type = i.type, sprite_id = i.sprite_id, quantity = i.quantity, metadata = i.metadata });
         }
 
         if (cachedWeightText != null)

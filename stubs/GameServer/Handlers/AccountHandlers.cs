@@ -59,6 +59,7 @@ namespace GameServer
                 DbId = ++m_NextDbId,
             };
             ApplyStartingState(account);
+            GiveStartingKit(account);
             ApplyConfiguredRole(account);
             Accounts[account.Username] = account;
             return account;
