@@ -23,6 +23,10 @@ namespace Player
             root.Setup = go => { go.transform.position = new Vector3(x, y, 0); setup?.Invoke(go); };
             return root;
         }
+        private static SceneRoot With(this SceneRoot root, Action<GameObject> setup) { root.Setup = setup; return root; }
+
+        /// <summary>Where players and NPCs stand on a map (the NPCs' height; nothing falls here, there is no gravity).</summary>
+        private const float Ground = -3f;
 
         public static void Register()
         {
@@ -32,7 +36,8 @@ namespace Player
                 Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule)),
                 Root("CanvasLoading", typeof(Canvas), typeof(CanvasLoading)),
                 Root("Managers", typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
-                    typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager)));
+                    typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager))
+                    .With(go => go.GetComponent<RessourcesManager>().GiftInteractiveMapItemPrefab = Resources.Load<PrefabInteractiveGiftMap>("GiftInteractiveMapItemPrefab").gameObject));
 
             // The interface: the canvas and the panels and HUD parts the code reaches through
             // Instance/Main, each named after the CanvasInterface field that refers to it.
@@ -58,9 +63,12 @@ namespace Player
                     Panel("PanelQuestTracker", typeof(PanelQuestTracker)),
                     Panel("PanelRPCMessage", typeof(PanelRPCMessage)),
                     Panel("PanelMerchant", typeof(PanelMerchant)),
+                    Panel("PanelMarketplace", typeof(PanelMarketplace)),
                     Panel("PanelCraftingTable", typeof(PanelCraftingTable)),
                     Panel("PanelRessourcesCraft", typeof(PanelRessourcesCraft)),
-                    Panel("PanelExchangePlayers", typeof(PanelExchangePlayers)),
+                    // My money offer is an input field inside its text box (Refresh looks for it in the children).
+                    Root("PanelExchangePlayers", new[] { typeof(RectTransform), typeof(PanelExchangePlayers) },
+                        Root("goPlayerMeMoneyText", new[] { typeof(RectTransform) }, Root("InputField", typeof(RectTransform), typeof(InputField)))),
                     Panel("PanelPetManager", typeof(PanelPetManager)),
                     Panel("PanelPlayersList", typeof(PanelPlayersList)),
                     Panel("PanelWorldMap", typeof(PanelWorldMap)),
@@ -86,7 +94,8 @@ namespace Player
         private static IEnumerable<SceneRoot> MapRoots(string map)
         {
             yield return Root("MapManager", typeof(MapManager));
-            yield return Root("ItemSpawnPoint", typeof(Transform)).At(0, 2, go => go.tag = "ItemSpawnPoint");
+            // A gift appears 2 above its spawn point; with no gravity to drop it, it is put where it would land.
+            yield return Root("ItemSpawnPoint", typeof(Transform)).At(0, Ground - 2, go => go.tag = "ItemSpawnPoint");
             if (!GameFormula.TryParseRoomTile(map, out int x, out int y)) yield break;
             float offset = -4f;
             foreach (CraftingTableType table in Enum.GetValues(typeof(CraftingTableType)))
@@ -94,13 +103,13 @@ namespace Player
                 var entry = MapSpecialObjectCatalog.Get(MapSpecialObjectCatalog.KeyFor(table));
                 if (entry == null || !entry.locations.Any(l => l.tileX == x && l.tileY == y)) continue;
                 var t = table;
-                yield return Root(table.ToString(), typeof(InteractiveCraftTable)).At(offset += 1.5f, 0, go => go.GetComponent<InteractiveCraftTable>().craftingTableType = t);
+                yield return Root(table.ToString(), typeof(InteractiveCraftTable)).At(offset += 1.5f, Ground, go => go.GetComponent<InteractiveCraftTable>().craftingTableType = t);
             }
             foreach (var (key, type) in new[] { (MapSpecialObjectCatalog.KeyMarketplace, typeof(InteractiveMarketplace)), (MapSpecialObjectCatalog.KeyPetStorage, typeof(InteractivePetStorage)), (MapSpecialObjectCatalog.KeyPublicChest, typeof(InteractivePublicChest)) })
             {
                 var entry = MapSpecialObjectCatalog.Get(key);
                 if (entry != null && entry.locations.Any(l => l.tileX == x && l.tileY == y))
-                    yield return Root(key, type).At(offset += 1.5f, 0);
+                    yield return Root(key, type).At(offset += 1.5f, Ground);
             }
         }
     }

@@ -1503,6 +1503,7 @@ public class PanelMarketplace : PanelBase
                 // with zero.
                 if (account != null && data.moneyLeft > 0)
                     account.money = data.moneyLeft;
+                PanelInventory.Instance?.Refresh();
                 CanvasInterface.Instance?.AddCanalMessage(
                     $"Collected +{data.moneyReceived}g!",
                     EnumCanalMessageType.ROOM);
