@@ -2,9 +2,9 @@
 // A new account starts with a plain kit of the game's own items (StartingKit) so the bag, the
 // preview, the action bar and the crafting tables have something to show. CTSManualUseInventoryItem
 // takes one unit off and tells everyone (STCManualUseInventoryItem: the global line, the eat pose
-// in the room); the item's effect on HP, energy and speed is the server's copy of what the client
-// did. CTSApplyEffect (paint buckets, size and transparency potions) is applied when the player
-// holds such an item, or for a game master. CTSManualRemoveInventoryItem takes the quantity off;
+// in the room); the item's effect on HP and energy is the server's copy of what the client did.
+// CTSApplyEffect (paint buckets, size and transparency potions) is applied when the player holds
+// such an item, or for a game master. CTSManualRemoveInventoryItem takes the quantity off;
 // a request for an item not held is answered with the bag as the server has it (STCSyncInventory).
 // CTSSyncActionBar keeps the bar, sent back after each login (STCSyncActionBar).
 using System;
@@ -18,8 +18,6 @@ namespace GameServer
     {
         /// <summary>The 20 action-bar slots as the client last synced them; null until the first sync.</summary>
         public SpellCatalog.ActionBarSlotDto[] ActionBar;
-        /// <summary>Walking speed a speed potion set (0: the default).</summary>
-        public float CustomSpeed;
     }
 
     public partial class GameServerState
@@ -48,7 +46,7 @@ namespace GameServer
             foreach (SkChestGain g in gains)
             {
                 if (g == null) continue;
-                if (g.Type == SkChestGain.TYPE_MONEY && int.TryParse(g.Value, out _)) a.Money += g.Quantity;
+                if (g.Type == SkChestGain.TYPE_MONEY) a.Money += g.Quantity;
                 else CommonUtilityInventory.AddInventoryResourceItemMemoryOnly(a.ItemsInventory, a.Username, new[] { g });
             }
         }
@@ -87,7 +85,6 @@ namespace GameServer
             {
                 case EnumInventoryItemUsableFor.HealLife: a.HP = Math.Min(a.MaxHP, a.HP + amount); break;
                 case EnumInventoryItemUsableFor.RegenEnergy: a.Energy = Math.Min(CommonSettings.DEFAULT_MAX_ENERGY, a.Energy + amount); break;
-                case EnumInventoryItemUsableFor.ChangeCharacterSpeed: a.CustomSpeed = amount; break;
             }
             Log(a.Username + " used " + setting.Name + " (" + setting.usableFor + ")");
             SendToAll(new STCManualUseInventoryItem
