@@ -49,7 +49,7 @@ namespace GameServer
         void On(ServerSession s, CTSApplyEffect p)
         {
             if (s.IsGuest || p.characterEffect == null) return;
-            ServerSession target = FindOpenSession(p.Username);
+            ServerSession target = string.IsNullOrEmpty(p.Username) ? s : FindOpenSession(p.Username);
             if (target == null || target.Room == null) return;
             if (target != s && !IsModeratorOrAbove(s))
             {
