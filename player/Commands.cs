@@ -4,7 +4,7 @@
  *                              <link> of its text
  *   call <Component>.<Method> [args]   calls the method a scene would have wired
  *   type <path> <text>         types the text into the input field at the path
- *   key <KeyCode>              holds the key for one frame
+ *   key <KeyCode> [seconds]    holds the key for one frame (or for the seconds given)
  *   wait <seconds>             runs frames for that long
  *   show [path]                prints the texts of the active objects (the screen)
  *   quit
@@ -42,7 +42,7 @@ namespace Player
                     case "click": Click(rest); break;
                     case "call": Call(rest); break;
                     case "type": Type(rest); break;
-                    case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); UnityPlayer.Frame(); break;
+                    case "key": Key(rest); break;
                     case "wait": UnityPlayer.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "show": m_Out.WriteLine(Show(rest)); break;
                     case "quit": Application.Quit(); break;
@@ -124,6 +124,16 @@ namespace Player
             if (t.IsEnum) return Enum.Parse(t, s, true);
             if (t == typeof(GameObject)) return Find(s);
             return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+        }
+
+        private static void Key(string args)
+        {
+            var parts = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var key = (KeyCode)Enum.Parse(typeof(KeyCode), parts[0], true);
+            if (parts.Length == 1) { Input.Press(key); UnityPlayer.Frame(); return; }
+            float seconds = float.Parse(parts[1], CultureInfo.InvariantCulture);
+            Input.Hold(key, seconds);
+            UnityPlayer.Run(seconds + 0.05f);
         }
 
         private void Type(string args)

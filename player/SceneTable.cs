@@ -23,6 +23,12 @@ namespace Player
             root.Setup = go => { go.transform.position = new Vector3(x, y, 0); setup?.Invoke(go); };
             return root;
         }
+        /// <summary>What the scene (or prefab) file sets on the object's components.</summary>
+        private static SceneRoot With(this SceneRoot root, Action<GameObject> setup)
+        {
+            root.Setup = setup;
+            return root;
+        }
 
         public static void Register()
         {
@@ -31,8 +37,13 @@ namespace Player
                 Root("Main Camera", typeof(Camera), typeof(PixelPerfectCamera), typeof(Camera2DFollowCustom)),
                 Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule)),
                 Root("CanvasLoading", typeof(Canvas), typeof(CanvasLoading)),
-                Root("Managers", typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
-                    typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager)));
+                Root("Managers", new[] { typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
+                    typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager) },
+                    // The character: steered in the air too (there is no floor to stand on here).
+                    Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(PlatformerCharacter2DCustom)).With(go =>
+                        typeof(PlatformerCharacter2DCustom).GetField("m_AirControl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                            .SetValue(go.GetComponent<PlatformerCharacter2DCustom>(), true)))
+                    .With(go => go.GetComponent<FeaturesManager>().MultipleMapEnabled = true));
 
             // The interface: the canvas and the panels and HUD parts the code reaches through
             // Instance/Main, each named after the CanvasInterface field that refers to it.

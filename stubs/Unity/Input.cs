@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's input (UnityEngine.Input, KeyCode, Touch, TouchScreenKeyboard):
-// keys pressed by the start's typed commands (held for one frame), a still mouse, no touches.
+// keys pressed by the start's typed commands (held for one frame, or for some seconds), a still mouse, no touches.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -44,10 +45,13 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
+        private static readonly Dictionary<KeyCode, float> s_HeldUntil = new Dictionary<KeyCode, float>();
         private static readonly object s_Lock = new object();
 
         /// <summary>Queues a key press: down at the next frame, held for that frame, up the frame after.</summary>
         public static void Press(KeyCode key) { lock (s_Lock) s_Queued.Add(key); }
+        /// <summary>Queues a key press held for the given seconds of game time (up the frame after).</summary>
+        public static void Hold(KeyCode key, float seconds) { lock (s_Lock) { s_Queued.Add(key); s_HeldUntil[key] = Time.time + seconds; } }
         /// <summary>Where the start's pointer stands, in screen pixels.</summary>
         public static Vector3 mousePosition { get; set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         public static Vector2 mouseScrollDelta { get; set; }
@@ -71,11 +75,13 @@ namespace UnityEngine
                 s_Held.Clear();
                 s_Down.Clear();
                 foreach (var k in s_Queued) { s_Down.Add(k); s_Held.Add(k); }
+                foreach (var k in s_HeldUntil.Where(h => h.Value > Time.time).Select(h => h.Key).ToList()) s_Held.Add(k);
+                foreach (var k in s_HeldUntil.Where(h => h.Value <= Time.time && !s_Queued.Contains(h.Key)).Select(h => h.Key).ToList()) s_HeldUntil.Remove(k);
                 s_Up.ExceptWith(s_Held);
                 s_Queued.Clear();
             }
         }
-        internal static void Reset() { lock (s_Lock) { s_Queued.Clear(); s_Down.Clear(); s_Held.Clear(); s_Up.Clear(); } mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0); }
+        internal static void Reset() { lock (s_Lock) { s_Queued.Clear(); s_Down.Clear(); s_Held.Clear(); s_Up.Clear(); s_HeldUntil.Clear(); } mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0); }
 
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
