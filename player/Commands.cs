@@ -1,14 +1,16 @@
 /*
  * The player's hands: each typed line is one command run between frames.
  *   click <path> [link]        raises the pointer click on the object (a Button's onClick), or on a
- *                              <link> of its text
+ *                              <link> of its text; a world object gets the OnMouse* messages
  *   call <Component>.<Method> [args]   calls the method a scene would have wired
  *   type <path> <text>         types the text into the input field at the path
  *   key <KeyCode> [seconds]    holds the key for one frame (or for the seconds given)
+ *   scroll <y>                 turns the mouse wheel for one frame (up > 0)
  *   wait <seconds>             runs frames for that long
  *   show [path]                prints the texts of the active objects (the screen)
  *   quit
- * Paths are GameObject names from the root, '/'-separated.
+ * Paths are GameObject names from the root, '/'-separated; "name[2]" is the third of several so named,
+ * "name*" any name that begins so (character__bob__*).
  */
 using System;
 using System.Collections.Generic;
@@ -16,6 +18,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -43,6 +46,7 @@ namespace Player
                     case "call": Call(rest); break;
                     case "type": Type(rest); break;
                     case "key": Key(rest); break;
+                    case "scroll": Input.mouseScrollDelta = new Vector2(0, float.Parse(rest, CultureInfo.InvariantCulture)); UnityPlayer.Frame(); Input.mouseScrollDelta = Vector2.zero; break;
                     case "wait": UnityPlayer.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "show": m_Out.WriteLine(Show(rest)); break;
                     case "quit": Application.Quit(); break;
@@ -56,20 +60,34 @@ namespace Player
         public static GameObject Find(string path)
         {
             var parts = path.Trim('/').Split('/');
-            for (int i = 0; i < SceneManager.sceneCount; i++)
-                foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
-                {
-                    if (root.name != parts[0] || !root.activeInHierarchy) continue;
-                    var t = parts.Length > 1 ? root.transform.Find(string.Join("/", parts.Skip(1))) : root.transform;
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-            foreach (var root in DontDestroyRoots())
-                if (root.name == parts[0])
-                {
-                    var t = parts.Length > 1 ? root.transform.Find(string.Join("/", parts.Skip(1))) : root.transform;
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
+            var roots = Enumerable.Range(0, SceneManager.sceneCount).SelectMany(i => SceneManager.GetSceneAt(i).GetRootGameObjects())
+                .Where(r => r.activeInHierarchy).Concat(DontDestroyRoots()).Distinct();
+            foreach (var root in Nth(roots, parts[0]))
+            {
+                var t = Descend(root.transform, parts.Skip(1));
+                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+            }
             throw new ArgumentException("no active object at " + path);
+        }
+
+        /// <summary>The objects of that name; "name*" is any name that begins so, "name[2]" keeps only the third of them.</summary>
+        private static IEnumerable<GameObject> Nth(IEnumerable<GameObject> objects, string name)
+        {
+            var m = Regex.Match(name, @"^(.*?)(\*?)(?:\[(\d+)\])?$");
+            string start = m.Groups[1].Value;
+            var named = objects.Where(o => m.Groups[2].Length > 0 ? o.name.StartsWith(start, StringComparison.Ordinal) : o.name == start);
+            return m.Groups[3].Success ? named.Skip(int.Parse(m.Groups[3].Value)).Take(1) : named;
+        }
+
+        /// <summary>Walks the names below t (see Nth).</summary>
+        private static Transform Descend(Transform t, IEnumerable<string> names)
+        {
+            foreach (var name in names)
+            {
+                t = name.EndsWith("]") || name.EndsWith("*") ? Nth(t.Cast<Transform>().Select(c => c.gameObject), name).FirstOrDefault()?.transform : t.Find(name);
+                if (t == null) return null;
+            }
+            return t;
         }
 
         private static IEnumerable<GameObject> DontDestroyRoots()
@@ -92,9 +110,19 @@ namespace Player
             }
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
-            if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler))
+            if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler) && !MouseClick(go))
                 throw new ArgumentException("nothing to click at " + parts[0]);
             UnityPlayer.Frame();
+        }
+
+        /// <summary>A world object clicked: Unity sends OnMouseDown, OnMouseUp and OnMouseUpAsButton to its behaviours.</summary>
+        private static bool MouseClick(GameObject go)
+        {
+            string[] messages = { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" };
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            if (!go.GetComponents<MonoBehaviour>().Any(mb => messages.Any(m => mb.GetType().GetMethod(m, any) != null))) return false;
+            foreach (var m in messages) go.SendMessage(m);
+            return true;
         }
 
         private void Call(string args)

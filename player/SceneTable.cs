@@ -43,7 +43,13 @@ namespace Player
                     Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(PlatformerCharacter2DCustom)).With(go =>
                         typeof(PlatformerCharacter2DCustom).GetField("m_AirControl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                             .SetValue(go.GetComponent<PlatformerCharacter2DCustom>(), true)))
-                    .With(go => go.GetComponent<FeaturesManager>().MultipleMapEnabled = true));
+                    .With(go =>
+                    {
+                        go.GetComponent<FeaturesManager>().MultipleMapEnabled = true;
+                        // The emoji sheet: PanelSmileys' favourites reach index 128.
+                        go.GetComponent<RessourcesManager>().spritesEmojis = Enumerable.Range(0, 129)
+                            .Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f))).ToList();
+                    }));
 
             // The interface: the canvas and the panels and HUD parts the code reaches through
             // Instance/Main, each named after the CanvasInterface field that refers to it.
@@ -78,6 +84,7 @@ namespace Player
                     Panel("PanelSmileys", typeof(PanelSmileys)),
                     Panel("PanelHelpBook", typeof(PanelHelpBook)),
                     Panel("PanelAchievements", typeof(PanelAchievements)),
+                    Panel("PanelGuild", typeof(PanelGuild)),
                     Panel("PanelTooltip", typeof(PanelTooltip)),
                     Panel("PanelUIGame", typeof(PanelUIGame)),
                     Root("___MaxZIndexPanels", typeof(RectTransform))));

@@ -412,8 +412,9 @@ public class Engine : MonoBehaviour
         {
             isZoomAnimationTemporary = IsTemporary;
             // A second call during an animation only updates the stored target and mode; the
-            // running coroutine picks them up on its next step.
-            if (coIEZoomAnimation == null)
+            // running coroutine picks them up on its next step. A zoom already there is not
+            // animated: that coroutine would end inside StartCoroutine and stay stored as running.
+            if (coIEZoomAnimation == null && Mathf.Abs(GetGameAreaZoomPixelsPerUnit() - assetsPixelsPerUnit) > 0.1f)
             {
                 coIEZoomAnimation = StartCoroutine(IEZoomAnimation());
             }

@@ -79,7 +79,7 @@ namespace GameServer
                 PremiumType = a.PremiumType,
                 ColorEventTeam = a.TeamColor,
                 RoomName = o.Room,
-                Effects = new STCApplyEffect[0],
+                Effects = o.Effects.ToArray(),
                 SkinConfig = a.SkinConfig,
             };
         }
@@ -128,7 +128,7 @@ namespace GameServer
 
         void On(ServerSession s, CTSSendRoomMessage p)
         {
-            if (s.Room == null || s.Account == null || string.IsNullOrEmpty(p.Message)) return;
+            if (s.Room == null || s.Account == null || string.IsNullOrEmpty(p.Message) || RefuseIfMuted(s)) return;
             // The client shows its own line from this echo, so the sender gets it too.
             SendToRoom(s.Room, new STCSendRoomMessage { Username = s.Username, Message = p.Message });
         }

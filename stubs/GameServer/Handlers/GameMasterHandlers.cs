@@ -1,0 +1,180 @@
+// Stand-in for the game's server: the game masters' commands (job W8), with the roles of the
+// client's chat tiers: effects on another player (/blue, /big, /setcolor ...) from MODO up, a
+// player's own effects (paint buckets, water) for anyone; teams, events and their points, bots and
+// the gift rain from ANIMATOR up. Refused requests are logged and answered with nothing.
+// Effects stay on the player (STCJoinRoom.Effects) until a SET_RESET; bots stand in a room until
+// removed; gifts from the sky wait in their room (STCSendInfoRoom.ServerPrefabs) to be picked up.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServer
+{
+    public partial class ServerSession
+    {
+        /// <summary>Effects applied since the last SET_RESET, replayed to those who meet the player.</summary>
+        public readonly List<STCApplyEffect> Effects = new List<STCApplyEffect>();
+    }
+
+    public partial class GameServerState
+    {
+        public const EnumUserRole MinimumEffectOnOthersRole = EnumUserRole.MODO;
+        public const EnumUserRole MinimumEventRole = EnumUserRole.ANIMATOR;
+        public const int GiftsPerRain = 5;
+
+        /// <summary>Bots standing in each room, as the room's players see them join.</summary>
+        public readonly Dictionary<string, List<STCJoinRoom>> Bots = new Dictionary<string, List<STCJoinRoom>>();
+        /// <summary>Objects the server placed in each room (gifts from the sky), not yet picked up.</summary>
+        public readonly Dictionary<string, List<STCRoomServerPrefabCreate>> RoomServerPrefabs = new Dictionary<string, List<STCRoomServerPrefabCreate>>();
+
+        public string EventName = "";
+        /// <summary>Points of each team colour in the current event.</summary>
+        public readonly Dictionary<string, int> EventPoints = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        private int m_NextGiftId;
+
+        private bool Refuse(ServerSession s, EnumUserRole minimum, string what)
+        {
+            if (s.Role >= minimum) return false;
+            Log(s + " may not " + what + " (role " + s.Role + "): refused");
+            return true;
+        }
+
+        private static List<T> ListOf<T>(Dictionary<string, List<T>> byRoom, string room)
+        {
+            if (!byRoom.TryGetValue(room, out List<T> list)) byRoom[room] = list = new List<T>();
+            return list;
+        }
+
+        // ---------------- effects ----------------
+
+        void On(ServerSession s, CTSApplyEffect p)
+        {
+            if (s.Account == null || p.characterEffect == null) return;
+            bool self = string.IsNullOrEmpty(p.Username) || string.Equals(p.Username, s.Username, StringComparison.OrdinalIgnoreCase);
+            if (!self && Refuse(s, MinimumEffectOnOthersRole, "apply an effect to " + p.Username)) return;
+            ServerSession target = self ? s : FindOpenSession(p.Username);
+            if (target == null || target.Room == null)
+            {
+                s.Send(new STCSendSystemMessage { Message = Loc(s, "chat.not_online", p.Username) });
+                return;
+            }
+            var effect = new STCApplyEffect { RoomName = target.Room, From = s.Username, To = target.Username, characterEffect = p.characterEffect };
+            if (p.characterEffect.EffectType == ApplyEffectType.SET_RESET) target.Effects.Clear();
+            else target.Effects.Add(effect);
+            SendToRoom(target.Room, effect);
+        }
+
+        // ---------------- teams and events ----------------
+
+        void On(ServerSession s, CTSSetPlayerTeam p)
+        {
+            if (Refuse(s, MinimumEventRole, "set a team")) return;
+            ServerAccount target = FindOpenSession(p.To)?.Account ?? FindAccount(p.To);
+            if (target == null)
+            {
+                s.Send(new STCSendSystemMessage { Message = Loc(s, "chat.not_online", p.To) });
+                return;
+            }
+            target.TeamColor = p.ColorTeam ?? "";
+            var team = new STCSetPlayerTeam { From = s.Username, To = target.Username, ColorTeam = target.TeamColor };
+            string room = FindOpenSession(target.Username)?.Room;
+            SendToRoom(room, team);
+            if (s.Room != room) s.Send(team);
+        }
+
+        void On(ServerSession s, CTSStartEvent p)
+        {
+            if (Refuse(s, MinimumEventRole, "start an event")) return;
+            EventName = p.Name ?? "";
+            EventPoints.Clear();
+            SendToAll(new STCStartEvent { From = s.Username, Name = EventName, MapName = s.Room ?? "", DurationMinutes = p.DurationMinutes });
+        }
+
+        void On(ServerSession s, CTSEndEvent p)
+        {
+            if (Refuse(s, MinimumEventRole, "end an event")) return;
+            SendToAll(new STCEndEvent { From = s.Username, Name = EventName });
+        }
+
+        void On(ServerSession s, CTSAddPointsEvent p)
+        {
+            if (Refuse(s, MinimumEventRole, "add event points") || string.IsNullOrEmpty(p.ToTeamColor)) return;
+            EventPoints.TryGetValue(p.ToTeamColor, out int total);
+            EventPoints[p.ToTeamColor] = total += p.AddedPoints;
+            SendToAll(new STCAddPointsEvent { From = s.Username, TeamColor = p.ToTeamColor, AddedPoints = p.AddedPoints, TotalPoints = total });
+        }
+
+        /// <summary>DataScore: one "team+captain+points+member$member" entry a team, joined by "&amp;".</summary>
+        void On(ServerSession s, CTSScoreEvent p)
+        {
+            if (Refuse(s, MinimumEventRole, "show the event's scores")) return;
+            var members = Accounts.Values.Concat(OnlineSessions.Select(x => x.Account)).Where(a => a != null && !string.IsNullOrEmpty(a.TeamColor))
+                .Distinct().GroupBy(a => a.TeamColor, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.Select(a => a.Username).ToList(), StringComparer.OrdinalIgnoreCase);
+            var teams = members.Keys.Union(EventPoints.Keys, StringComparer.OrdinalIgnoreCase).ToList();
+            if (teams.Count == 0)
+            {
+                Log(s + " asked for the scores: no team yet");
+                return;
+            }
+            string score = string.Join("&", teams.Select(t =>
+            {
+                List<string> names = members.TryGetValue(t, out List<string> m) ? m : new List<string>();
+                EventPoints.TryGetValue(t, out int points);
+                return t + "+" + (names.FirstOrDefault() ?? "-") + "+" + points + "+" + string.Join("$", names);
+            }));
+            SendToAll(new STCScoreEvent { Name = EventName, DataScore = score });
+        }
+
+        // ---------------- bots ----------------
+
+        void On(ServerSession s, CTSAddBotRoom p)
+        {
+            if (Refuse(s, MinimumEventRole, "add a bot") || s.Room == null || string.IsNullOrWhiteSpace(p.Playername)) return;
+            List<STCJoinRoom> bots = ListOf(Bots, s.Room);
+            bots.RemoveAll(b => b.Username == p.Playername);
+            var bot = new STCJoinRoom
+            {
+                Username = p.Playername, X = s.X, Y = s.Y, IsRight = s.IsRight, Level = 1, Role = (int)EnumUserRole.USER,
+                ClientLanguage = "en", SpokenLanguage = "en", CountryCode = "", PostureId = "", ColorEventTeam = "", RoomName = s.Room,
+                Effects = new STCApplyEffect[0], SkinConfig = NewSkinConfig(),
+            };
+            bots.Add(bot);
+            SendToRoom(s.Room, bot);
+        }
+
+        void On(ServerSession s, CTSRemoveBotRoom p)
+        {
+            if (Refuse(s, MinimumEventRole, "remove a bot") || s.Room == null) return;
+            if (ListOf(Bots, s.Room).RemoveAll(b => b.Username == p.Playername) > 0)
+                SendToRoom(s.Room, new STCLeaveRoom { Username = p.Playername });
+        }
+
+        // ---------------- gifts from the sky ----------------
+
+        void On(ServerSession s, CTSSpecialCommand p)
+        {
+            if (Refuse(s, MinimumEventRole, "run " + p.SpecialCommandEnum) || s.Room == null || p.SpecialCommandEnum != SkSpecialCommand.GIFT_RAIN) return;
+            for (int i = 0; i < GiftsPerRain; i++)
+            {
+                var gift = new STCRoomServerPrefabCreate { ItemMapTypeId = SkRoomServerPrefabTypeId.GIFT_FROM_SKY, RandIndex = NextRandom(0, 1000), GOSID = "gift_" + ++m_NextGiftId };
+                ListOf(RoomServerPrefabs, s.Room).Add(gift);
+                SendToRoom(s.Room, gift);
+            }
+            Log(s.Username + " made gifts rain on " + s.Room);
+        }
+
+        // ---------------- what a joiner meets ----------------
+
+        [ServerHook(ServerHook.FillRoomInfo)]
+        void FillRoomServerPrefabs(ServerSession s, STCSendInfoRoom info)
+        {
+            info.ServerPrefabs = info.ServerPrefabs.Concat(ListOf(RoomServerPrefabs, s.Room)).ToArray();
+        }
+
+        [ServerHook(ServerHook.AfterJoinRoom)]
+        void SendRoomBots(ServerSession s, string previousRoom)
+        {
+            foreach (STCJoinRoom bot in ListOf(Bots, s.Room)) s.Send(bot);
+        }
+    }
+}
