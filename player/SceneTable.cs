@@ -39,10 +39,14 @@ namespace Player
                 Root("CanvasLoading", typeof(Canvas), typeof(CanvasLoading)),
                 Root("Managers", new[] { typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
                     typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager) },
-                    // The character: steered in the air too (there is no floor to stand on here).
+                    // The character: steered in the air too (there is no floor to stand on here); its Zzz
+                    // icon shows only while it sleeps.
                     Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(PlatformerCharacter2DCustom)).With(go =>
+                    {
                         typeof(PlatformerCharacter2DCustom).GetField("m_AirControl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                            .SetValue(go.GetComponent<PlatformerCharacter2DCustom>(), true)))
+                            .SetValue(go.GetComponent<PlatformerCharacter2DCustom>(), true);
+                        go.GetComponent<CharacterContainer>().goZzzIcon.SetActive(false);
+                    }))
                     .With(go =>
                     {
                         go.GetComponent<FeaturesManager>().MultipleMapEnabled = true;

@@ -75,8 +75,7 @@ namespace UnityEngine
                 s_Held.Clear();
                 s_Down.Clear();
                 foreach (var k in s_Queued) { s_Down.Add(k); s_Held.Add(k); }
-                foreach (var k in s_HeldUntil.Where(h => h.Value > Time.time).Select(h => h.Key).ToList()) s_Held.Add(k);
-                foreach (var k in s_HeldUntil.Where(h => h.Value <= Time.time && !s_Queued.Contains(h.Key)).Select(h => h.Key).ToList()) s_HeldUntil.Remove(k);
+                foreach (var h in s_HeldUntil.ToList()) { if (h.Value > Time.time) s_Held.Add(h.Key); else s_HeldUntil.Remove(h.Key); }
                 s_Up.ExceptWith(s_Held);
                 s_Queued.Clear();
             }
