@@ -52,22 +52,14 @@ namespace GameServer
 
         void On(ServerSession s, CTSSendStaffMessage p)
         {
-            if (s.Role < MinimumStaffRole)
-            {
-                Log(s + " may not send a staff message (role " + s.Role + "): refused");
-                return;
-            }
+            if (Refuse(s, MinimumStaffRole, "send a staff message")) return;
             foreach (ServerSession x in OnlineSessions)
                 if (x.Role >= MinimumStaffRole) x.Send(new STCSendStaffMessage { From = s.Username, Message = p.Message });
         }
 
         void On(ServerSession s, CTSMuteCommand p)
         {
-            if (s.Role < MinimumMuteRole)
-            {
-                Log(s + " may not mute (role " + s.Role + "): refused");
-                return;
-            }
+            if (Refuse(s, MinimumMuteRole, "mute")) return;
             ServerSession target = FindOpenSession(p.Username);
             if (target == null)
             {

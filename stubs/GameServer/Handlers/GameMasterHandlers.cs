@@ -32,6 +32,7 @@ namespace GameServer
         public readonly Dictionary<string, int> EventPoints = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private int m_NextGiftId;
 
+        /// <summary>True (and logged) when the player's role is below the one the request needs.</summary>
         private bool Refuse(ServerSession s, EnumUserRole minimum, string what)
         {
             if (s.Role >= minimum) return false;

@@ -43,11 +43,7 @@ namespace GameServer
                 return;
             }
             bool self = string.Equals(p.Username, s.Username, System.StringComparison.OrdinalIgnoreCase);
-            if (!self && s.Role < MinimumTeleportOthersRole)
-            {
-                Log(s + " may not teleport " + p.Username + " (role " + s.Role + "): refused");
-                return;
-            }
+            if (!self && Refuse(s, MinimumTeleportOthersRole, "teleport " + p.Username)) return;
             if (self && s.Role < MinimumTeleportOthersRole && p.X == 0 && p.Y == 0)
             {
                 const string potion = "resource";
@@ -71,11 +67,7 @@ namespace GameServer
 
         void On(ServerSession s, CTSTeleportP2PCommand p)
         {
-            if (s.Role < MinimumTeleportOthersRole)
-            {
-                Log(s + " may not teleport players (role " + s.Role + "): refused");
-                return;
-            }
+            if (Refuse(s, MinimumTeleportOthersRole, "teleport players")) return;
             ServerSession from = FindOpenSession(p.UsernameFrom), to = FindOpenSession(p.UsernameTo);
             if (from == null || to == null || to.Room == null)
             {
@@ -114,11 +106,7 @@ namespace GameServer
 
         void On(ServerSession s, CTSChangeAtmosphere p)
         {
-            if (s.Role < MinimumAtmosphereRole || p.AtmosphereMode < 0 || p.AtmosphereMode >= EnumAtmosphereMode._MAX)
-            {
-                Log(s + " may not set the weather to " + p.AtmosphereMode + " (role " + s.Role + "): refused");
-                return;
-            }
+            if (Refuse(s, MinimumAtmosphereRole, "set the weather") || p.AtmosphereMode < 0 || p.AtmosphereMode >= EnumAtmosphereMode._MAX) return;
             Atmosphere = p.AtmosphereMode;
             SendToAll(new STCChangeAtmosphere { From = s.Username, AtmosphereMode = Atmosphere });
             Log(s.Username + " set the weather to " + Atmosphere);
