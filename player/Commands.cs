@@ -1,16 +1,16 @@
 /*
  * The player's hands: each typed line is one command run between frames.
  *   click <path> [link]        raises the pointer click on the object (a Button's onClick), or on a
- *                              <link> of its text
- *   drag <path> <path>         presses the first object, holds it for a long press, drags it onto
- *                              the second and lets go there (drop)
+ *                              <link> of its text; a world object gets the OnMouse* messages
  *   call <Component>.<Method> [args]   calls the method a scene would have wired
  *   type <path> <text>         types the text into the input field at the path
- *   key <KeyCode>              holds the key for one frame
+ *   key <KeyCode> [seconds]    holds the key for one frame (or for the seconds given)
+ *   scroll <y>                 turns the mouse wheel for one frame (up > 0)
  *   wait <seconds>             runs frames for that long
  *   show [path]                prints the texts of the active objects (the screen)
  *   quit
- * Paths are GameObject names from the root, '/'-separated; "Name[i]" is the i-th child of that name.
+ * Paths are GameObject names from the root, '/'-separated; "name[2]" is the third of several so named,
+ * "name*" any name that begins so (character__bob__*).
  */
 using System;
 using System.Collections.Generic;
@@ -18,6 +18,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -45,7 +46,8 @@ namespace Player
                     case "drag": Drag(rest); break;
                     case "call": Call(rest); break;
                     case "type": Type(rest); break;
-                    case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); UnityPlayer.Frame(); break;
+                    case "key": Key(rest); break;
+                    case "scroll": Input.mouseScrollDelta = new Vector2(0, float.Parse(rest, CultureInfo.InvariantCulture)); UnityPlayer.Frame(); Input.mouseScrollDelta = Vector2.zero; break;
                     case "wait": UnityPlayer.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "show": m_Out.WriteLine(Show(rest)); break;
                     case "quit": Application.Quit(); break;
@@ -59,32 +61,32 @@ namespace Player
         public static GameObject Find(string path)
         {
             var parts = path.Trim('/').Split('/');
-            for (int i = 0; i < SceneManager.sceneCount; i++)
-                foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
-                {
-                    if (root.name != parts[0] || !root.activeInHierarchy) continue;
-                    var t = Descend(root.transform, parts);
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-            foreach (var root in DontDestroyRoots())
-                if (root.name == parts[0])
-                {
-                    var t = Descend(root.transform, parts);
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
+            var roots = Enumerable.Range(0, SceneManager.sceneCount).SelectMany(i => SceneManager.GetSceneAt(i).GetRootGameObjects())
+                .Where(r => r.activeInHierarchy).Concat(DontDestroyRoots()).Distinct();
+            foreach (var root in Nth(roots, parts[0]))
+            {
+                var t = Descend(root.transform, parts.Skip(1));
+                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+            }
             throw new ArgumentException("no active object at " + path);
         }
 
-        /// <summary>Follows the names below the root; "Name[i]" is the i-th child of that name (from 0), as in a grid of clones.</summary>
-        private static Transform Descend(Transform t, string[] parts)
+        /// <summary>The objects of that name; "name*" is any name that begins so, "name[2]" keeps only the third of them.</summary>
+        private static IEnumerable<GameObject> Nth(IEnumerable<GameObject> objects, string name)
         {
-            foreach (var part in parts.Skip(1))
+            var m = Regex.Match(name, @"^(.*?)(\*?)(?:\[(\d+)\])?$");
+            string start = m.Groups[1].Value;
+            var named = objects.Where(o => m.Groups[2].Length > 0 ? o.name.StartsWith(start, StringComparison.Ordinal) : o.name == start);
+            return m.Groups[3].Success ? named.Skip(int.Parse(m.Groups[3].Value)).Take(1) : named;
+        }
+
+        /// <summary>Walks the names below t (see Nth).</summary>
+        private static Transform Descend(Transform t, IEnumerable<string> names)
+        {
+            foreach (var name in names)
             {
-                int open = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
-                if (open < 0) { t = t?.Find(part); continue; }
-                string name = part.Substring(0, open);
-                int index = int.Parse(part.Substring(open + 1, part.Length - open - 2));
-                t = t?.Cast<Transform>().Where(c => c.name == name).Skip(index).FirstOrDefault();
+                t = name.EndsWith("]") || name.EndsWith("*") ? Nth(t.Cast<Transform>().Select(c => c.gameObject), name).FirstOrDefault()?.transform : t.Find(name);
+                if (t == null) return null;
             }
             return t;
         }
@@ -109,7 +111,7 @@ namespace Player
             }
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
-            if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler))
+            if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler) && !MouseClick(go))
                 throw new ArgumentException("nothing to click at " + parts[0]);
             UnityPlayer.Frame();
         }
@@ -132,6 +134,16 @@ namespace Player
             ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler);
             ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
             UnityPlayer.Frame();
+        }
+
+        /// <summary>A world object clicked: Unity sends OnMouseDown, OnMouseUp and OnMouseUpAsButton to its behaviours.</summary>
+        private static bool MouseClick(GameObject go)
+        {
+            string[] messages = { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" };
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            if (!go.GetComponents<MonoBehaviour>().Any(mb => messages.Any(m => mb.GetType().GetMethod(m, any) != null))) return false;
+            foreach (var m in messages) go.SendMessage(m);
+            return true;
         }
 
         private void Call(string args)
@@ -161,6 +173,16 @@ namespace Player
             if (t.IsEnum) return Enum.Parse(t, s, true);
             if (t == typeof(GameObject)) return Find(s);
             return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+        }
+
+        private static void Key(string args)
+        {
+            var parts = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var key = (KeyCode)Enum.Parse(typeof(KeyCode), parts[0], true);
+            if (parts.Length == 1) { Input.Press(key); UnityPlayer.Frame(); return; }
+            float seconds = float.Parse(parts[1], CultureInfo.InvariantCulture);
+            Input.Hold(key, seconds);
+            UnityPlayer.Run(seconds + 0.05f);
         }
 
         private void Type(string args)

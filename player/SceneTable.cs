@@ -48,17 +48,30 @@ namespace Player
                 Root("CanvasLoading", typeof(Canvas), typeof(CanvasLoading)),
                 Root("Managers", new[] { typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
                     typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager) },
-                    // The character's ground check touches what lies on the game's ground layers (Water, Jail, PaintBucket zones).
+                    // The character: its ground check touches what lies on the game's ground layers (Water,
+                    // Jail, PaintBucket zones); it is steered in the air too (there is no floor to stand on
+                    // here); its Zzz icon shows only while it sleeps.
                     Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(PlatformerCharacter2DCustom)).With(go =>
-                        typeof(PlatformerCharacter2DCustom).GetField("m_WhatIsGround", BindingFlags.Instance | BindingFlags.NonPublic)
-                            .SetValue(go.GetComponent<PlatformerCharacter2DCustom>(), (LayerMask)GroundLayers)),
+                    {
+                        var character = go.GetComponent<PlatformerCharacter2DCustom>();
+                        typeof(PlatformerCharacter2DCustom).GetField("m_WhatIsGround", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(character, (LayerMask)GroundLayers);
+                        typeof(PlatformerCharacter2DCustom).GetField("m_AirControl", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(character, true);
+                        go.GetComponent<CharacterContainer>().goZzzIcon.SetActive(false);
+                    }),
                     Root("StickyDecorationPrefab", typeof(StickyDecorationPrefab), typeof(BoxCollider2D)),
                     Root("GiftInteractiveMapItemPrefab", typeof(PrefabInteractiveGiftMap)))
-                    .With(go => go.GetComponent<PlantsManager>().plants = CommonPlantsSeedsSettings.SeedsList.Select(seed => new PlantSpritesSetting
+                    .With(go =>
                     {
-                        ResourcesSpriteId = seed,
-                        Steps = Enumerable.Range(1, PlantGrowthSteps).Select(step => new PlantStepSetting { Sprite = Resources.Load<Sprite>("Plants/" + seed + "_" + step) }).ToList(),
-                    }).ToList()));
+                        go.GetComponent<PlantsManager>().plants = CommonPlantsSeedsSettings.SeedsList.Select(seed => new PlantSpritesSetting
+                        {
+                            ResourcesSpriteId = seed,
+                            Steps = Enumerable.Range(1, PlantGrowthSteps).Select(step => new PlantStepSetting { Sprite = Resources.Load<Sprite>("Plants/" + seed + "_" + step) }).ToList(),
+                        }).ToList();
+                        go.GetComponent<FeaturesManager>().MultipleMapEnabled = true;
+                        // The emoji sheet: PanelSmileys' favourites reach index 128.
+                        go.GetComponent<RessourcesManager>().spritesEmojis = Enumerable.Range(0, 129)
+                            .Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f))).ToList();
+                    }));
 
             // The interface: the canvas and the panels and HUD parts the code reaches through
             // Instance/Main, each named after the CanvasInterface field that refers to it.
@@ -102,6 +115,7 @@ namespace Player
                     Panel("PanelSkills", typeof(PanelSkills)),
                     Panel("PanelSpellBook", typeof(PanelSpellBook)),
                     Panel("PanelProfessions", typeof(PanelProfessions)),
+                    Panel("PanelGuild", typeof(PanelGuild)),
                     Panel("PanelTooltip", typeof(PanelTooltip)),
                     Panel("PanelUIGame", typeof(PanelUIGame)),
                     Root("___MaxZIndexPanels", typeof(RectTransform))));

@@ -44,14 +44,12 @@ namespace GameServer
             Log(s.Username + " filled " + empty + " bucket(s) with water in " + s.Room);
         }
 
-        private static bool IsModeratorOrAbove(ServerSession s) => s.Role >= EnumUserRole.MODO;
-
         void On(ServerSession s, CTSApplyEffect p)
         {
             if (s.IsGuest || p.characterEffect == null) return;
             ServerSession target = string.IsNullOrEmpty(p.Username) ? s : FindOpenSession(p.Username);
             if (target == null || target.Room == null) return;
-            if (target != s && !IsModeratorOrAbove(s))
+            if (target != s && s.Role < EnumUserRole.MODO)
             {
                 Log(s + ": effect on " + p.Username + " refused: not staff");
                 return;
@@ -69,42 +67,6 @@ namespace GameServer
             var applied = new STCApplyEffect { RoomName = target.Room, From = s.Username, To = target.Username, characterEffect = effect };
             if (effect.EffectType != ApplyEffectType.SET_RESET) target.AppliedEffects.Add(applied);
             SendToRoom(target.Room, applied);
-        }
-
-        void On(ServerSession s, CTSTeleportMapCommand p)
-        {
-            if (s.IsGuest) return;
-            ServerSession target = FindOpenSession(p.Username);
-            if (target == null || !CommonSettings.IsEnabledMapName(p.Map))
-            {
-                Log(s + ": teleport of " + p.Username + " to " + p.Map + " refused: no such player or map");
-                return;
-            }
-
-            if (IsModeratorOrAbove(s))
-            {
-                // /jail names the staff member's own room and place; /tpmap a map's origin.
-                bool jail = target != s && p.Map == s.Room && Math.Abs(p.X - s.X) < 1f && Math.Abs(p.Y - s.Y) < 1f;
-                target.JailedAt = jail ? DateTime.UtcNow : (DateTime?)null;
-                Log(s.Username + (jail ? " jailed " : " teleported ") + target.Username + " to " + p.Map);
-            }
-            else if (target != s || !s.JailedAt.HasValue)
-            {
-                Log(s + ": teleport of " + p.Username + " refused: not staff");
-                return;
-            }
-            else
-            {
-                double left = JailSeconds - (DateTime.UtcNow - s.JailedAt.Value).TotalSeconds;
-                if (left > 0)
-                {
-                    Log(s + ": release refused: " + Math.Ceiling(left) + " s of jail left");
-                    return;
-                }
-                s.JailedAt = null;
-                Log(s.Username + " released from jail to " + p.Map);
-            }
-            target.Send(new STCTeleportMapCommand { Map = p.Map, X = p.X, Y = p.Y });
         }
     }
 }
