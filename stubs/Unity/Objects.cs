@@ -175,9 +175,23 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             foreach (var c in m_Components) if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
-            if (m_IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
+            if (AnswersBlank(type))
                 return AddComponent(type);
             return null;
+        }
+        // A placeholder is taken to carry any component asked of it, but not a game base class
+        // (PanelBase, ...): a lookup of one up the parents would otherwise make every placeholder
+        // on the way a blank panel of its own; nor a second kind of control (a button is no input
+        // field).
+        private static readonly Dictionary<Type, bool> s_GameBaseTypes = new Dictionary<Type, bool>();
+        private bool AnswersBlank(Type type)
+        {
+            if (!m_IsPlaceholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface) return false;
+            if (typeof(UI.Selectable).IsAssignableFrom(type) && m_Components.Any(c => c is UI.Selectable)) return false;
+            if (type.Assembly == typeof(GameObject).Assembly) return true;
+            if (!s_GameBaseTypes.TryGetValue(type, out bool isBase))
+                s_GameBaseTypes[type] = isBase = type.Assembly.GetTypes().Any(t => t.BaseType == type);
+            return !isBase;
         }
         public Component GetComponent(string typeName) => m_Components.FirstOrDefault(c => !IsNull(c) && c.GetType().Name == typeName);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null && !(component is Object o && IsNull(o)); }
@@ -188,7 +202,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             var found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-            if (found == null && m_IsPlaceholder && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract && !typeof(T).IsInterface)
+            if (found == null && AnswersBlank(typeof(T)))
                 return (T)(object)AddComponent(typeof(T));
             return found;
         }

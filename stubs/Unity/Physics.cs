@@ -96,8 +96,11 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
+        // Serialized, as Unity keeps them, so a clone of a prefab keeps them too.
+        [SerializeField] private bool m_IsTrigger;
+        [SerializeField] private Vector2 m_Offset;
+        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
+        public Vector2 offset { get => m_Offset; set => m_Offset = value; }
         public PhysicsMaterial2D sharedMaterial { get; set; }
         public float bounciness => sharedMaterial?.bounciness ?? 0f;
         public float friction => sharedMaterial?.friction ?? 0.4f;
@@ -114,7 +117,7 @@ namespace UnityEngine
         }
         public bool OverlapPoint(Vector2 p) { var b = bounds; return p.x >= b.min.x && p.x <= b.max.x && p.y >= b.min.y && p.y <= b.max.y; }
         public Vector2 ClosestPoint(Vector2 p) => bounds.ClosestPoint(p);
-        public bool IsTouching(Collider2D other) => false;
+        public bool IsTouching(Collider2D other) => other != null && !IsNull(other) && enabled && other.enabled && Physics2D.BoxHits(other, bounds.min, bounds.max);
         public bool IsTouchingLayers() => false;
         public bool IsTouchingLayers(int mask) => false;
         public int OverlapCollider(ContactFilter2D filter, Collider2D[] results) => 0;
@@ -122,9 +125,9 @@ namespace UnityEngine
         public ColliderDistance2D Distance(Collider2D other) => new ColliderDistance2D { distance = Vector2.Distance(bounds.center, other.bounds.center), isValid = true };
     }
     public struct ColliderDistance2D { public float distance; public bool isValid; public bool isOverlapped => distance < 0; public Vector2 pointA, pointB, normal; }
-    public class BoxCollider2D : Collider2D { public Vector2 size { get; set; } = Vector2.one; public float edgeRadius { get; set; } protected override Vector2 Size => size; }
-    public class CircleCollider2D : Collider2D { public float radius { get; set; } = 0.5f; protected override Vector2 Size => new Vector2(radius * 2, radius * 2); }
-    public class CapsuleCollider2D : Collider2D { public Vector2 size { get; set; } = Vector2.one; protected override Vector2 Size => size; }
+    public class BoxCollider2D : Collider2D { [SerializeField] private Vector2 m_Size = Vector2.one; public Vector2 size { get => m_Size; set => m_Size = value; } public float edgeRadius { get; set; } protected override Vector2 Size => size; }
+    public class CircleCollider2D : Collider2D { [SerializeField] private float m_Radius = 0.5f; public float radius { get => m_Radius; set => m_Radius = value; } protected override Vector2 Size => new Vector2(radius * 2, radius * 2); }
+    public class CapsuleCollider2D : Collider2D { [SerializeField] private Vector2 m_Size = Vector2.one; public Vector2 size { get => m_Size; set => m_Size = value; } protected override Vector2 Size => size; }
     public class PolygonCollider2D : Collider2D
     {
         private List<Vector2[]> m_Paths = new List<Vector2[]> { new Vector2[0] };
@@ -214,7 +217,7 @@ namespace UnityEngine
         private static IEnumerable<Collider2D> Live(int layerMask)
             => PlayerLoop.FindAll(typeof(Collider2D), false).Cast<Collider2D>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger));
         private static bool CircleHits(Collider2D c, Vector2 p, float r) { var b = c.bounds; return ((Vector2)b.ClosestPoint(p) - p).sqrMagnitude <= r * r; }
-        private static bool BoxHits(Collider2D c, Vector2 min, Vector2 max) { var b = c.bounds; return b.min.x <= max.x && b.max.x >= min.x && b.min.y <= max.y && b.max.y >= min.y; }
+        internal static bool BoxHits(Collider2D c, Vector2 min, Vector2 max) { var b = c.bounds; return b.min.x <= max.x && b.max.x >= min.x && b.min.y <= max.y && b.max.y >= min.y; }
         public static Collider2D OverlapCircle(Vector2 point, float radius) => OverlapCircle(point, radius, DefaultRaycastLayers);
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) => OverlapCircleAll(point, radius, layerMask).FirstOrDefault();
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => OverlapCircleAll(point, radius, DefaultRaycastLayers);

@@ -58,6 +58,11 @@ namespace UnityEngine
         public readonly SceneRoot[] Children;
         /// <summary>What the scene file would set on the object (position, tag, field values), run before it wakes.</summary>
         public Action<GameObject> Setup;
+        /// <summary>
+        /// A prefab that has only its listed components and its fields' objects: asked for another
+        /// component it answers null, as a Unity prefab does, instead of a blank placeholder.
+        /// </summary>
+        public bool OnlyListed;
         public SceneRoot(string name, params Type[] components) { Name = name; Components = components; Children = new SceneRoot[0]; }
         public SceneRoot(string name, Type[] components, params SceneRoot[] children) { Name = name; Components = components; Children = children; }
     }

@@ -215,6 +215,7 @@ namespace UnityEngine.SceneManagement
                 go.AddComponent(t);
             }
             if (!prefab) behaviours.AddRange(go.m_Components.OfType<MonoBehaviour>().Where(mb => !behaviours.Contains(mb)));
+            if (prefab && root.OnlyListed) go.m_IsPlaceholder = false;
             root.Setup?.Invoke(go);
             foreach (var ch in root.Children) Build(ch, go.transform, behaviours);
             PlayerLoop.RefreshLive(go);
