@@ -1,7 +1,8 @@
 /*
  * The player's hands: each typed line is one command run between frames.
  *   click <path> [link]        raises the pointer click on the object (a Button's onClick), or on a
- *                              <link> of its text
+ *                              <link> of its text; on a world object with a collider, the pointer
+ *                              goes over it and clicks (OnMouseEnter/Over/Down/Up/UpAsButton)
  *   call <Component>.<Method> [args]   calls the method a scene would have wired
  *   type <path> <text>         types the text into the input field at the path
  *   key <KeyCode>              holds the key for one frame
@@ -92,9 +93,19 @@ namespace Player
             }
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
-            if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler))
+            if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler) && !ClickInWorld(go))
                 throw new ArgumentException("nothing to click at " + parts[0]);
             UnityPlayer.Frame();
+        }
+
+        /// <summary>A world object with a collider: the pointer goes over it and clicks, as Unity's OnMouse messages tell it.</summary>
+        private static bool ClickInWorld(GameObject go)
+        {
+            if (go.GetComponents<Collider2D>().Length == 0 && go.GetComponents<Collider>().Length == 0) return false;
+            if (Camera.main != null) Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position);
+            foreach (var message in new[] { "OnMouseEnter", "OnMouseOver", "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" })
+                go.SendMessage(message);
+            return true;
         }
 
         private void Call(string args)

@@ -18,6 +18,7 @@ namespace Player
         private static SceneRoot Root(string name, params Type[] components) => new SceneRoot(name, components);
         private static SceneRoot Root(string name, Type[] components, params SceneRoot[] children) => new SceneRoot(name, components, children);
         private static SceneRoot Panel(string name, Type panel) => new SceneRoot(name, new[] { typeof(RectTransform), panel });
+        private static SceneRoot OnlyListed(this SceneRoot root) { root.OnlyListed = true; return root; }
         private static SceneRoot At(this SceneRoot root, float x, float y, Action<GameObject> setup = null)
         {
             root.Setup = go => { go.transform.position = new Vector3(x, y, 0); setup?.Invoke(go); };
@@ -31,8 +32,17 @@ namespace Player
                 Root("Main Camera", typeof(Camera), typeof(PixelPerfectCamera), typeof(Camera2DFollowCustom)),
                 Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule)),
                 Root("CanvasLoading", typeof(Canvas), typeof(CanvasLoading)),
-                Root("Managers", typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
-                    typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager)));
+                Root("Managers", new[] { typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
+                    typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager) },
+                    // The character's body, which wild pets' balls hit.
+                    Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(CapsuleCollider2D)),
+                    // A thrown ball: a trigger moved by its body.
+                    Root("MagicBallPrefab", typeof(MagicBall), typeof(CircleCollider2D), typeof(Rigidbody2D)).OnlyListed().At(0, 0, go =>
+                        { go.GetComponent<CircleCollider2D>().isTrigger = true; go.GetComponent<CircleCollider2D>().radius = 0.15f; }),
+                    // A pet: its body, which balls hit and the pointer clicks; no owner until one is given.
+                    Root("PetContainerPrefab", typeof(PetContainer), typeof(BoxCollider2D)).OnlyListed().At(0, 0, go =>
+                        { var pet = go.GetComponent<PetContainer>(); UnityEngine.Object.DestroyImmediate(pet.owner.gameObject); pet.owner = null; })).At(0, 0, go =>
+                        go.GetComponent<FeaturesManager>().ThrowBallEnabled = true));
 
             // The interface: the canvas and the panels and HUD parts the code reaches through
             // Instance/Main, each named after the CanvasInterface field that refers to it.
@@ -62,6 +72,7 @@ namespace Player
                     Panel("PanelRessourcesCraft", typeof(PanelRessourcesCraft)),
                     Panel("PanelExchangePlayers", typeof(PanelExchangePlayers)),
                     Panel("PanelPetManager", typeof(PanelPetManager)),
+                    Panel("PanelPetStorage", typeof(PanelPetStorage)),
                     Panel("PanelPlayersList", typeof(PanelPlayersList)),
                     Panel("PanelWorldMap", typeof(PanelWorldMap)),
                     Panel("PanelSmileys", typeof(PanelSmileys)),
