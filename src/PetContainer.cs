@@ -2879,7 +2879,7 @@ public class PetContainer : MonoBehaviour
 			return;
 
 		if (actionButton == null)
-			actionButton = UIMapElementActionButton.FindOrCreate(gameObject);
+			actionButton = UIMapElementActionButton.FindOrCreate(gameObject, true);
 
 		if (actionButton == null)
 			return;
