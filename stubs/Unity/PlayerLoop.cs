@@ -393,6 +393,7 @@ namespace UnityEngine
             SceneManager.ResetAll();
             Time.Reset();
             Input.Reset();
+            PlayerPrefs.Forget();
         }
     }
 
