@@ -43,12 +43,12 @@ namespace Player
                     // The character's body, which wild pets' balls hit.
                     Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(CapsuleCollider2D)),
                     // A thrown ball: a trigger moved by its body.
-                    Root("MagicBallPrefab", typeof(MagicBall), typeof(CircleCollider2D), typeof(Rigidbody2D)).OnlyListed().At(0, 0, go =>
+                    Root("MagicBallPrefab", typeof(MagicBall), typeof(CircleCollider2D), typeof(Rigidbody2D)).OnlyListed().With(go =>
                         { go.GetComponent<CircleCollider2D>().isTrigger = true; go.GetComponent<CircleCollider2D>().radius = 0.15f; }),
                     // A pet: its body, which balls hit and the pointer clicks; no owner until one is given.
-                    Root("PetContainerPrefab", typeof(PetContainer), typeof(BoxCollider2D)).OnlyListed().At(0, 0, go =>
-                        { var pet = go.GetComponent<PetContainer>(); UnityEngine.Object.DestroyImmediate(pet.owner.gameObject); pet.owner = null; })).At(0, 0, go =>
-                        go.GetComponent<FeaturesManager>().ThrowBallEnabled = true));
+                    Root("PetContainerPrefab", typeof(PetContainer), typeof(BoxCollider2D)).OnlyListed().With(go =>
+                        { var pet = go.GetComponent<PetContainer>(); UnityEngine.Object.DestroyImmediate(pet.owner.gameObject); pet.owner = null; })
+                ).With(go => go.GetComponent<FeaturesManager>().ThrowBallEnabled = true));
 
             // The interface: the canvas and the panels and HUD parts the code reaches through
             // Instance/Main, each named after the CanvasInterface field that refers to it.
