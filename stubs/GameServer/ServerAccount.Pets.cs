@@ -7,7 +7,7 @@ namespace GameServer
 {
     public partial class ServerAccount
     {
-        /// <summary>Combat state of the player: energy and HP clocks, spell cooldowns, CombatFavor's heat.</summary>
+        /// <summary>Combat state of the player: energy and HP clocks, pet fury, CombatFavor's heat.</summary>
         public readonly PetsCombatState PetsCombat = new PetsCombatState();
     }
 
@@ -17,10 +17,6 @@ namespace GameServer
         public DateTime VitalsAt;
         /// <summary>Last damage taken: HP regeneration waits CommonSettings.HP_REGEN_COMBAT_LOCKOUT_SECONDS after it.</summary>
         public DateTime LastDamagedAt;
-        /// <summary>When each spell may be cast again (UTC).</summary>
-        public readonly Dictionary<string, DateTime> SpellReadyAt = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
-        /// <summary>Protection spell: wild balls do no damage until then.</summary>
-        public DateTime ProtectedUntil;
         /// <summary>Pet Fury spell: team pets' balls hit harder until then.</summary>
         public DateTime PetFuryUntil;
         public float PetFuryPercent;

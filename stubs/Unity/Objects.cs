@@ -188,13 +188,15 @@ namespace UnityEngine
         private static readonly Dictionary<Type, bool> s_GameBaseTypes = new Dictionary<Type, bool>();
         private bool AnswersBlank(Type type)
         {
-            if (!m_IsPlaceholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface) return false;
+            if (!m_IsPlaceholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || NeverHolds(type)) return false;
             if (typeof(UI.Selectable).IsAssignableFrom(type) && m_Components.Any(c => c is UI.Selectable)) return false;
             if (type.Assembly == typeof(GameObject).Assembly) return true;
             if (!s_GameBaseTypes.TryGetValue(type, out bool isBase))
                 s_GameBaseTypes[type] = isBase = type.Assembly.GetTypes().Any(t => t.BaseType == type);
             return !isBase;
         }
+        internal static readonly Dictionary<Type, HashSet<Type>> s_NeverTogether = new Dictionary<Type, HashSet<Type>>();
+        private bool NeverHolds(Type type) => m_Components.Any(c => !IsNull(c) && s_NeverTogether.TryGetValue(c.GetType(), out var never) && never.Contains(type));
         public Component GetComponent(string typeName) => m_Components.FirstOrDefault(c => !IsNull(c) && c.GetType().Name == typeName);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null && !(component is Object o && IsNull(o)); }
         public T[] GetComponents<T>() => m_Components.Where(c => !IsNull(c) && c is T).Cast<T>().ToArray();

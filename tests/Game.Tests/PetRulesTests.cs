@@ -71,7 +71,7 @@ public class PetRulesTests
         System.Threading.Thread.Sleep(250);
         Assert.Equal(ServerLoc.T("en", "spell.energy"), bob.Ask<STCCastSpell>(new CTSCastSpell { spellId = "magic_ball" }).error);
         host.Run(s => s.FindAccount("bob").Energy = 100f);
-        Assert.Equal(ServerLoc.T("en", "spell.need_target"), bob.Ask<STCCastSpell>(new CTSCastSpell { spellId = "mark", targetPetId = 999 }).error);
+        Assert.Equal(ServerLoc.T("en", "spell.need_target"), bob.Ask<STCCastSpell>(new CTSCastSpell { spellId = "mark", targetPetId = 0 }).error);
 
         // Protection: a wild pet's ball then does no damage.
         Assert.True(bob.Ask<STCCastSpell>(new CTSCastSpell { spellId = "protection" }).success);

@@ -1,7 +1,7 @@
 // Stand-in for the game's server: magic balls and their hits (jobs P1, P6).
-// A magic ball cast (SpellHandlers) is thrown for the whole room (STCThrowBall from the player's
-// position along the cast's direction); cast at a wild pet, the player's living team pets throw too
-// (STCOwnedPetAttackAction). The clients see the balls fly; the one whose ball hits reports it and
+// A cast passes ProgressionHandlers' spell gate (with the energy it costs); a magic ball is then
+// thrown for the whole room (STCThrowBall from the player's position along the cast's direction);
+// cast at a wild pet, the player's living team pets throw too (STCOwnedPetAttackAction). The clients see the balls fly; the one whose ball hits reports it and
 // the server rolls the damage with the game's own GameFormula rolls and CombatFavor context (the same
 // inputs the client predicted with), then tells the room:
 //   CTSSendPetGotHit    (a player's or his team pet's ball on a wild) -> STCSendPetGotHit with HPLeft;
@@ -44,17 +44,40 @@ namespace GameServer
             if (!targeted && now > regenFrom)
             {
                 double ticks = Math.Floor((now - regenFrom).TotalSeconds / CommonSettings.TIME_BETWEEN_EACH_HP_GAIN_LOOP);
-                a.HP = GameFormula.ApplyPlayerHPDelta(a.HP, (float)(ticks * CommonSettings.AMOUNT_HP_GAIN_PER_LOOP), a.MaxHP);
+                a.HP = GameFormula.ApplyPlayerHPDelta(a.HP, (float)(ticks * CommonSettings.AMOUNT_HP_GAIN_PER_LOOP), a.GetMaxHP());
             }
             c.VitalsAt = now;
         }
 
         // ---------------- throwing ----------------
 
-        /// <summary>The magic ball part of a cast: the throw for the room, and the team pets joining in.</summary>
-        public void CombatAfterCast(ServerSession s, CTSCastSpell p, SpellCatalog.SpellDef def)
+        /// <summary>
+        /// What a cast does for combat and pets once ProgressionHandlers passed and answered it: the
+        /// magic ball is thrown for the room and the team pets throw with it at its wild target; heal
+        /// pets, pet fury and energy surge act on the pets and the server's energy.
+        /// </summary>
+        partial void AfterCastSpell(ServerSession s, CTSCastSpell p, SpellCatalog.SpellDef def)
         {
-            if (def == null || def.id != SpellCatalog.IdMagicBall || s.Room == null) return;
+            ServerAccount a = s.Account;
+            PetsCombatState c = a.PetsCombat;
+            switch (def.id)
+            {
+                case SpellCatalog.IdEnergySurge:
+                    a.Energy = Math.Min(CommonSettings.DEFAULT_MAX_ENERGY, a.Energy + def.effectPower);
+                    break;
+                case SpellCatalog.IdPetFury:
+                    c.PetFuryUntil = DateTime.UtcNow.AddSeconds(def.effectDurationSeconds);
+                    c.PetFuryPercent = def.effectPower;
+                    break;
+                case SpellCatalog.IdHealPets:
+                    foreach (GdbCharacterPet pet in TeamPetsOf(a))
+                    {
+                        pet.current_hp = Math.Min(pet.GetMaxHP(), pet.current_hp + pet.GetMaxHP() * def.effectPower / 100f);
+                        if (s.Room != null) SendToRoom(s.Room, new STCOwnedPetHP { OwnerPlayername = a.Username, OwnedPetUuid = pet.uuid, CurrentHP = pet.current_hp, MaxHP = pet.GetMaxHP() });
+                    }
+                    break;
+            }
+            if (def.id != SpellCatalog.IdMagicBall || s.Room == null) return;
             s.IsRight = p.aimRight;
             SendToRoom(s.Room, new STCThrowBall
             {
@@ -68,8 +91,14 @@ namespace GameServer
 
             ServerWildPet wild = FindWildPet(s.Room, p.targetPetId);
             if (wild == null) return;
-            foreach (GdbCharacterPet pet in s.Account.OwnedPets.Where(x => x != null && x.IsOnTeam() && x.IsAlive()).OrderBy(x => x.team_slot))
+            foreach (GdbCharacterPet pet in TeamPetsOf(a).Where(x => x.IsAlive()))
                 SendToRoom(s.Room, new STCOwnedPetAttackAction { OwnerPlayername = s.Username, OwnedPetUuid = pet.uuid, TargetWildPetDbId = wild.DbId });
+        }
+
+        /// <summary>The spell's energy after the spell_energy_cost_reduce skill, as the client's AdjustedEnergyCost (without cloth).</summary>
+        public static float SpellEnergyCost(ServerAccount a, SpellCatalog.SpellDef def)
+        {
+            return def == null ? 0f : def.energyCost * Math.Max(0.25f, 1f - a.GetSkillBonusPercent(SkillCatalog.SpellEnergyCostReduce) / 100f);
         }
 
         // ---------------- hits ----------------
@@ -132,7 +161,7 @@ namespace GameServer
             Log(a.Username + (pet != null ? "'s " + pet.race : "") + " hit wild " + w.Race + " #" + w.DbId + " for " + hit.Damage + " (" + w.HP + "/" + w.MaxHP + " left)");
 
             if (w.HP <= 0f) WildPetKilled(s, w);
-            else if (w.FrozenUntil <= DateTime.UtcNow && (DateTime.UtcNow - w.LastAttackAt).TotalSeconds >= WildAttackIntervalSeconds) WildAttack(w);
+            else if (!IsWildPetFrozen(w.DbId) && (DateTime.UtcNow - w.LastAttackAt).TotalSeconds >= WildAttackIntervalSeconds) WildAttack(w);
         }
 
         /// <summary>
@@ -151,7 +180,7 @@ namespace GameServer
                 SendToRoom(s.Room, new STCWinGain { Gains = gains.ToArray(), Username = a.Username, DbIdPet = w.DbId });
             }
             int xp = PetProgressionCatalog.ComputeCombatWinPool(w.Level, a.Level);
-            CombatGrantXp(s, xp, w.Race);
+            xp = GrantXP(s, xp, w.Race);
             Log(a.Username + " defeated wild " + w.Race + " #" + w.DbId + ": +" + xp + " XP, " + (gains.Count == 0 ? "no loot" : string.Join(", ", gains.Select(g => g.Quantity + "x" + g.Value))));
 
             List<GdbCharacterPet> fought = a.OwnedPets.Where(x => x != null && x.IsOnTeam() && w.OwnedPetDamage.ContainsKey(x.uuid)).ToList();
@@ -195,14 +224,14 @@ namespace GameServer
             RefreshVitals(s);
             PetsCombatState c = a.PetsCombat;
             int damage = 0;
-            if (!CombatIsProtected(s))
+            if (!IsProtected(s))
             {
                 float maxHp = GameFormula.GetPlayerMaxHP(0f);
                 MagicBallHitResult hit = GameFormula.RollPetMagicBallHit(w.Level, a.Level, w.DbId, w.Seed, (int)a.HP, a.Username,
                     FavorContext(c, a.Level, w, a.HP, maxHp, false));
                 if (hit.ConsumedDrama) c.DramaConsumed.Add(w.DbId);
                 damage = hit.Damage;
-                a.HP = GameFormula.ApplyPlayerHPDelta(a.HP, -damage, a.MaxHP);
+                a.HP = GameFormula.ApplyPlayerHPDelta(a.HP, -damage, a.GetMaxHP());
                 c.LastDamagedAt = DateTime.UtcNow;
             }
             SendToRoom(s.Room, new STCSendPlayerGotHit { HittenPlayername = a.Username, HPLeft = a.HP, HPDamage = damage });

@@ -37,7 +37,6 @@ namespace GameServer
         public string AdditionalRewardsJson;
         /// <summary>Players this pet fights, the first one being its target.</summary>
         public readonly List<string> Aggro = new List<string>();
-        public DateTime FrozenUntil;
         public DateTime LastAttackAt;
         /// <summary>Damage dealt to it by each team pet (uuid), for the XP they share when it dies.</summary>
         public readonly Dictionary<string, float> OwnedPetDamage = new Dictionary<string, float>();
@@ -265,7 +264,7 @@ namespace GameServer
                         DropWildAggro(room.Key, w.Target);
                         continue;
                     }
-                    if (w.FrozenUntil > now || (now - w.LastAttackAt).TotalSeconds < WildAttackIntervalSeconds) continue;
+                    if (IsWildPetFrozen(w.DbId) || (now - w.LastAttackAt).TotalSeconds < WildAttackIntervalSeconds) continue;
                     WildAttack(w);
                 }
             }
