@@ -3,15 +3,15 @@
  *   click <path> [link]        raises the pointer click on the object (a Button's onClick), or on a
  *                              <link> of its text; on a world object with a collider, the pointer
  *                              goes over it and clicks (OnMouseEnter/Over/Down/Up/UpAsButton)
+ *   drag <path> <path>         presses the first object, holds it for a long press, drags it onto
+ *                              the second and lets go there (drop)
  *   call <Component>.<Method> [args]   calls the method a scene would have wired
  *   type <path> <text>         types the text into the input field at the path
- *   drag <path> <path>         presses on the first object long enough to drag it, and drops it on
- *                              the second
  *   key <KeyCode>              holds the key for one frame
  *   wait <seconds>             runs frames for that long
  *   show [path]                prints the texts of the active objects (the screen)
  *   quit
- * Paths are GameObject names from the root, '/'-separated; "Name#2" is the second child so named.
+ * Paths are GameObject names from the root, '/'-separated; "Name[i]" is the i-th child of that name.
  */
 using System;
 using System.Collections.Generic;
@@ -43,9 +43,9 @@ namespace Player
                 switch (verb)
                 {
                     case "click": Click(rest); break;
+                    case "drag": Drag(rest); break;
                     case "call": Call(rest); break;
                     case "type": Type(rest); break;
-                    case "drag": Drag(rest); break;
                     case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); UnityPlayer.Frame(); break;
                     case "wait": UnityPlayer.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "show": m_Out.WriteLine(Show(rest)); break;
@@ -64,26 +64,28 @@ namespace Player
                 foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
                 {
                     if (root.name != parts[0] || !root.activeInHierarchy) continue;
-                    var t = Descend(root.transform, parts.Skip(1));
+                    var t = Descend(root.transform, parts);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
             foreach (var root in DontDestroyRoots())
                 if (root.name == parts[0])
                 {
-                    var t = Descend(root.transform, parts.Skip(1));
+                    var t = Descend(root.transform, parts);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
             throw new ArgumentException("no active object at " + path);
         }
 
-        private static Transform Descend(Transform t, IEnumerable<string> names)
+        /// <summary>Follows the names below the root; "Name[i]" is the i-th child of that name (from 0), as in a grid of clones.</summary>
+        private static Transform Descend(Transform t, string[] parts)
         {
-            foreach (var name in names)
+            foreach (var part in parts.Skip(1))
             {
-                int hash = name.LastIndexOf('#');
-                if (t == null) return null;
-                t = hash < 0 ? t.Find(name)
-                    : t.Cast<Transform>().Where(c => c.name == name.Substring(0, hash)).ElementAtOrDefault(int.Parse(name.Substring(hash + 1)) - 1);
+                int open = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
+                if (open < 0) { t = t?.Find(part); continue; }
+                string name = part.Substring(0, open);
+                int index = int.Parse(part.Substring(open + 1, part.Length - open - 2));
+                t = t?.Cast<Transform>().Where(c => c.name == name).Skip(index).FirstOrDefault();
             }
             return t;
         }
@@ -123,21 +125,23 @@ namespace Player
             return true;
         }
 
-        /// <summary>A long press on the source, a drag onto the target, and the release there, in the event system's order.</summary>
+        /// <summary>The event system's press, long hold, drag and release over another object.</summary>
         private void Drag(string args)
         {
-            var parts = args.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            var from = Find(parts[0]);
-            var to = Find(parts[1]);
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerDrag = from };
-            ExecuteEvents.Execute(from, data, ExecuteEvents.pointerDownHandler);
+            var parts = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            GameObject from = Find(parts[0]), to = Find(parts[1]);
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = from.transform.position };
+            var press = ExecuteEvents.ExecuteHierarchy(from, data, ExecuteEvents.pointerDownHandler);
+            data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(from) ?? throw new ArgumentException("nothing to drag at " + parts[0]);
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
             UnityPlayer.Run(0.5f);
-            ExecuteEvents.Execute(from, data, ExecuteEvents.initializePotentialDrag);
-            ExecuteEvents.Execute(from, data, ExecuteEvents.beginDragHandler);
-            ExecuteEvents.Execute(from, data, ExecuteEvents.dragHandler);
-            ExecuteEvents.Execute(from, data, ExecuteEvents.pointerUpHandler);
-            ExecuteEvents.Execute(to, data, ExecuteEvents.dropHandler);
-            ExecuteEvents.Execute(from, data, ExecuteEvents.endDragHandler);
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+            data.position = to.transform.position;
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+            UnityPlayer.Frame();
+            ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler);
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
             UnityPlayer.Frame();
         }
 

@@ -32,6 +32,9 @@ namespace Player
             return root;
         }
 
+        /// <summary>Where players and NPCs stand on a map (the NPCs' height; nothing falls here, there is no gravity).</summary>
+        private const float Ground = -3f;
+
         public static void Register()
         {
             // The world-action button asks any object whether it is a plot or a resource; a character never is.
@@ -57,7 +60,8 @@ namespace Player
                         { go.GetComponent<CircleCollider2D>().isTrigger = true; go.GetComponent<CircleCollider2D>().radius = 0.15f; }),
                     // A pet: its body, which balls hit and the pointer clicks; no owner until one is given.
                     Root("PetContainerPrefab", typeof(PetContainer), typeof(BoxCollider2D)).OnlyListed().With(go =>
-                        { var pet = go.GetComponent<PetContainer>(); UnityEngine.Object.DestroyImmediate(pet.owner.gameObject); pet.owner = null; }))
+                        { var pet = go.GetComponent<PetContainer>(); UnityEngine.Object.DestroyImmediate(pet.owner.gameObject); pet.owner = null; }),
+                    Root("GiftInteractiveMapItemPrefab", typeof(PrefabInteractiveGiftMap)))
                     .With(go =>
                     {
                         go.GetComponent<PlantsManager>().plants = CommonPlantsSeedsSettings.SeedsList.Select(seed => new PlantSpritesSetting
@@ -95,9 +99,12 @@ namespace Player
                     Panel("PanelQuestTracker", typeof(PanelQuestTracker)),
                     Panel("PanelRPCMessage", typeof(PanelRPCMessage)),
                     Panel("PanelMerchant", typeof(PanelMerchant)),
+                    Panel("PanelMarketplace", typeof(PanelMarketplace)),
                     Panel("PanelCraftingTable", typeof(PanelCraftingTable)),
                     Panel("PanelRessourcesCraft", typeof(PanelRessourcesCraft)),
-                    Panel("PanelExchangePlayers", typeof(PanelExchangePlayers)),
+                    // My money offer is an input field inside its text box (Refresh looks for it in the children).
+                    Root("PanelExchangePlayers", new[] { typeof(RectTransform), typeof(PanelExchangePlayers) },
+                        Root("goPlayerMeMoneyText", new[] { typeof(RectTransform) }, Root("InputField", typeof(RectTransform), typeof(InputField)))),
                     Panel("PanelPetManager", typeof(PanelPetManager)),
                     Panel("PanelPetStorage", typeof(PanelPetStorage)),
                     Panel("PanelPlayersList", typeof(PanelPlayersList)),
@@ -127,7 +134,8 @@ namespace Player
         private static IEnumerable<SceneRoot> MapRoots(string map)
         {
             yield return Root("MapManager", typeof(MapManager));
-            yield return Root("ItemSpawnPoint", typeof(Transform)).At(0, 2, go => go.tag = "ItemSpawnPoint");
+            // A gift appears 2 above its spawn point; with no gravity to drop it, it is put where it would land.
+            yield return Root("ItemSpawnPoint", typeof(Transform)).At(0, Ground - 2, go => go.tag = "ItemSpawnPoint");
             if (!GameFormula.TryParseRoomTile(map, out int x, out int y)) yield break;
             float offset = -4f;
             foreach (CraftingTableType table in Enum.GetValues(typeof(CraftingTableType)))
@@ -135,13 +143,13 @@ namespace Player
                 var entry = MapSpecialObjectCatalog.Get(MapSpecialObjectCatalog.KeyFor(table));
                 if (entry == null || !entry.locations.Any(l => l.tileX == x && l.tileY == y)) continue;
                 var t = table;
-                yield return Root(table.ToString(), typeof(InteractiveCraftTable)).At(offset += 1.5f, 0, go => go.GetComponent<InteractiveCraftTable>().craftingTableType = t);
+                yield return Root(table.ToString(), typeof(InteractiveCraftTable)).At(offset += 1.5f, Ground, go => go.GetComponent<InteractiveCraftTable>().craftingTableType = t);
             }
             foreach (var (key, type) in new[] { (MapSpecialObjectCatalog.KeyMarketplace, typeof(InteractiveMarketplace)), (MapSpecialObjectCatalog.KeyPetStorage, typeof(InteractivePetStorage)), (MapSpecialObjectCatalog.KeyPublicChest, typeof(InteractivePublicChest)) })
             {
                 var entry = MapSpecialObjectCatalog.Get(key);
                 if (entry != null && entry.locations.Any(l => l.tileX == x && l.tileY == y))
-                    yield return Root(key, type).At(offset += 1.5f, 0);
+                    yield return Root(key, type).At(offset += 1.5f, Ground);
             }
 
             // Plant plots on the tiles MapPlantingCatalog lists, right of the spawn point.

@@ -35,14 +35,14 @@ public class ProgressionJobTests
         // G3: P opens the book; Heal (row 2) and Energy Surge (row 4) take effect, Protection shields.
         game.Do("key P");
         Assert.Contains("Heal  [Spell]", game.Screen("CanvasInterface/PanelSpellBook"));
-        game.Do("click CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)#2/castButton");
+        game.Do("click CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)[1]/castButton");
         Assert.True(game.WaitFor(() => Engine.GetAccount().HP == 65f));
-        game.Do("click CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)#3/castButton");
+        game.Do("click CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)[2]/castButton");
         Assert.True(game.WaitForLog("RECV: STCPlayerProtected|||{\"playername\":\"bob\""));
         float energy = Engine.GetAccount().Energy;
-        game.Do("click CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)#4/castButton");
+        game.Do("click CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)[3]/castButton");
         Assert.True(game.WaitFor(() => Engine.GetAccount().Energy > energy));
-        game.Do("drag CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)#4/iconSpell CanvasInterface/PanelActionBar/ActionBarSlot19");
+        game.Do("drag CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)[3]/iconSpell CanvasInterface/PanelActionBar/ActionBarSlot19");
         Assert.Contains("Energy Surge", game.Screen("CanvasInterface/PanelActionBar/ActionBarSlot19"));
 
         // G4: J shows the professions; harvests (the plots' handlers) raise Farmer to level 2.
@@ -69,7 +69,7 @@ public class ProgressionJobTests
         // G5: the starting wardrobe's hat, worn; the room sees it.
         game.Do("click CanvasInterface/goButtonOpenWardrobe");
         game.Do("click CanvasInterface/goPanelWardrobe/goButtonHatsCategory");
-        game.Do("click CanvasInterface/goPanelWardrobe/goGridLayout/UIButtonClothItemInventory(Clone)#2");
+        game.Do("click CanvasInterface/goPanelWardrobe/goGridLayout/UIButtonClothItemInventory(Clone)[1]");
         var seen = ann.WaitFor<STCSendSkinConfigUpdate>();
         Assert.Equal("bob", seen.Playername);
         Assert.Equal(1, seen.SkinConfig.hatId);

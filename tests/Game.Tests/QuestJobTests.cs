@@ -103,6 +103,7 @@ public class QuestJobTests
             quest_global_key = k, quest_uuid = "quest_" + k, status = GdbCharacterQuest.STATUS_FINISHED,
             finished_at = System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"),
         })));
+        host.Run(s => s.FindAccount("bob").ItemsInventory.Clear());
         Assert.Equal("Quest already finished.", Refusal(c, new CTSModuleQuests_AcceptQuest { questGlobalKey = "first_strike" }));
         foreach (string key in new[] { "stone_gatherer", "pest_control", "daily_stone_run" })
             c.Ask<STCModuleQuests_UpdatePlayerQuestsProgress>(new CTSModuleQuests_AcceptQuest { questGlobalKey = key });
