@@ -101,6 +101,7 @@ public class PetRulesTests
         ann.Send(new CTSSendPetGotHit { DbID = w.DbId, From = "bob", FromOwnedPetUuid = Guid.NewGuid().ToString() });
 
         host.Run(s => s.FindWildPet(Room, w.DbId).HP = 1f);
+        int bag = host.Query(s => s.FindAccount("bob").ItemsInventory.Sum(i => i.quantity));
         int mark = bob.Mark();
         Assert.Equal(0f, bob.Ask<STCSendPetGotHit>(new CTSSendPetGotHit { DbID = w.DbId, From = "bob" }).HPLeft);
         Assert.Equal(PetProgressionCatalog.ComputeCombatWinPool(w.Level, 1), bob.WaitFor<STCAddXP>(mark).XPAdded);
@@ -108,7 +109,7 @@ public class PetRulesTests
         Assert.Equal(before + 1, ann.All<STCSendPetGotHit>().Count);
         Assert.Null(host.Query(s => s.FindWildPet(Room, w.DbId)));
         var gains = bob.Since(mark).OfType<STCWinGain>().SelectMany(g => g.Gains).Sum(g => g.Quantity);
-        Assert.Equal(gains, host.Query(s => s.FindAccount("bob").ItemsInventory.Sum(i => i.quantity)));
+        Assert.Equal(bag + gains, host.Query(s => s.FindAccount("bob").ItemsInventory.Sum(i => i.quantity)));
     }
 
     [Fact]
