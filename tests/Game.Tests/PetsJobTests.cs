@@ -23,6 +23,9 @@ public class PetsJobTests
     /// </summary>
     private static GameRun BootWithOneWildPet(Action<ServerWildPet> shape = null, Action<ServerAccount> bob = null)
     {
+        // A boot in this test process is a new start of the game, but static fields outlive it: the
+        // action bar's last send times would hold casts back until the new clock passes the old one.
+        ((System.Collections.IDictionary)typeof(PanelActionBar).GetField("s_lastSentAt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         var game = GameRun.WithServer(new GameServerOptions().WithAccount("bob", "secret"));
         game.AsGuest();
         game.Server.Run(s =>
@@ -212,8 +215,8 @@ public class PetsJobTests
         Assert.Equal(uuid, ann.WaitFor<STCPlayerTeamPets>(0, t => t.Username == "bob").TeamPets.Single().uuid);
 
         game.Do("key Tab");
-        game.Do("key Space");
-        Assert.True(game.WaitForLog("RECV: STCOwnedPetAttackAction"));
+        Assert.Equal(Wild().DBId, CombatTargetManager.Instance.GetTargetPetDbId());
+        Assert.True(PressSpaceUntil(game, () => game.Log.Any(l => l.Contains("RECV: STCOwnedPetAttackAction"))));
         Assert.True(game.WaitFor(() => game.Server.ReceivedPackets.Any(p => p.Packet is CTSSendPetGotHit hit && hit.FromOwnedPetUuid == uuid)));
         // The wild pet throws at the team pet first; at 1 HP one hit makes it faint.
         Assert.True(game.WaitFor(() => OwnedPetsManager.Instance.Find(uuid).current_hp <= 0f, 15));
