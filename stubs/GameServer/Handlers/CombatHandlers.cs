@@ -1,9 +1,10 @@
 // Stand-in for the game's server: magic balls and their hits (jobs P1, P6).
 // A cast passes ProgressionHandlers' spell gate (with the energy it costs); a magic ball is then
 // thrown for the whole room (STCThrowBall from the player's position along the cast's direction);
-// cast at a wild pet, the player's living team pets throw too (STCOwnedPetAttackAction). The clients see the balls fly; the one whose ball hits reports it and
-// the server rolls the damage with the game's own GameFormula rolls and CombatFavor context (the same
-// inputs the client predicted with), then tells the room:
+// cast at a wild pet, the player's living team pets throw too (STCOwnedPetAttackAction). The
+// clients see the balls fly; the one whose ball hits reports it and the server rolls the damage
+// with the game's own GameFormula rolls and CombatFavor context (the same inputs the client
+// predicted with), then tells the room:
 //   CTSSendPetGotHit    (a player's or his team pet's ball on a wild) -> STCSendPetGotHit with HPLeft;
 //                       the pet aggroes the player; at 0 HP it dies: loot by CommonSettings'
 //                       monster loot rules from WildPetLootCatalog (STCWinGain), player XP and the
