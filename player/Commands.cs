@@ -1,7 +1,10 @@
 /*
  * The player's hands: each typed line is one command run between frames.
  *   click <path> [link]        raises the pointer click on the object (a Button's onClick), or on a
- *                              <link> of its text; a world object gets the OnMouse* messages
+ *                              <link> of its text; on a world object with a collider, the pointer
+ *                              goes over it and clicks (OnMouseEnter/Over/Down/Up/UpAsButton)
+ *   drag <path> <path>         presses the first object, holds it for a long press, drags it onto
+ *                              the second and lets go there (drop)
  *   call <Component>.<Method> [args]   calls the method a scene would have wired
  *   type <path> <text>         types the text into the input field at the path
  *   key <KeyCode> [seconds]    holds the key for one frame (or for the seconds given)
@@ -111,9 +114,19 @@ namespace Player
             }
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
-            if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler) && !MouseClick(go))
+            if (!ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler) && !ClickInWorld(go))
                 throw new ArgumentException("nothing to click at " + parts[0]);
             UnityPlayer.Frame();
+        }
+
+        /// <summary>A world object with a collider: the pointer goes over it and clicks, as Unity's OnMouse messages tell it.</summary>
+        private static bool ClickInWorld(GameObject go)
+        {
+            if (go.GetComponents<Collider2D>().Length == 0 && go.GetComponents<Collider>().Length == 0) return false;
+            if (Camera.main != null) Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position);
+            foreach (var message in new[] { "OnMouseEnter", "OnMouseOver", "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" })
+                go.SendMessage(message);
+            return true;
         }
 
         /// <summary>The event system's press, long hold, drag and release over another object.</summary>
@@ -134,16 +147,6 @@ namespace Player
             ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler);
             ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
             UnityPlayer.Frame();
-        }
-
-        /// <summary>A world object clicked: Unity sends OnMouseDown, OnMouseUp and OnMouseUpAsButton to its behaviours.</summary>
-        private static bool MouseClick(GameObject go)
-        {
-            string[] messages = { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" };
-            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            if (!go.GetComponents<MonoBehaviour>().Any(mb => messages.Any(m => mb.GetType().GetMethod(m, any) != null))) return false;
-            foreach (var m in messages) go.SendMessage(m);
-            return true;
         }
 
         private void Call(string args)

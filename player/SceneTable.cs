@@ -19,6 +19,7 @@ namespace Player
         private static SceneRoot Root(string name, params Type[] components) => new SceneRoot(name, components);
         private static SceneRoot Root(string name, Type[] components, params SceneRoot[] children) => new SceneRoot(name, components, children);
         private static SceneRoot Panel(string name, Type panel) => new SceneRoot(name, new[] { typeof(RectTransform), panel });
+        private static SceneRoot OnlyListed(this SceneRoot root) { root.OnlyListed = true; return root; }
         private static SceneRoot At(this SceneRoot root, float x, float y, Action<GameObject> setup = null)
         {
             root.Setup = go => { go.transform.position = new Vector3(x, y, 0); setup?.Invoke(go); };
@@ -50,8 +51,8 @@ namespace Player
                     typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager) },
                     // The character: its ground check touches what lies on the game's ground layers (Water,
                     // Jail, PaintBucket zones); it is steered in the air too (there is no floor to stand on
-                    // here); its Zzz icon shows only while it sleeps.
-                    Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(PlatformerCharacter2DCustom)).With(go =>
+                    // here); its Zzz icon shows only while it sleeps; its body is what wild pets' balls hit.
+                    Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(PlatformerCharacter2DCustom), typeof(CapsuleCollider2D)).With(go =>
                     {
                         var character = go.GetComponent<PlatformerCharacter2DCustom>();
                         typeof(PlatformerCharacter2DCustom).GetField("m_WhatIsGround", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(character, (LayerMask)GroundLayers);
@@ -59,6 +60,12 @@ namespace Player
                         go.GetComponent<CharacterContainer>().goZzzIcon.SetActive(false);
                     }),
                     Root("StickyDecorationPrefab", typeof(StickyDecorationPrefab), typeof(BoxCollider2D)),
+                    // A thrown ball: a trigger moved by its body.
+                    Root("MagicBallPrefab", typeof(MagicBall), typeof(CircleCollider2D), typeof(Rigidbody2D)).OnlyListed().With(go =>
+                        { go.GetComponent<CircleCollider2D>().isTrigger = true; go.GetComponent<CircleCollider2D>().radius = 0.15f; }),
+                    // A pet: its body, which balls hit and the pointer clicks; no owner until one is given.
+                    Root("PetContainerPrefab", typeof(PetContainer), typeof(BoxCollider2D)).OnlyListed().With(go =>
+                        { var pet = go.GetComponent<PetContainer>(); UnityEngine.Object.DestroyImmediate(pet.owner.gameObject); pet.owner = null; }),
                     Root("GiftInteractiveMapItemPrefab", typeof(PrefabInteractiveGiftMap)))
                     .With(go =>
                     {
@@ -71,6 +78,7 @@ namespace Player
                         // The emoji sheet: PanelSmileys' favourites reach index 128.
                         go.GetComponent<RessourcesManager>().spritesEmojis = Enumerable.Range(0, 129)
                             .Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f))).ToList();
+                        go.GetComponent<FeaturesManager>().ThrowBallEnabled = true;
                     }));
 
             // The interface: the canvas and the panels and HUD parts the code reaches through
@@ -107,6 +115,7 @@ namespace Player
                     Root("PanelExchangePlayers", new[] { typeof(RectTransform), typeof(PanelExchangePlayers) },
                         Root("goPlayerMeMoneyText", new[] { typeof(RectTransform) }, Root("InputField", typeof(RectTransform), typeof(InputField)))),
                     Panel("PanelPetManager", typeof(PanelPetManager)),
+                    Panel("PanelPetStorage", typeof(PanelPetStorage)),
                     Panel("PanelPlayersList", typeof(PanelPlayersList)),
                     Panel("PanelWorldMap", typeof(PanelWorldMap)),
                     Panel("PanelSmileys", typeof(PanelSmileys)),

@@ -2,7 +2,7 @@
 // XP follows GameFormula's curve: GrantXP adds XP (with the xp_gain skill), tells the player
 // (STCAddXP) and, when a level is crossed, tells the room (STCLevelUp) and resyncs the skill points
 // the new level gives (SkillCatalog.TotalPointsForLevel). Skills: CTSSyncSkills / CTSAllocateSkillPoint
-// by SkillCatalog's rules. Spells: CTSCastSpell checked by SpellCatalog (level, cooldown, target)
+// by SkillCatalog's rules. Spells: CTSCastSpell checked by SpellCatalog (level, cooldown, energy, target)
 // and answered with STCCastSpell to the room and the spell's effect. Professions: the XP grants of
 // ProfessionCatalog, pushed as STCProfessionXp; STCSyncProfessions after login.
 //
@@ -126,6 +126,8 @@ namespace GameServer
             if (a == null) return;
             SpellCatalog.SpellDef def = SpellCatalog.Get(p.spellId);
             DateTime now = DateTime.UtcNow;
+            RefreshVitals(s);
+            float cost = SpellEnergyCost(a, def);
             string error = null;
             if (a.IsGuest) error = Loc(s, "spell.guest");
             else if (def == null) error = Loc(s, "spell.unknown");
@@ -133,6 +135,7 @@ namespace GameServer
             else if (!SpellCatalog.IsUnlocked(def.id, a.Level)) error = Loc(s, "spell.locked");
             // A little slack: the client starts its cooldown when this answer arrives.
             else if (a.SpellReadyAt.TryGetValue(def.id, out DateTime ready) && ready > now.AddSeconds(0.15)) error = Loc(s, "spell.energy");
+            else if (a.Energy < cost) error = Loc(s, "spell.energy");
             else if (def.targetMode == SpellCatalog.SpellTargetMode.RequiredWild && p.targetPetId == 0) error = Loc(s, "spell.need_target");
             if (error != null)
             {
@@ -144,6 +147,7 @@ namespace GameServer
             // The cooldown the player waits, after the spell_cooldown_reduce skill (as the client's StartCooldown).
             float cooldownFactor = Math.Max(0.25f, 1f - a.GetSkillBonusPercent(SkillCatalog.SpellCooldownReduce) / 100f);
             a.SpellReadyAt[def.id] = now.AddSeconds(def.cooldownSeconds * cooldownFactor);
+            a.Energy -= cost;
 
             var cast = new STCCastSpell
             {
