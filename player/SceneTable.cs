@@ -39,8 +39,6 @@ namespace Player
         {
             // The world-action button asks any object whether it is a plot or a resource; a character never is.
             UnityPlayer.NeverTogether(typeof(CharacterContainer), typeof(PlayerPlant), typeof(InteractiveNaturalResource));
-            // Keys are shortcuts unless an input field is selected; a clicked button never is one.
-            UnityPlayer.NeverTogether(typeof(Button), typeof(InputField), typeof(TMPro.TMP_InputField));
 
             UnityPlayer.RegisterScene("Boot",
                 Root("Engine", typeof(Engine), typeof(AndroidCustomNotificationsManager), typeof(AudioSource)),
