@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;
+using static System.Net.Mime.MediaTypeNames;
 using UnityEngine.EventSystems;
 
 public class CharacterContainer : MonoBehaviour
