@@ -282,19 +282,6 @@ public partial class UIInputFieldQuantity : MonoBehaviour
         _holdPlus = default;
     }
 
-    /// <summary>A press steps once at once, then repeats after holdRepeatDelay while held.</summary>
-    void OnPointerDown(int direction)
-    {
-        ApplyStep(direction);
-        var hold = new HoldState { held = true, nextFireAt = Time.unscaledTime + holdRepeatDelay };
-        if (direction < 0) _holdMinus = hold; else _holdPlus = hold;
-    }
-
-    void OnPointerUp(int direction)
-    {
-        if (direction < 0) _holdMinus.held = false; else _holdPlus.held = false;
-    }
-
     void TickHold(ref HoldState hold, int direction)
     {
         if (!hold.held)
