@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -104,7 +105,9 @@ namespace Player
                     Panel("PanelSeedSelection", typeof(PanelSeedSelection)),
                     Panel("PanelQuests", typeof(PanelQuests)),
                     Panel("PanelQuestTracker", typeof(PanelQuestTracker)),
-                    Panel("PanelRPCMessage", typeof(PanelRPCMessage)),
+                    // The NPC dialogue's text takes clicks on its links.
+                    Root("PanelRPCMessage", new[] { typeof(RectTransform), typeof(PanelRPCMessage) },
+                        Root("goTextRPC", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(UITextMeshLink))),
                     Panel("PanelMerchant", typeof(PanelMerchant)),
                     Panel("PanelMarketplace", typeof(PanelMarketplace)),
                     Panel("PanelCraftingTable", typeof(PanelCraftingTable)),

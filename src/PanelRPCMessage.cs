@@ -47,7 +47,6 @@ public class PanelRPCMessage : PanelBase
     protected override void Awake()
     {
         Instance = this;
-        if (goTextRPC != null && goTextRPC.GetComponent<UITextMeshLink>() == null) goTextRPC.AddComponent<UITextMeshLink>();
         WireTradeButton();
         Hide();
         base.Awake();
