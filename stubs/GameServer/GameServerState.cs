@@ -84,9 +84,6 @@ namespace GameServer
         private readonly Dictionary<Type, MethodInfo> m_Handlers = new Dictionary<Type, MethodInfo>();
         private readonly Dictionary<ServerHook, List<MethodInfo>> m_Hooks = new Dictionary<ServerHook, List<MethodInfo>>();
 
-        /// <summary>The CTS classes that have a handler (for tests and the README).</summary>
-        public IReadOnlyCollection<Type> HandledTypes => m_Handlers.Keys;
-
         private void BuildDispatchTable()
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;

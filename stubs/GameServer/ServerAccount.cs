@@ -17,7 +17,6 @@ namespace GameServer
         public EnumUserRole Role = EnumUserRole.USER;
         /// <summary>A guest lives only as long as its session and is never in the account list.</summary>
         public bool IsGuest;
-        public DateTime CreatedAt = DateTime.UtcNow;
 
         public int Money;
         public int XP;

@@ -44,8 +44,6 @@ namespace GameServer
         public string PostureId = "";
         public bool IsSleeping, IsSitting;
 
-        public DateTime ConnectedAt = DateTime.UtcNow;
-
         /// <summary>The socket is closed (or closing) and no more frames go out.</summary>
         public bool SocketClosed;
         /// <summary>Left for good: CTSEndSession, kicked, replaced by another login, or the resume window ran out.</summary>
@@ -79,8 +77,6 @@ namespace GameServer
         private ServerSession m_Session;
 
         internal GameServerHost Host { set => m_Host = value; }
-
-        internal bool IsOpen => State == WebSocketState.Open;
 
         internal void SendText(string text)
         {
