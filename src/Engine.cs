@@ -3317,6 +3317,10 @@ public class Engine : MonoBehaviour
                         CanvasInterface.Instance.AddCanalMessage(messageGlobal, EnumCanalMessageType.INFO_GAME);
                     }
                 },
+                { typeof(STCAchievementsLoadAll), (object sObj) => {
+                        PanelAchievements.OnAchievementsLoadAll((STCAchievementsLoadAll)sObj);
+                    }
+                },
             }; this.typeTests = typeTests;
 
             try

@@ -1,7 +1,6 @@
 /*
  * Achievements panel. Showing it asks the server for the player's achievements
- * (CTSAchievementsRequestLoadAll); the STCAchievementsLoadAll answer (which Engine's packet table
- * does not handle, so the panel listens on EventManager) stores the stat counters that
+ * (CTSAchievementsRequestLoadAll); the STCAchievementsLoadAll answer stores the stat counters that
  * UIAchievementItem reads and rebuilds one row per achievement. No row prefab exists in
  * RessourcesManager, so rows are built in code. Claiming sends CTSAchievementsClaimAchievement and
  * asks for the list again, so the row turns to its claimed state once the server has recorded it.
@@ -37,9 +36,6 @@ public class PanelAchievements : PanelBase
     protected override void Awake()
     {
         Instance = this;
-        // Removed first, so a reloaded interface scene listens once.
-        EventManager.Instance.STCReceived -= OnPacket;
-        EventManager.Instance.STCReceived += OnPacket;
         base.Awake();
         if (closeButton != null)
         {
@@ -71,17 +67,11 @@ public class PanelAchievements : PanelBase
         Engine.Main.SendClass(new CTSAchievementsRequestLoadAll { playername = account.playername });
     }
 
-    private static void OnPacket(object stc)
-    {
-        if (stc is STCAchievementsLoadAll data)
-            OnAchievementsLoadAll(data);
-    }
-
     /// <summary>
-    /// Handler of STCAchievementsLoadAll. An answer addressed to another player is ignored; an
-    /// empty playername counts as this player's.
+    /// Handler of STCAchievementsLoadAll (Engine's packet table). An answer addressed to another
+    /// player is ignored; an empty playername counts as this player's.
     /// </summary>
-    private static void OnAchievementsLoadAll(STCAchievementsLoadAll data)
+    public static void OnAchievementsLoadAll(STCAchievementsLoadAll data)
     {
         if (data == null)
             return;
