@@ -10,19 +10,12 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
 
     [Serializable]
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> m_Calls = new List<Delegate>();
-        public int GetPersistentEventCount() => 0;
         public void RemoveAllListeners() => m_Calls.Clear();
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
-        internal int ListenerCount => m_Calls.Count;
         protected void InvokeAll(params object[] args)
         {
             foreach (var d in m_Calls.ToArray())
@@ -47,20 +40,6 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
         public void Invoke(T0 a) => InvokeAll(a);
     }
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { if (call != null) m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) => m_Calls.Remove(call);
-        public void Invoke(T0 a, T1 b) => InvokeAll(a, b);
-    }
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call) { if (call != null) m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => m_Calls.Remove(call);
-        public void Invoke(T0 a, T1 b, T2 c) => InvokeAll(a, b, c);
-    }
 }
 
 namespace UnityEngine.EventSystems
@@ -78,64 +57,36 @@ namespace UnityEngine.EventSystems
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
     public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-    public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
-    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 
-    public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
     public enum EventTriggerType
     {
         PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4, Drag = 5, Drop = 6, Scroll = 7,
         UpdateSelected = 8, Select = 9, Deselect = 10, Move = 11, InitializePotentialDrag = 12, BeginDrag = 13, EndDrag = 14, Submit = 15, Cancel = 16
     }
 
-    public class AbstractEventData { protected bool m_Used; public virtual bool used => m_Used; public virtual void Use() { m_Used = true; } public virtual void Reset() { m_Used = false; } }
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         private readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule => m_EventSystem?.currentInputModule;
-        public GameObject selectedObject { get => m_EventSystem?.currentSelectedGameObject; set => m_EventSystem?.SetSelectedGameObject(value); }
-    }
-    public class AxisEventData : BaseEventData
-    {
-        public AxisEventData(EventSystem es) : base(es) { }
-        public Vector2 moveVector { get; set; }
-        public MoveDirection moveDir { get; set; }
     }
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public GameObject pointerEnter { get; set; }
         public GameObject lastPress { get; private set; }
-        public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
         private GameObject m_PointerPress;
         public GameObject pointerPress { get => m_PointerPress; set { if (m_PointerPress != value) { lastPress = m_PointerPress; m_PointerPress = value; } } }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered = new List<GameObject>();
-        public bool eligibleForClick { get; set; }
         public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public float clickTime { get; set; }
-        public int clickCount { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
         public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
-        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
     }
 
     public struct RaycastResult
@@ -143,49 +94,24 @@ namespace UnityEngine.EventSystems
         private GameObject m_GameObject;
         public GameObject gameObject { get => m_GameObject; set => m_GameObject = value; }
         public BaseRaycaster module;
-        public float distance;
-        public float index;
-        public int depth;
-        public int sortingLayer;
-        public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
-        public int displayIndex;
-        public bool isValid => module != null && gameObject != null;
-        public void Clear() { this = default; }
     }
 
     public abstract class UIBehaviour : MonoBehaviour
     {
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public abstract class BaseRaycaster : UIBehaviour
     {
         public virtual Camera eventCamera => null;
-        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
     }
-    public class PhysicsRaycaster : BaseRaycaster { public override void Raycast(PointerEventData e, List<RaycastResult> r) { } }
-    public class Physics2DRaycaster : PhysicsRaycaster { }
 
     public abstract class BaseInputModule : UIBehaviour
     {
-        public BaseInput input => m_Input ?? (m_Input = new BaseInput());
-        private BaseInput m_Input;
-        public virtual bool IsPointerOverGameObject(int pointerId) => false;
-        public virtual void Process() { }
     }
-    public class BaseInput { public Vector2 mousePosition => Input.mousePosition; public bool GetMouseButton(int b) => Input.GetMouseButton(b); }
     public class PointerInputModule : BaseInputModule { }
     public class StandaloneInputModule : PointerInputModule
     {
-        public string horizontalAxis { get; set; } = "Horizontal";
-        public string verticalAxis { get; set; } = "Vertical";
-        public string submitButton { get; set; } = "Submit";
-        public string cancelButton { get; set; } = "Cancel";
-        public bool forceModuleActive { get; set; }
     }
 
     public class EventSystem : UIBehaviour
@@ -198,12 +124,7 @@ namespace UnityEngine.EventSystems
         }
         private GameObject m_Selected;
         public GameObject currentSelectedGameObject => m_Selected;
-        public GameObject firstSelectedGameObject { get; set; }
-        public bool sendNavigationEvents { get; set; } = true;
-        public int pixelDragThreshold { get; set; } = 10;
         public bool alreadySelecting { get; private set; }
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
-        public bool isFocused => true;
 
         protected virtual void OnEnable() { if (!s_Systems.Contains(this)) s_Systems.Add(this); }
         protected virtual void OnDisable() { s_Systems.Remove(this); }
@@ -224,9 +145,6 @@ namespace UnityEngine.EventSystems
             finally { alreadySelecting = false; }
         }
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
-        public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
-        public void UpdateModules() { }
     }
 
     public static class ExecuteEvents
@@ -235,15 +153,11 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler => (h, e) => h.OnPointerClick((PointerEventData)e);
         public static EventFunction<IPointerDownHandler> pointerDownHandler => (h, e) => h.OnPointerDown((PointerEventData)e);
         public static EventFunction<IPointerUpHandler> pointerUpHandler => (h, e) => h.OnPointerUp((PointerEventData)e);
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler => (h, e) => h.OnPointerEnter((PointerEventData)e);
-        public static EventFunction<IPointerExitHandler> pointerExitHandler => (h, e) => h.OnPointerExit((PointerEventData)e);
-        public static EventFunction<ISubmitHandler> submitHandler => (h, e) => h.OnSubmit(e);
         public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag => (h, e) => h.OnInitializePotentialDrag((PointerEventData)e);
         public static EventFunction<IBeginDragHandler> beginDragHandler => (h, e) => h.OnBeginDrag((PointerEventData)e);
         public static EventFunction<IDragHandler> dragHandler => (h, e) => h.OnDrag((PointerEventData)e);
         public static EventFunction<IEndDragHandler> endDragHandler => (h, e) => h.OnEndDrag((PointerEventData)e);
         public static EventFunction<IDropHandler> dropHandler => (h, e) => h.OnDrop((PointerEventData)e);
-        public static EventFunction<IScrollHandler> scrollHandler => (h, e) => h.OnScroll((PointerEventData)e);
 
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
@@ -267,12 +181,11 @@ namespace UnityEngine.EventSystems
                 if (t.gameObject.GetComponents<T>().Length > 0) return t.gameObject;
             return null;
         }
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler => go != null && go.GetComponents<T>().Length > 0;
     }
 
     public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler,
         IPointerClickHandler, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IDropHandler,
-        IScrollHandler, IUpdateSelectedHandler, ISelectHandler, IDeselectHandler, IMoveHandler, ISubmitHandler, ICancelHandler
+        IScrollHandler, ISelectHandler, IDeselectHandler
     {
         [Serializable] public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
         [Serializable]
@@ -298,11 +211,7 @@ namespace UnityEngine.EventSystems
         public virtual void OnEndDrag(PointerEventData e) => Raise(EventTriggerType.EndDrag, e);
         public virtual void OnDrop(PointerEventData e) => Raise(EventTriggerType.Drop, e);
         public virtual void OnScroll(PointerEventData e) => Raise(EventTriggerType.Scroll, e);
-        public virtual void OnUpdateSelected(BaseEventData e) => Raise(EventTriggerType.UpdateSelected, e);
         public virtual void OnSelect(BaseEventData e) => Raise(EventTriggerType.Select, e);
         public virtual void OnDeselect(BaseEventData e) => Raise(EventTriggerType.Deselect, e);
-        public virtual void OnMove(AxisEventData e) => Raise(EventTriggerType.Move, e);
-        public virtual void OnSubmit(BaseEventData e) => Raise(EventTriggerType.Submit, e);
-        public virtual void OnCancel(BaseEventData e) => Raise(EventTriggerType.Cancel, e);
     }
 }

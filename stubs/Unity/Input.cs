@@ -28,15 +28,10 @@ namespace UnityEngine
     }
 
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-    public enum TouchType { Direct, Indirect, Stylus }
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
-        public TouchType type { get; set; }
     }
 
     public static class Input
@@ -56,15 +51,9 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         public static Vector2 mouseScrollDelta { get; set; }
         public static bool mousePresent => true;
-        public static bool touchSupported => false;
         public static int touchCount => 0;
-        public static bool multiTouchEnabled { get; set; }
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
-        public static Touch[] touches => new Touch[0];
-        public static string inputString { get; private set; } = "";
         public static bool anyKey => s_Held.Count > 0;
-        public static bool anyKeyDown => s_Down.Count > 0;
-        public static Vector3 acceleration => Vector3.zero;
 
         internal static void BeginFrame()
         {
@@ -85,15 +74,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static bool GetKey(string name) => TryKey(name, out var k) && GetKey(k);
-        public static bool GetKeyDown(string name) => TryKey(name, out var k) && GetKeyDown(k);
-        public static bool GetKeyUp(string name) => TryKey(name, out var k) && GetKeyUp(k);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool GetButton(string name) => false;
-        public static bool GetButtonDown(string name) => false;
-        public static bool GetButtonUp(string name) => false;
         public static float GetAxis(string axisName)
         {
             switch (axisName)
@@ -104,26 +87,6 @@ namespace UnityEngine
                 default: return 0f;
             }
         }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-
-        private static bool TryKey(string name, out KeyCode key)
-        {
-            key = KeyCode.None;
-            if (string.IsNullOrEmpty(name)) return false;
-            if (name.Length == 1 && char.IsLetter(name[0])) { key = KeyCode.A + (char.ToLowerInvariant(name[0]) - 'a'); return true; }
-            switch (name.ToLowerInvariant())
-            {
-                case "space": key = KeyCode.Space; return true;
-                case "return": case "enter": key = KeyCode.Return; return true;
-                case "escape": key = KeyCode.Escape; return true;
-                case "tab": key = KeyCode.Tab; return true;
-                case "up": key = KeyCode.UpArrow; return true;
-                case "down": key = KeyCode.DownArrow; return true;
-                case "left": key = KeyCode.LeftArrow; return true;
-                case "right": key = KeyCode.RightArrow; return true;
-            }
-            return Enum.TryParse(name, true, out key);
-        }
     }
 
     public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7, Social = 9, Search = 10 }
@@ -133,10 +96,7 @@ namespace UnityEngine
         public string text { get; set; } = "";
         public bool active { get; set; }
         public Status status { get; set; } = Status.Visible;
-        public static bool isSupported => false;
-        public static bool visible => false;
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder, int characterLimit)
             => new TouchScreenKeyboard { text = text ?? "", active = true };
-        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type = TouchScreenKeyboardType.Default) => new TouchScreenKeyboard { text = text ?? "", active = true };
     }
 }

@@ -47,7 +47,6 @@ public class VariableJoystick : MonoBehaviour, IPointerDownHandler, IDragHandler
 public class PixelPerfectCamera : MonoBehaviour
 {
     public float assetsPixelsPerUnit = 100f;
-    public Vector2 targetCameraHalfWidth = new Vector2(0, 0);
     public Vector2 nativeAssetResolution = new Vector2(0, 0);
     public bool retroSnap;
     public float cameraZoom { get; private set; } = 1f;
@@ -73,7 +72,6 @@ namespace Unity.VectorGraphics
     {
         [SerializeField] private Sprite m_Sprite;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public bool preserveAspect { get; set; }
     }
 }
 
@@ -99,24 +97,14 @@ namespace UnityEngine
     public class GUISkin : ScriptableObject
     {
         public GUIStyle label { get; set; } = new GUIStyle();
-        public GUIStyle button { get; set; } = new GUIStyle();
-        public GUIStyle box { get; set; } = new GUIStyle();
     }
     /// <summary>Immediate-mode GUI: nothing is drawn and no button is ever pressed.</summary>
     public static class GUI
     {
         public static GUISkin skin { get; } = new GUISkin();
-        public static Color color { get; set; } = Color.white;
-        public static int depth { get; set; }
-        public static void Box(Rect position, string text) { }
         public static void Box(Rect position, GUIContent content) { }
-        public static void Box(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { }
         public static bool Button(Rect position, string text) => false;
-        public static bool Button(Rect position, string text, GUIStyle style) => false;
-        public static bool Button(Rect position, GUIContent content) => false;
     }
 }
 
@@ -125,7 +113,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal byte[] m_Data = new byte[0];
-        public byte[] data => m_Data;
         public string text => System.Text.Encoding.UTF8.GetString(m_Data ?? new byte[0]);
         public bool isDone { get; internal set; }
         internal virtual void Receive(byte[] bytes) { m_Data = bytes; }
@@ -136,7 +123,6 @@ namespace UnityEngine.Networking
     {
         private readonly string m_Path;
         public DownloadHandlerFile(string path) { m_Path = path; }
-        public bool removeFileOnAbort { get; set; }
         internal override void Receive(byte[] bytes) { System.IO.File.WriteAllBytes(m_Path, bytes); }
     }
     public class UploadHandler : IDisposable { public void Dispose() { } }
@@ -146,7 +132,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbHEAD = "HEAD";
+        public const string kHttpVerbGET = "GET";
         private static readonly HttpClient s_Http = new HttpClient();
         private readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         private volatile bool m_Done;
@@ -159,11 +145,9 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public float downloadProgress { get; private set; }
-        public bool isDone => m_Done;
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler d, UploadHandler u) : this(url, method) { downloadHandler = d; uploadHandler = u; }
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public void SetRequestHeader(string name, string value) => m_Headers[name] = value;
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
@@ -190,7 +174,6 @@ namespace UnityEngine.Networking
             void Poll() { if (!m_Done) return; PlayerLoop.s_UpdateHooks.Remove(Poll); op.Complete(); }
             return op;
         }
-        public void Abort() { }
         public void Dispose() { }
     }
 }
@@ -221,11 +204,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsValid() => m_Op != null && m_Op.valid;
         public bool IsDone => m_Op != null && m_Op.done;
         public AsyncOperationStatus Status => m_Op?.status ?? AsyncOperationStatus.None;
-        public object Result => m_Op?.result;
         public float PercentComplete => m_Op?.percent ?? 0f;
         public Exception OperationException => m_Op?.exception;
-        public System.Threading.Tasks.Task Task => System.Threading.Tasks.Task.CompletedTask;
-        public event Action<AsyncOperationHandle> Completed { add { var self = this; if (m_Op.done) value(self); else m_Op.completed += () => value(self); } remove { } }
         public object Current => null;
         public bool MoveNext() => !IsDone;
         public void Reset() { }
@@ -239,9 +219,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsDone => m_Op != null && m_Op.done;
         public AsyncOperationStatus Status => m_Op?.status ?? AsyncOperationStatus.None;
         public T Result => m_Op?.result is T t ? t : default;
-        public float PercentComplete => m_Op?.percent ?? 0f;
         public Exception OperationException => m_Op?.exception;
-        public event Action<AsyncOperationHandle<T>> Completed { add { var self = this; if (m_Op.done) value(self); else m_Op.completed += () => value(self); } remove { } }
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<T> h) => new AsyncOperationHandle(h.m_Op);
         public object Current => null;
         public bool MoveNext() => !IsDone;
@@ -253,9 +231,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
 {
     public interface IResourceLocation
     {
-        string InternalId { get; }
-        string PrimaryKey { get; }
-        Type ResourceType { get; }
     }
     internal class KeyLocation : IResourceLocation
     {
@@ -271,7 +246,6 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
     public struct SceneInstance
     {
         public Scene Scene { get; internal set; }
-        public AsyncOperation ActivateAsync() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 }
 
@@ -279,8 +253,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
 {
     public interface IResourceLocator
     {
-        string LocatorId { get; }
-        IEnumerable<object> Keys { get; }
         bool Locate(object key, Type type, out IList<ResourceManagement.ResourceLocations.IResourceLocation> locations);
     }
 }
@@ -297,8 +269,6 @@ namespace UnityEngine.AddressableAssets
     {
         private class Locator : IResourceLocator
         {
-            public string LocatorId => "SceneTable";
-            public IEnumerable<object> Keys => new object[0];
             public bool Locate(object key, Type type, out IList<IResourceLocation> locations)
             {
                 string k = key as string;
@@ -313,7 +283,6 @@ namespace UnityEngine.AddressableAssets
 
         private static HandleOp Done(object result) { var op = new HandleOp(); op.Finish(result); return op; }
 
-        public static AsyncOperationHandle<IResourceLocator> InitializeAsync() => InitializeAsync(true);
         public static AsyncOperationHandle<IResourceLocator> InitializeAsync(bool autoReleaseHandle) => new AsyncOperationHandle<IResourceLocator>(Done(s_Locator));
         public static AsyncOperationHandle<T> LoadAssetAsync<T>(object key)
         {
@@ -324,7 +293,6 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<T>(op);
         }
         public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false) => new AsyncOperationHandle(Done(null));
-        public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key) => new AsyncOperationHandle<long>(Done(0L));
 
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100, SceneReleaseMode releaseMode = SceneReleaseMode.ReleaseSceneWhenSceneUnloaded)
         {
@@ -337,10 +305,6 @@ namespace UnityEngine.AddressableAssets
         }
         public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, UnloadSceneOptions options, bool autoReleaseHandle = true)
             => UnloadSceneAsync(handle.Result, options, autoReleaseHandle, handle);
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, bool autoReleaseHandle = true)
-            => UnloadSceneAsync(handle.Result, UnloadSceneOptions.None, autoReleaseHandle, handle);
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(SceneInstance scene, bool autoReleaseHandle = true)
-            => UnloadSceneAsync(scene, UnloadSceneOptions.None, autoReleaseHandle, default);
         private static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(SceneInstance scene, UnloadSceneOptions options, bool autoRelease, AsyncOperationHandle<SceneInstance> source)
         {
             var op = new HandleOp();
@@ -351,8 +315,6 @@ namespace UnityEngine.AddressableAssets
         }
         public static void Release(AsyncOperationHandle handle) { if (handle.m_Op != null) handle.m_Op.valid = false; }
         public static void Release<T>(AsyncOperationHandle<T> handle) { if (handle.m_Op != null) handle.m_Op.valid = false; }
-        public static void Release<T>(T obj) { }
-        public static bool ReleaseInstance(GameObject instance) { Object.Destroy(instance); return true; }
     }
 
     public class InvalidKeyException : Exception

@@ -1,7 +1,7 @@
-// Stand-in for the Unity engine's platform services: Time (following the paced frame loop), Input
-// (fed by the start's typed commands), Debug (standard output), Application, Screen, SystemInfo,
-// QualitySettings, Cursor, PlayerPrefs (a file under persistentDataPath), Resources (blank art,
-// shipped text files) and JsonUtility (Unity's field rules, handed on to Newtonsoft.Json).
+// Stand-in for the Unity engine's platform services: Time (following the paced frame loop), Debug
+// (standard output), Application, Screen, SystemInfo, QualitySettings, Cursor, PlayerPrefs (a file
+// under persistentDataPath), Resources (blank art, shipped text files) and JsonUtility (Unity's
+// field rules, handed on to Newtonsoft.Json).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,20 +22,12 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float time => s_InFixed ? s_FixedTime : s_Time;
-        public static double timeAsDouble => time;
         public static float deltaTime => s_InFixed ? fixedDeltaTime * timeScale : s_DeltaTime;
-        public static float smoothDeltaTime => s_DeltaTime;
         public static float unscaledTime => s_UnscaledTime;
-        public static double unscaledTimeAsDouble => s_UnscaledTime;
         public static float unscaledDeltaTime => s_InFixed ? fixedDeltaTime : s_UnscaledDeltaTime;
         public static float fixedTime => s_FixedTime;
-        public static float fixedUnscaledTime => s_FixedUnscaledTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static int frameCount => s_FrameCount;
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => s_Clock.Elapsed.TotalSeconds;
-        public static float timeSinceLevelLoad => s_Time;
-        public static bool inFixedTimeStep => s_InFixed;
 
         internal static void BeginFrame()
         {
@@ -61,7 +53,6 @@ namespace UnityEngine
     public static class Debug
     {
         private static readonly object s_Lock = new object();
-        public static bool isDebugBuild => true;
         /// <summary>Every line the log printed, for the start's readers (tests) to look back on.</summary>
         public static event Action<string, LogType> logged;
         private static void Write(LogType type, object message)
@@ -72,25 +63,9 @@ namespace UnityEngine
             logged?.Invoke(line, type);
         }
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception e) => Write(LogType.Exception, e?.GetType().Name + ": " + e?.Message + "\n" + e?.StackTrace);
-        public static void LogException(Exception e, Object context) => LogException(e);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
-        public static void DrawRay(Vector3 a, Vector3 d) { }
-        public static void DrawRay(Vector3 a, Vector3 d, Color c) { }
-        public static void DrawRay(Vector3 a, Vector3 d, Color c, float t) { }
-        public static void Break() { }
     }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
@@ -115,16 +90,9 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage { get; set; } = FromCulture(CultureInfo.CurrentUICulture);
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isMobilePlatform => false;
-        public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isFocused => true;
         public static string version { get; set; } = "1.0";
-        public static string productName => "Game";
-        public static string companyName => "";
-        public static string identifier => "game";
-        public static string unityVersion => "6000.0";
         public static int targetFrameRate { get => UnityPlayer.TargetFrameRate; set { } }
-        public static bool runInBackground { get; set; } = true;
         public static string persistentDataPath
         {
             get
@@ -135,16 +103,11 @@ namespace UnityEngine
             }
             set => s_PersistentDataPath = value;
         }
-        public static string dataPath => AppContext.BaseDirectory;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
         public static event Action quitting;
-        public static event Action<string, string, LogType> logMessageReceived;
         public static void OpenURL(string url) => Debug.Log("[OpenURL] " + url);
         public static void Quit() { quitting?.Invoke(); PlayerLoop.Quit(); PlayerPrefs.Save(); }
-        public static void Quit(int exitCode) => Quit();
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneManager.IsInTable(levelName);
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < SceneManagement.SceneManager.sceneCountInBuildSettings;
         internal static SystemLanguage FromCulture(CultureInfo c)
         {
             string n = c.TwoLetterISOLanguageName;
@@ -168,8 +131,6 @@ namespace UnityEngine
     }
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public struct Resolution { public int width, height; public int refreshRate; }
 
     public static class Screen
     {
@@ -178,37 +139,21 @@ namespace UnityEngine
         public static float dpi => 96f;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Rect safeArea => new Rect(0, 0, width, height);
-        public static int sleepTimeout { get; set; }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
     }
 
     public static class SystemInfo
     {
         public static string operatingSystem => Environment.OSVersion.ToString();
-        public static string deviceModel => "PC";
-        public static string deviceName => Environment.MachineName;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static int systemMemorySize => 16384;
-        public static int processorCount => Environment.ProcessorCount;
-        public static string graphicsDeviceName => "none";
     }
 
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; } = 1;
-        public static int antiAliasing { get; set; }
     }
 
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
@@ -238,17 +183,11 @@ namespace UnityEngine
         }
         internal static void Forget() { s_Values = null; }
         public static void SetInt(string key, int value) => Values[key] = value;
-        public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value ?? "";
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void Save()
         {
             var jo = new Newtonsoft.Json.Linq.JObject();
@@ -262,12 +201,8 @@ namespace UnityEngine
         private readonly string m_Text;
         public TextAsset() { m_Text = ""; }
         public TextAsset(string text) { m_Text = text ?? ""; }
-        public string text => m_Text;
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(m_Text);
         public override string ToString() => m_Text;
     }
-
-    public class ResourceRequest : AsyncOperation { public Object asset { get; internal set; } }
 
     public static class Resources
     {
@@ -275,7 +210,6 @@ namespace UnityEngine
         public static string ShippedFolder => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (type == typeof(TextAsset) || type == typeof(Object))
@@ -291,10 +225,6 @@ namespace UnityEngine
             return Placeholders.Asset(type, Path.GetFileName(path));
         }
         public static T[] LoadAll<T>(string path) where T : Object => new[] { Load<T>(path) }.Where(x => x != null).ToArray();
-        public static Object[] LoadAll(string path) => new[] { Load(path) };
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { var r = new ResourceRequest { asset = Load<T>(path) }; r.Complete(); return r; }
-        public static void UnloadAsset(Object o) { }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 
     /// <summary>Blank art and prefabs: what a missing asset is here.</summary>
@@ -332,11 +262,6 @@ namespace UnityEngine
             var obj = Activator.CreateInstance(type, true);
             Newtonsoft.Json.JsonConvert.PopulateObject(json, obj, UnityJson.Settings);
             return obj;
-        }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            Newtonsoft.Json.JsonConvert.PopulateObject(json, objectToOverwrite, UnityJson.Settings);
         }
     }
 

@@ -433,18 +433,11 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting => !m_Predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
-        internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal Coroutines.Phase phase;
@@ -477,10 +470,6 @@ namespace UnityEngine
         internal static void Stop(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (var co in s_Running.Where(c => c.owner == owner && c.root == routine).ToArray()) Finish(co);
-        }
-        internal static void Stop(MonoBehaviour owner, string name)
-        {
-            foreach (var co in s_Running.Where(c => c.owner == owner && c.methodName == name).ToArray()) Finish(co);
         }
         internal static void StopAll(MonoBehaviour owner)
         {
@@ -538,7 +527,6 @@ namespace UnityEngine
         private static readonly List<Entry> s_Entries = new List<Entry>();
         internal static void Add(MonoBehaviour mb, string name, float time, float repeat) => s_Entries.Add(new Entry { mb = mb, name = name, at = Time.time + time, repeat = repeat });
         internal static void Cancel(MonoBehaviour mb, string name) => s_Entries.RemoveAll(e => e.mb == (object)mb && (name == null || e.name == name));
-        internal static bool Has(MonoBehaviour mb, string name) => s_Entries.Any(e => e.mb == (object)mb && (name == null || e.name == name));
         internal static void Clear() => s_Entries.Clear();
         internal static void Tick()
         {

@@ -13,8 +13,6 @@ namespace UnityEngine
         internal float m_Progress;
         public bool isDone => m_Done;
         public float progress => m_Progress;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { m_Done = true; m_Progress = 1f; completed?.Invoke(this); }
     }
@@ -24,13 +22,6 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
     public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-    public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-    }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -41,14 +32,7 @@ namespace UnityEngine.SceneManagement
         public bool IsValid() => D != null;
         public bool isLoaded => D != null && D.loaded;
         public string name => D?.name;
-        public string path => D == null ? "" : "Assets/Scenes/" + D.name + ".unity";
-        public int buildIndex => D?.buildIndex ?? -1;
-        public int rootCount => D?.roots.Count ?? 0;
-        public bool isDirty => false;
         public GameObject[] GetRootGameObjects() => D?.roots.Where(r => !r.m_Destroyed).ToArray() ?? new GameObject[0];
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public bool Equals(Scene o) => o.m_Handle == m_Handle;
         public override bool Equals(object o) => o is Scene s && s.m_Handle == m_Handle;
         public override int GetHashCode() => m_Handle;
@@ -104,7 +88,6 @@ namespace UnityEngine.SceneManagement
             => s_Building?.roots.SelectMany(r => r.Walk(true)).SelectMany(g => g.m_Components).FirstOrDefault(c => !Object.IsNull(c) && t.IsInstanceOfType(c));
 
         public static int sceneCount => s_Scenes.Count(s => s.loaded && s.handle != s_DontDestroy);
-        public static int sceneCountInBuildSettings => s_Table.Count;
         public static Scene GetActiveScene() => new Scene(s_Active);
         public static bool SetActiveScene(Scene scene)
         {
@@ -116,22 +99,14 @@ namespace UnityEngine.SceneManagement
         }
         public static Scene GetSceneAt(int index) => new Scene(s_Scenes.Where(s => s.loaded && s.handle != s_DontDestroy).ElementAt(index).handle);
         public static Scene GetSceneByName(string name) => new Scene(s_Scenes.FirstOrDefault(s => s.loaded && s.name == name)?.handle ?? 0);
-        public static Scene GetSceneByBuildIndex(int index) => new Scene(s_Scenes.FirstOrDefault(s => s.loaded && s.buildIndex == index)?.handle ?? 0);
         internal static bool IsInTable(string name) => s_Table.Any(e => e.name == name);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int buildIndex) => LoadScene(NameOf(buildIndex), LoadSceneMode.Single);
-        public static void LoadScene(int buildIndex, LoadSceneMode mode) => LoadScene(NameOf(buildIndex), mode);
-        public static Scene LoadScene(string sceneName, LoadSceneParameters p) { LoadScene(sceneName, p.loadSceneMode); return default; }
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode, new AsyncOperation());
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int buildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(NameOf(buildIndex), mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { var op = new AsyncOperation(); Queue(sceneName, mode, op); return op; }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters p) => LoadSceneAsync(sceneName, p.loadSceneMode);
 
         public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene.handle);
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene.handle);
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName).handle);
         public static AsyncOperation UnloadSceneAsync(int handleOrIndex)
         {
             var d = Data(handleOrIndex);

@@ -18,14 +18,9 @@ namespace TMPro
         BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, BaselineLeft = 2049, Baseline = 2050, MidlineLeft = 4097, Midline = 4098,
         CaplineLeft = 8193, Capline = 8194, Converted = 65535
     }
-    public enum HorizontalAlignmentOptions { Left = 1, Center = 2, Right = 4, Justified = 8, Flush = 16, Geometry = 32 }
-    public enum VerticalAlignmentOptions { Top = 256, Middle = 512, Bottom = 1024, Baseline = 2048, Geometry = 4096, Capline = 8192 }
     [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
     public enum TextWrappingModes { NoWrap = 0, Normal = 1, PreserveWhitespace = 2, PreserveWhitespaceNoWrap = 3 }
-
-    public class TMP_FontAsset : ScriptableObject { }
-    public class TMP_SpriteAsset : ScriptableObject { }
 
     public struct TMP_LinkInfo
     {
@@ -37,7 +32,6 @@ namespace TMPro
         public int linkTextLength;
         internal string m_Id, m_Text;
         public string GetLinkID() => m_Id ?? "";
-        public string GetLinkText() => m_Text ?? "";
     }
     public struct TMP_CharacterInfo
     {
@@ -46,20 +40,17 @@ namespace TMPro
         public int lineNumber;
         public bool isVisible;
         public Vector3 bottomLeft, topLeft, topRight, bottomRight;
-        public float ascender, descender, baseLine;
         public Color32 color;
     }
-    public struct TMP_LineInfo { public int characterCount, firstCharacterIndex, lastCharacterIndex; }
     public class TMP_TextInfo
     {
         public TMP_Text textComponent;
-        public int characterCount, linkCount, lineCount, wordCount, pageCount = 1;
+        public int characterCount, linkCount, lineCount, wordCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
-        public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
     }
 
-    public abstract class TMP_Text : MaskableGraphic, ILayoutElement
+    public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
         [SerializeField] private float m_fontSize = 36f;
@@ -78,64 +69,19 @@ namespace TMPro
         public bool enableAutoSizing { get; set; }
         public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
         public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
-        public HorizontalAlignmentOptions horizontalAlignment { get; set; } = HorizontalAlignmentOptions.Left;
-        public VerticalAlignmentOptions verticalAlignment { get; set; } = VerticalAlignmentOptions.Top;
         public bool richText { get => m_isRichText; set => m_isRichText = value; }
         public TextWrappingModes textWrappingMode { get => m_TextWrappingMode; set => m_TextWrappingMode = value; }
         public bool enableWordWrapping { get => m_TextWrappingMode != TextWrappingModes.NoWrap; set => m_TextWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; }
         public TextOverflowModes overflowMode { get => m_overflowMode; set => m_overflowMode = value; }
-        public TMP_FontAsset font { get; set; }
-        public Material fontSharedMaterial { get; set; }
-        public Material fontMaterial { get; set; }
-        public TMP_SpriteAsset spriteAsset { get; set; }
-        public float characterSpacing { get; set; }
-        public float wordSpacing { get; set; }
-        public float lineSpacing { get; set; }
-        public float paragraphSpacing { get; set; }
-        public Vector4 margin { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public int maxVisibleLines { get; set; } = 99999;
-        public int firstVisibleCharacter { get; set; }
-        public int pageToDisplay { get; set; } = 1;
-        public bool parseCtrlCharacters { get; set; } = true;
-        public bool autoSizeTextContainer { get; set; }
-        public bool isOverlay { get; set; }
-        public bool enableKerning { get; set; } = true;
-        public bool extraPadding { get; set; }
         public bool havePropertiesChanged { get; set; }
-        public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
-        public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
-        public float outlineWidth { get; set; }
-        public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
-        public bool isTextOverflowing => false;
-        public bool isTextTruncated => false;
         public string GetParsedText() => Regex.Replace(m_text ?? "", "<[^>]*>", "");
-        public float preferredWidth => GetParsedText().Split('\n').Select(l => l.Length).DefaultIfEmpty(0).Max() * m_fontSize * 0.55f;
         public float preferredHeight => textInfo.lineCount * m_fontSize * 1.2f;
-        public float renderedWidth => preferredWidth;
-        public float renderedHeight => preferredHeight;
-        public Bounds textBounds => new Bounds(Vector3.zero, new Vector3(preferredWidth, preferredHeight, 0));
-        public Bounds bounds => textBounds;
-        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
-        public Vector2 GetPreferredValues(string t) { var s = m_text; m_text = t; var v = GetPreferredValues(); m_text = s; return v; }
-        public Vector2 GetPreferredValues(float w, float h) => GetPreferredValues();
-        public Vector2 GetRenderedValues() => GetPreferredValues();
-        public Vector2 GetRenderedValues(bool onlyVisible) => GetPreferredValues();
 
         public void SetText(string t) => text = t;
-        public void SetText(string t, bool syncTextInputBox) => text = t;
-        public void SetText(string format, float a) => text = FormatTmp(format, a);
-        public void SetText(string format, float a, float b) => text = FormatTmp(format, a, b);
-        public void SetText(string format, float a, float b, float c) => text = FormatTmp(format, a, b, c);
-        public void SetText(System.Text.StringBuilder sb) => text = sb.ToString();
-        private static string FormatTmp(string format, params float[] args)
-            => Regex.Replace(format, @"\{(\d)(?::(\d+))?\}", m => { int i = int.Parse(m.Groups[1].Value); if (i >= args.Length) return m.Value; return m.Groups[2].Success ? args[i].ToString("F" + m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture) : args[i].ToString(System.Globalization.CultureInfo.InvariantCulture); });
 
         public void ForceMeshUpdate() => ForceMeshUpdate(false, false);
         public void ForceMeshUpdate(bool ignoreActiveState) => ForceMeshUpdate(ignoreActiveState, false);
         public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing) { m_InfoFor = null; havePropertiesChanged = false; }
-        public void UpdateMeshPadding() { }
-        public void UpdateVertexData() { }
 
         public TMP_TextInfo textInfo
         {
@@ -202,12 +148,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text
-    {
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public Renderer renderer => GetComponent<MeshRenderer>();
-    }
 
     public static class TMP_TextUtilities
     {
@@ -227,33 +167,20 @@ namespace TMPro
             }
             return -1;
         }
-        public static int FindIntersectingCharacter(TMP_Text text, Vector3 position, Camera camera, bool visibleOnly) => -1;
-        public static int FindNearestCharacter(TMP_Text text, Vector3 position, Camera camera, bool visibleOnly) => -1;
-        public static int FindIntersectingWord(TMP_Text text, Vector3 position, Camera camera) => -1;
-        public static int FindNearestLink(TMP_Text text, Vector3 position, Camera camera) => text?.textInfo.linkCount > 0 ? 0 : -1;
-        public static bool IsIntersectingRectTransform(RectTransform rectTransform, Vector3 position, Camera camera)
-            => RectTransformUtility.RectangleContainsScreenPoint(rectTransform, position, camera);
     }
 
-    public class TMP_InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    public class TMP_InputField : Selectable, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler
     {
         public enum ContentType { Standard = 0, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
-        public enum CharacterValidation { None = 0, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
-        public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
-        [Serializable] public class TouchScreenKeyboardEvent : UnityEvent<TouchScreenKeyboard.Status> { }
         [SerializeField] private string m_Text = "";
         [SerializeField] private TMP_Text m_TextComponent;
         [SerializeField] private Graphic m_Placeholder;
         [SerializeField] private RectTransform m_TextViewport;
         [SerializeField] private ContentType m_ContentType;
         [SerializeField] private int m_CharacterLimit;
-        [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
@@ -263,41 +190,16 @@ namespace TMPro
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
         public RectTransform textViewport { get => m_TextViewport; set => m_TextViewport = value; }
         public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
-        public InputType inputType { get; set; }
-        public LineType lineType { get; set; }
-        public TouchScreenKeyboardType keyboardType { get; set; }
-        public CharacterValidation characterValidation { get; set; }
         public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit); } }
         public bool readOnly { get; set; }
-        public bool richText { get; set; } = true;
-        public bool multiLine => lineType != LineType.SingleLine;
-        public bool shouldHideMobileInput { get; set; }
-        public bool shouldHideSoftKeyboard { get; set; }
-        public bool onFocusSelectAll { get; set; } = true;
-        public bool resetOnDeActivation { get; set; } = true;
-        public bool restoreOriginalTextOnEscape { get; set; } = true;
-        public float pointSize { get; set; } = 14f;
         public char asteriskChar { get; set; } = '*';
-        public OnValidateInput onValidateInput { get; set; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
-        public SelectionEvent onDeselect { get => m_OnDeselect; set => m_OnDeselect = value; }
-        public TextSelectionEvent onTextSelection { get; set; } = new TextSelectionEvent();
-        public TextSelectionEvent onEndTextSelection { get; set; } = new TextSelectionEvent();
-        public TouchScreenKeyboardEvent onTouchScreenKeyboardStatusChanged { get; set; } = new TouchScreenKeyboardEvent();
         public int caretPosition { get; set; }
         public int stringPosition { get; set; }
         public int selectionAnchorPosition { get; set; }
         public int selectionFocusPosition { get; set; }
-        public int selectionStringAnchorPosition { get; set; }
-        public int selectionStringFocusPosition { get; set; }
-        public float caretBlinkRate { get; set; } = 0.85f;
-        public int caretWidth { get; set; } = 1;
-        public Color caretColor { get; set; }
-        public Color selectionColor { get; set; }
-        public bool isFocused => m_Focused;
         public string text { get => m_Text; set => SetText(value, true); }
         public void SetTextWithoutNotify(string v) => SetText(v, false);
         private void SetText(string value, bool notify)
@@ -317,60 +219,14 @@ namespace TMPro
         public void DeactivateInputField(bool clearSelection) { if (!m_Focused) return; m_Focused = false; m_OnEndEdit.Invoke(m_Text); m_OnDeselect.Invoke(m_Text); }
         public override void OnSelect(BaseEventData e) { base.OnSelect(e); if (!m_Focused) { m_Focused = true; m_OnSelect.Invoke(m_Text); } }
         public override void OnDeselect(BaseEventData e) { DeactivateInputField(); base.OnDeselect(e); }
-        public void MoveTextEnd(bool shift) { caretPosition = stringPosition = m_Text.Length; }
-        public void MoveTextStart(bool shift) { caretPosition = stringPosition = 0; }
-        public void MoveToEndOfLine(bool shift, bool ctrl) => MoveTextEnd(shift);
-        public void ForceLabelUpdate() { if (m_TextComponent != null) m_TextComponent.text = m_Text; }
-        public void SetGlobalPointSize(float size) => pointSize = size;
-        public virtual void OnUpdateSelected(BaseEventData e) { }
         public virtual void OnBeginDrag(PointerEventData e) { }
         public virtual void OnDrag(PointerEventData e) { }
         public virtual void OnEndDrag(PointerEventData e) { }
         public virtual void OnPointerClick(PointerEventData e) { ActivateInputField(); }
-        public virtual void OnSubmit(BaseEventData e) { m_OnSubmit.Invoke(m_Text); }
-        public virtual void OnCancel(BaseEventData e) { DeactivateInputField(); }
     }
 
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
-        [Serializable]
-        public class OptionData
-        {
-            public string text;
-            public Sprite image;
-            public Color color = Color.white;
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-        }
-        [Serializable] public class DropdownEvent : UnityEvent<int> { }
-        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
-        [SerializeField] private int m_Value;
-        public TMP_Text captionText;
-        public Image captionImage;
-        public TMP_Text itemText;
-        public RectTransform template;
-        public DropdownEvent onValueChanged = new DropdownEvent();
-        public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
-        public int value { get => m_Value; set => Set(value, true); }
-        public bool IsExpanded => false;
-        public void SetValueWithoutNotify(int v) => Set(v, false);
-        private void Set(int v, bool notify)
-        {
-            v = Mathf.Clamp(v, 0, Math.Max(0, m_Options.Count - 1));
-            if (v == m_Value) return;
-            m_Value = v; RefreshShownValue();
-            if (notify) onValueChanged.Invoke(v);
-        }
-        public void RefreshShownValue() { if (captionText != null) captionText.text = m_Options.Count > m_Value ? m_Options[m_Value].text : ""; }
-        public void AddOptions(List<string> o) { m_Options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> o) { m_Options.AddRange(o); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> o) { m_Options.AddRange(o.Select(s => new OptionData(s))); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
-        public void Show() { }
-        public void Hide() { }
         public virtual void OnPointerClick(PointerEventData e) { }
-        public virtual void OnSubmit(BaseEventData e) { }
     }
 }

@@ -9,8 +9,6 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public delegate T DOGetter<out T>();
-    public delegate void DOSetter<in T>(T pNewValue);
 
     public enum Ease
     {
@@ -20,10 +18,8 @@ namespace DG.Tweening
     }
     public enum LoopType { Restart = 0, Yoyo = 1, Incremental = 2 }
     public enum RotateMode { Fast = 0, FastBeyond360 = 1, WorldAxisAdd = 2, LocalAxisAdd = 3 }
-    public enum UpdateType { Normal = 0, Late = 1, Fixed = 2, Manual = 3 }
     public enum LogBehaviour { Default = 0, Verbose = 1, ErrorsOnly = 2 }
 
-    public interface IDOTweenInit { IDOTweenInit SetCapacity(int tweenersCapacity, int sequencesCapacity); }
 
     public abstract class Tween
     {
@@ -32,11 +28,10 @@ namespace DG.Tweening
         internal int m_Loops = 1, m_LoopsDone;
         internal LoopType m_LoopType = LoopType.Restart;
         internal bool m_Playing = true, m_Active = true, m_Unscaled, m_Started, m_InSequence, m_AutoKill = true;
-        internal TweenCallback m_OnComplete, m_OnKill, m_OnUpdate, m_OnStart, m_OnStepComplete;
+        internal TweenCallback m_OnComplete, m_OnKill;
         public object target { get; set; }
         public object id { get; set; }
         public float timeScale { get; set; } = 1f;
-        public bool isBackwards { get; set; }
         internal abstract void Begin();
         internal abstract void Apply(float t);
 
@@ -45,7 +40,7 @@ namespace DG.Tweening
         /// <summary>Moves the tween to time <paramref name="time"/> of one loop and applies it.</summary>
         internal void Goto(float time)
         {
-            if (!m_Started) { m_Started = true; try { Begin(); } catch (Exception e) { Debug.LogException(e); } m_OnStart?.Invoke(); }
+            if (!m_Started) { m_Started = true; try { Begin(); } catch (Exception e) { Debug.LogException(e); } }
             float t = m_Duration <= 0 ? 1f : Mathf.Clamp01(time / m_Duration);
             if (m_LoopType == LoopType.Yoyo && m_LoopsDone % 2 == 1) t = 1f - t;
             Apply(Eased(t));
@@ -65,13 +60,10 @@ namespace DG.Tweening
                 if (inLoop < m_Duration || (m_Loops < 0 && m_Duration <= 0))
                 {
                     Goto(inLoop);
-                    m_OnUpdate?.Invoke();
                     return false;
                 }
                 Goto(m_Duration);
-                m_OnUpdate?.Invoke();
                 m_LoopsDone++;
-                m_OnStepComplete?.Invoke();
                 if (m_Loops >= 0 && m_LoopsDone >= m_Loops) { Finish(); return true; }
                 inLoop -= m_Duration;
                 m_Elapsed = m_Delay + inLoop;
@@ -96,17 +88,7 @@ namespace DG.Tweening
         }
         public void Complete() => Kill(true);
         public bool IsActive() => m_Active;
-        public bool IsPlaying() => m_Active && m_Playing;
-        public bool IsComplete() => !m_Playing && m_Active == false;
         public float Duration(bool includeLoops = true) => includeLoops ? (m_Loops < 0 ? float.PositiveInfinity : m_Duration * m_Loops) : m_Duration;
-        public float Elapsed(bool includeLoops = true) => m_Elapsed;
-        public Tween Play() { m_Playing = true; return this; }
-        public Tween Pause() { m_Playing = false; return this; }
-        public void Restart(bool includeDelay = true) { m_Elapsed = 0; m_LoopsDone = 0; m_Started = false; m_Playing = true; }
-        public void Rewind(bool includeDelay = true) { Goto(0); m_Elapsed = 0; m_Playing = false; }
-        public void TogglePause() => m_Playing = !m_Playing;
-        public void PlayForward() => m_Playing = true;
-        public void Goto(float to, bool andPlay) { Goto(to); m_Elapsed = m_Delay + to; m_Playing = andPlay; }
     }
 
     public class Tweener : Tween
@@ -138,24 +120,7 @@ namespace DG.Tweening
         public Sequence Append(Tween t) { m_LastAppendStart = End; return Add(End, t); }
         public Sequence Join(Tween t) => Add(m_LastAppendStart, t);
         public Sequence Insert(float atPosition, Tween t) => Add(atPosition, t);
-        public Sequence Prepend(Tween t)
-        {
-            float d = t.m_Delay + t.Duration();
-            for (int i = 0; i < m_Items.Count; i++) m_Items[i] = (m_Items[i].at + d, m_Items[i].t);
-            for (int i = 0; i < m_Callbacks.Count; i++) m_Callbacks[i] = (m_Callbacks[i].at + d, m_Callbacks[i].cb);
-            m_Duration += d;
-            return Add(0, t);
-        }
-        public Sequence AppendInterval(float interval) { m_LastAppendStart = End; m_Duration += interval; return this; }
-        public Sequence PrependInterval(float interval)
-        {
-            for (int i = 0; i < m_Items.Count; i++) m_Items[i] = (m_Items[i].at + interval, m_Items[i].t);
-            for (int i = 0; i < m_Callbacks.Count; i++) m_Callbacks[i] = (m_Callbacks[i].at + interval, m_Callbacks[i].cb);
-            m_Duration += interval; return this;
-        }
         public Sequence AppendCallback(TweenCallback cb) { m_Callbacks.Add((End, cb)); return this; }
-        public Sequence InsertCallback(float at, TweenCallback cb) { m_Callbacks.Add((at, cb)); m_Duration = Math.Max(m_Duration, at); return this; }
-        public Sequence PrependCallback(TweenCallback cb) { m_Callbacks.Add((0, cb)); return this; }
         internal override void Begin() { m_Previous = -1f; }
         internal override void Apply(float t)
         {
@@ -171,7 +136,7 @@ namespace DG.Tweening
                 float clamped = Math.Min(local, total);
                 tw.m_LoopsDone = Math.Min((int)(clamped / dur), Math.Max(0, (tw.m_Loops < 0 ? 1 : tw.m_Loops) - 1));
                 float inLoop = clamped - tw.m_LoopsDone * dur;
-                try { tw.Goto(Math.Min(inLoop, dur)); tw.m_OnUpdate?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
+                try { tw.Goto(Math.Min(inLoop, dur)); } catch (Exception e) { Debug.LogException(e); }
                 if (local >= total && tw.m_Playing) { tw.m_Playing = false; try { tw.m_OnComplete?.Invoke(); } catch (Exception e) { Debug.LogException(e); } }
             }
             foreach (var (at, cb) in m_Callbacks.ToArray())
@@ -186,45 +151,15 @@ namespace DG.Tweening
         private static readonly List<Tween> s_Tweens = new List<Tween>();
         private static bool s_Hooked;
         public static bool useSafeMode = true;
-        public static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
-        private class Init_ : IDOTweenInit { public IDOTweenInit SetCapacity(int a, int b) => this; }
-        public static IDOTweenInit Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null) { Hook(); return new Init_(); }
+        public static void Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null) => Hook();
         public static void SetTweensCapacity(int tweenersCapacity, int sequencesCapacity) { }
         public static Sequence Sequence() { var s = new Sequence(); Add(s); return s; }
-        public static Sequence Sequence(object target) { var s = Sequence(); s.target = target; return s; }
-        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
-        {
-            float start = 0;
-            var t = new Tweener(duration, () => start = getter(), v => setter(start + (endValue - start) * v));
-            Add(t); return t;
-        }
-        public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
-        {
-            Vector3 start = default;
-            var t = new Tweener(duration, () => start = getter(), v => setter(Vector3.LerpUnclamped(start, endValue, v)));
-            Add(t); return t;
-        }
-        public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
-        {
-            Vector2 start = default;
-            var t = new Tweener(duration, () => start = getter(), v => setter(Vector2.LerpUnclamped(start, endValue, v)));
-            Add(t); return t;
-        }
-        public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
-        {
-            Color start = default;
-            var t = new Tweener(duration, () => start = getter(), v => setter(Color.LerpUnclamped(start, endValue, v)));
-            Add(t); return t;
-        }
         public static int Kill(object targetOrId, bool complete = false)
         {
             var list = s_Tweens.Where(t => Equals(t.target, targetOrId) || Equals(t.id, targetOrId)).ToList();
             foreach (var t in list) t.Kill(complete);
             return list.Count;
         }
-        public static int KillAll(bool complete = false) { var list = s_Tweens.ToList(); foreach (var t in list) t.Kill(complete); return list.Count; }
-        public static bool IsTweening(object targetOrId) => s_Tweens.Any(t => (Equals(t.target, targetOrId) || Equals(t.id, targetOrId)) && t.m_Playing);
-        public static int TotalPlayingTweens() => s_Tweens.Count(t => t.m_Playing);
         public static int Complete(object targetOrId) { var list = s_Tweens.Where(t => Equals(t.target, targetOrId) || Equals(t.id, targetOrId)).ToList(); foreach (var t in list) t.Complete(); return list.Count; }
 
         internal static void Add(Tween t) { Hook(); s_Tweens.Add(t); }
@@ -256,37 +191,16 @@ namespace DG.Tweening
             DOTween.Add(t);
             return t;
         }
-        public static Tweener Float(float from, float to, float duration, Action<float> onUpdate)
-        {
-            var t = new Tweener(duration, null, v => onUpdate(from + (to - from) * v));
-            DOTween.Add(t); return t;
-        }
     }
 
     public static class TweenSettingsExtensions
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.m_Ease = ease; return t; }
-        public static T SetLoops<T>(this T t, int loops) where T : Tween { t.m_Loops = loops == 0 ? 1 : loops; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { t.m_Loops = loops == 0 ? 1 : loops; t.m_LoopType = loopType; return t; }
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.m_Delay = delay; return t; }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.m_Unscaled = isIndependentUpdate; return t; }
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween { t.m_Unscaled = isIndependentUpdate; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
-        public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
-        public static T SetAutoKill<T>(this T t, bool autoKill = true) where T : Tween { t.m_AutoKill = autoKill; return t; }
-        public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween => t;
-        public static T SetLink<T>(this T t, GameObject go) where T : Tween { t.target = t.target ?? go; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.m_OnComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.m_OnKill = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.m_OnUpdate = action; return t; }
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.m_OnStart = action; return t; }
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { t.m_OnStepComplete = action; return t; }
-        public static T From<T>(this T t) where T : Tweener => t;
-    }
-
-    public static class TweenExtensions
-    {
-        public static void Kill(this Tween t, bool complete) => t?.Kill(complete);
     }
 
     internal static class Easing
@@ -353,14 +267,8 @@ namespace DG.Tweening
         public static Tweener DOScale(this Transform tr, float endValue, float duration) => tr.DOScale(new Vector3(endValue, endValue, endValue), duration);
         public static Tweener DOMove(this Transform tr, Vector3 endValue, float duration, bool snapping = false)
         { Vector3 s = default; return Make(tr, duration, () => s = tr.position, v => tr.position = Vector3.LerpUnclamped(s, endValue, v)); }
-        public static Tweener DOMoveX(this Transform tr, float endValue, float duration, bool snapping = false)
-        { float s = 0; return Make(tr, duration, () => s = tr.position.x, v => { var p = tr.position; p.x = s + (endValue - s) * v; tr.position = p; }); }
-        public static Tweener DOMoveY(this Transform tr, float endValue, float duration, bool snapping = false)
-        { float s = 0; return Make(tr, duration, () => s = tr.position.y, v => { var p = tr.position; p.y = s + (endValue - s) * v; tr.position = p; }); }
         public static Tweener DOLocalMove(this Transform tr, Vector3 endValue, float duration, bool snapping = false)
         { Vector3 s = default; return Make(tr, duration, () => s = tr.localPosition, v => tr.localPosition = Vector3.LerpUnclamped(s, endValue, v)); }
-        public static Tweener DOLocalMoveX(this Transform tr, float endValue, float duration, bool snapping = false)
-        { float s = 0; return Make(tr, duration, () => s = tr.localPosition.x, v => { var p = tr.localPosition; p.x = s + (endValue - s) * v; tr.localPosition = p; }); }
         public static Tweener DOLocalMoveY(this Transform tr, float endValue, float duration, bool snapping = false)
         { float s = 0; return Make(tr, duration, () => s = tr.localPosition.y, v => { var p = tr.localPosition; p.y = s + (endValue - s) * v; tr.localPosition = p; }); }
         public static Tweener DORotate(this Transform tr, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
@@ -403,24 +311,10 @@ namespace DG.Tweening
         }
         public static Tweener DOPunchScale(this Transform tr, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
         { Vector3 s = default; return Make(tr, duration, () => s = tr.localScale, v => tr.localScale = s + Punch(punch, v, vibrato, elasticity)).SetEase(Ease.Linear); }
-        public static Tweener DOPunchPosition(this Transform tr, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f, bool snapping = false)
-        { Vector3 s = default; return Make(tr, duration, () => s = tr.localPosition, v => tr.localPosition = s + Punch(punch, v, vibrato, elasticity)).SetEase(Ease.Linear); }
         public static Tweener DOPunchRotation(this Transform tr, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
         { Vector3 s = default; return Make(tr, duration, () => s = tr.localEulerAngles, v => tr.localRotation = Quaternion.Euler(s + Punch(punch, v, vibrato, elasticity))).SetEase(Ease.Linear); }
         public static Tweener DOPunchAnchorPos(this RectTransform tr, Vector2 punch, float duration, int vibrato = 10, float elasticity = 1f, bool snapping = false)
         { Vector2 s = default; return Make(tr, duration, () => s = tr.anchoredPosition, v => tr.anchoredPosition = s + (Vector2)Punch(punch, v, vibrato, elasticity)).SetEase(Ease.Linear); }
-        public static Tweener DOAnchorPos(this RectTransform tr, Vector2 endValue, float duration, bool snapping = false)
-        { Vector2 s = default; return Make(tr, duration, () => s = tr.anchoredPosition, v => tr.anchoredPosition = Vector2.LerpUnclamped(s, endValue, v)); }
-        public static Tweener DOFade(this CanvasGroup g, float endValue, float duration)
-        { float s = 0; return Make(g, duration, () => s = g.alpha, v => g.alpha = s + (endValue - s) * v); }
-        public static Tweener DOFade(this UnityEngine.UI.Graphic g, float endValue, float duration)
-        { float s = 0; return Make(g, duration, () => s = g.color.a, v => { var c = g.color; c.a = s + (endValue - s) * v; g.color = c; }); }
-        public static Tweener DOFade(this SpriteRenderer g, float endValue, float duration)
-        { float s = 0; return Make(g, duration, () => s = g.color.a, v => { var c = g.color; c.a = s + (endValue - s) * v; g.color = c; }); }
-        public static Tweener DOColor(this UnityEngine.UI.Graphic g, Color endValue, float duration)
-        { Color s = default; return Make(g, duration, () => s = g.color, v => g.color = Color.LerpUnclamped(s, endValue, v)); }
-        public static Tweener DOColor(this SpriteRenderer g, Color endValue, float duration)
-        { Color s = default; return Make(g, duration, () => s = g.color, v => g.color = Color.LerpUnclamped(s, endValue, v)); }
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
         public static int DOComplete(this Component target) => DOTween.Complete(target);
     }
@@ -431,34 +325,13 @@ public class LTDescr
 {
     internal DG.Tweening.Tweener m_Tween;
     public GameObject gameObject { get; internal set; }
-    public int id => m_Tween.GetHashCode();
-    public int uniqueId => id;
     private LTDescr Ease(DG.Tweening.Ease e) { DG.Tweening.TweenSettingsExtensions.SetEase(m_Tween, e); return this; }
-    public LTDescr setEaseLinear() => Ease(DG.Tweening.Ease.Linear);
     public LTDescr setEaseInQuad() => Ease(DG.Tweening.Ease.InQuad);
     public LTDescr setEaseOutQuad() => Ease(DG.Tweening.Ease.OutQuad);
-    public LTDescr setEaseInOutQuad() => Ease(DG.Tweening.Ease.InOutQuad);
-    public LTDescr setEaseInCubic() => Ease(DG.Tweening.Ease.InCubic);
     public LTDescr setEaseOutCubic() => Ease(DG.Tweening.Ease.OutCubic);
-    public LTDescr setEaseInOutCubic() => Ease(DG.Tweening.Ease.InOutCubic);
     public LTDescr setEaseInBack() => Ease(DG.Tweening.Ease.InBack);
     public LTDescr setEaseOutBack() => Ease(DG.Tweening.Ease.OutBack);
-    public LTDescr setEaseInOutBack() => Ease(DG.Tweening.Ease.InOutBack);
-    public LTDescr setEaseOutElastic() => Ease(DG.Tweening.Ease.OutElastic);
-    public LTDescr setEaseOutBounce() => Ease(DG.Tweening.Ease.OutBounce);
-    public LTDescr setEaseInOutSine() => Ease(DG.Tweening.Ease.InOutSine);
-    public LTDescr setEase(LeanTweenType t) => Ease(t == LeanTweenType.linear ? DG.Tweening.Ease.Linear : DG.Tweening.Ease.OutQuad);
-    public LTDescr setDelay(float delay) { DG.Tweening.TweenSettingsExtensions.SetDelay(m_Tween, delay); return this; }
-    public LTDescr setIgnoreTimeScale(bool ignore) { DG.Tweening.TweenSettingsExtensions.SetUpdate(m_Tween, ignore); return this; }
-    public LTDescr setOnComplete(Action onComplete) { m_Tween.m_OnComplete = () => onComplete?.Invoke(); return this; }
-    public LTDescr setOnUpdate(Action<float> onUpdate) { var prev = m_Tween.m_OnUpdate; m_Tween.m_OnUpdate = () => { prev?.Invoke(); onUpdate?.Invoke(m_Tween.m_Elapsed); }; return this; }
-    public LTDescr setLoopPingPong() { DG.Tweening.TweenSettingsExtensions.SetLoops(m_Tween, -1, DG.Tweening.LoopType.Yoyo); return this; }
-    public LTDescr setLoopPingPong(int loops) { DG.Tweening.TweenSettingsExtensions.SetLoops(m_Tween, loops * 2, DG.Tweening.LoopType.Yoyo); return this; }
-    public LTDescr setLoopClamp() { DG.Tweening.TweenSettingsExtensions.SetLoops(m_Tween, -1, DG.Tweening.LoopType.Restart); return this; }
-    public LTDescr setRepeat(int repeat) { DG.Tweening.TweenSettingsExtensions.SetLoops(m_Tween, repeat); return this; }
-    public LTDescr setDestroyOnComplete(bool destroy) { if (destroy) { var prev = m_Tween.m_OnComplete; m_Tween.m_OnComplete = () => { prev?.Invoke(); UnityEngine.Object.Destroy(gameObject); }; } return this; }
 }
-public enum LeanTweenType { notUsed, linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic, easeInBack, easeOutBack, easeInOutBack, punch }
 
 public static class LeanTween
 {
@@ -470,30 +343,14 @@ public static class LeanTween
     }
     public static LTDescr scale(GameObject go, Vector3 to, float time)
     { var tr = go.transform; Vector3 s = default; return Make(go, time, () => s = tr.localScale, v => tr.localScale = Vector3.LerpUnclamped(s, to, v)); }
-    public static LTDescr scale(RectTransform rt, Vector3 to, float time) => scale(rt.gameObject, to, time);
     public static LTDescr move(GameObject go, Vector3 to, float time)
     { var tr = go.transform; Vector3 s = default; return Make(go, time, () => s = tr.position, v => tr.position = Vector3.LerpUnclamped(s, to, v)); }
     public static LTDescr move(GameObject go, Vector2 to, float time) => move(go, (Vector3)to, time);
     public static LTDescr moveLocal(GameObject go, Vector3 to, float time)
     { var tr = go.transform; Vector3 s = default; return Make(go, time, () => s = tr.localPosition, v => tr.localPosition = Vector3.LerpUnclamped(s, to, v)); }
-    public static LTDescr moveLocalX(GameObject go, float to, float time)
-    { var tr = go.transform; float s = 0; return Make(go, time, () => s = tr.localPosition.x, v => { var p = tr.localPosition; p.x = s + (to - s) * v; tr.localPosition = p; }); }
     public static LTDescr moveLocalY(GameObject go, float to, float time)
     { var tr = go.transform; float s = 0; return Make(go, time, () => s = tr.localPosition.y, v => { var p = tr.localPosition; p.y = s + (to - s) * v; tr.localPosition = p; }); }
-    public static LTDescr moveY(GameObject go, float to, float time)
-    { var tr = go.transform; float s = 0; return Make(go, time, () => s = tr.position.y, v => { var p = tr.position; p.y = s + (to - s) * v; tr.position = p; }); }
     public static LTDescr rotateZ(GameObject go, float to, float time)
     { var tr = go.transform; float s = 0; return Make(go, time, () => s = tr.localEulerAngles.z, v => tr.localRotation = Quaternion.Euler(0, 0, s + (to - s) * v)); }
-    public static LTDescr rotateAround(GameObject go, Vector3 axis, float add, float time)
-    { var tr = go.transform; Quaternion s = default; return Make(go, time, () => s = tr.localRotation, v => tr.localRotation = s * Quaternion.AngleAxis(add * v, axis)); }
-    public static LTDescr alphaCanvas(CanvasGroup g, float to, float time)
-    { float s = 0; return Make(g.gameObject, time, () => s = g.alpha, v => g.alpha = s + (to - s) * v); }
-    public static LTDescr value(GameObject go, float from, float to, float time) => Make(go, time, null, v => { });
-    public static LTDescr delayedCall(float delay, Action callback) { var d = Make(null, 0, null, v => { }).setDelay(delay); d.setOnComplete(callback); return d; }
     public static void cancel(GameObject go) { if (go != null) DG.Tweening.DOTween.Kill(go); }
-    public static void cancel(GameObject go, bool callOnComplete) { if (go != null) DG.Tweening.DOTween.Kill(go, callOnComplete); }
-    public static void cancel(int id) { }
-    public static void cancelAll() => DG.Tweening.DOTween.KillAll();
-    public static bool isTweening(GameObject go) => go != null && DG.Tweening.DOTween.IsTweening(go);
-    public static void init(int maxSimultaneousTweens) { }
 }
