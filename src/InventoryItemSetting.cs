@@ -140,10 +140,10 @@ public class InventoryItemSetting
         };
     }
 
-    public InventoryItemSetting SetIsUsableFor(EnumInventoryItemUsableFor usableFor = EnumInventoryItemUsableFor.None, string usableParam = "")
+    public InventoryItemSetting SetIsUsableFor(EnumInventoryItemUsableFor usableFor = EnumInventoryItemUsableFor.None, string value = "")
     {
         this.usableFor = usableFor;
-        this.usableParam = usableParam;
+        this.usableParam = value;
         return this;
     }
 
