@@ -283,7 +283,7 @@ public class InventoryItemPreviewPanel : MonoBehaviour
                 {
                     PanelWorldMap.Instance.Show();
                 }
-                break;
+                return true;
             case EnumInventoryItemUsableFor.ChristmasDecoration:
                 if (!StickyDecorationCollider.HasAnyStickyDecorationCollider())
                 {

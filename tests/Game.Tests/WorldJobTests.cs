@@ -78,7 +78,9 @@ public class WorldJobTests
         using var game = Boot(EnumUserRole.USER, s => s.FindAccount("bob").ItemsInventory = new System.Collections.Generic.List<GdbCharacterInventoryItem> { new GdbCharacterInventoryItem
             { uuid = "potion", playername = "bob", type = "resource", sprite_id = (int)EnumRessourcesSpriteId.TELEPORT_POTION, quantity = 1 } });
         using var alice = Alice(game, "Map_2_0");
-        game.Do("click CanvasInterface/goButtonOpenWorldMap");
+        game.Do("click CanvasInterface/goButtonOpenInventory");
+        game.Do("click CanvasInterface/PanelInventory/goItemsCellsContainer/UIInventoryItem(Clone)");
+        game.Do("click CanvasInterface/InventoryItemPreviewPanel/goUseButton");
         // Rows run from y 3 down to 0, columns from x -3 to 2: Map_2_0 is the 24th tile.
         string tile = "CanvasInterface/PanelWorldMap/goGridLayout/UICellWorldMap(Clone)[23]";
         Assert.True(Shows(game, tile, "[2, 0]"));
