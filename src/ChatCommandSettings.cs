@@ -80,7 +80,7 @@ public class ChatCommandSettings
         this.minimumRole = minimumRole;
         this.usableOnSelf = usableOnSelf;
         this.run = run;
-        this.usage = usage ?? template;
+        this.usage = usage ?? template.Replace(PLAYERNAME, "[playername]");
         otherCommandBases = new string[aliasTemplates.Length];
         for (int i = 0; i < aliasTemplates.Length; i++)
         {

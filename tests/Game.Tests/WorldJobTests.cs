@@ -181,6 +181,8 @@ public class WorldJobTests
         Assert.Equal(ApplyEffectType.SET_SIZE, alice.WaitFor<STCApplyEffect>(mark).characterEffect.EffectType);
         Chat(game, "/opacity alice 0.5");
         Assert.Equal(0.5f, alice.WaitFor<STCApplyEffect>(mark, e => e.characterEffect.EffectType == ApplyEffectType.SET_OPACITY).characterEffect.floatValue);
+        Chat(game, "/setsize alice big");
+        Assert.True(Shows(game, ChatLog, "Usage: /setsize [playername] 0.5"));
         Chat(game, "/team alice red");
         Assert.True(Shows(game, ChatLog, "bob changed team of alice to red"));
         Chat(game, "/startevent race 5");
