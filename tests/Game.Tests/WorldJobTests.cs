@@ -205,6 +205,11 @@ public class WorldJobTests
         Assert.Empty(alice.Since(muted).OfType<STCSendRoomMessage>());
         Chat(game, "/tpmap alice Map_1_0");
         Assert.Equal("Map_1_0", alice.WaitFor<STCTeleportMapCommand>(mark).Map);
+        alice.Ask<STCSendInfoRoom>(new CTSJoinRoom { Username = "alice", Room = "Map_1_0", InitialX = 0, InitialY = -3 });
+        Chat(game, "/team alice blue");
+        Assert.Equal("blue", alice.WaitFor<STCSetPlayerTeam>(mark, t => t.ColorTeam == "blue").ColorTeam);
+        game.Do("wait 0.3");
+        Assert.DoesNotContain(game.Log, l => l.Contains("NullReferenceException"));
     }
 
     [Fact]

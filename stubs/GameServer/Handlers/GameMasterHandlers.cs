@@ -48,7 +48,6 @@ namespace GameServer
             var team = new STCSetPlayerTeam { From = s.Username, To = target.Username, ColorTeam = target.TeamColor };
             string room = FindOpenSession(target.Username)?.Room;
             SendToRoom(room, team);
-            if (s.Room != room) s.Send(team);
         }
 
         void On(ServerSession s, CTSStartEvent p)
