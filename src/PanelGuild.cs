@@ -94,7 +94,7 @@ public class PanelGuild : PanelBase
         Wire(closeButton, Hide);
         // G is the toggle (handled in Update).
         if (closeButton != null)
-            TooltipSourceHandler.Bind(closeButton, "Close guild", KeyCode.G, TooltipPlacement.AboveCursor);
+            TooltipSourceHandler.Bind(closeButton, "Close guild", KeyCode.None, TooltipPlacement.AboveCursor);
     }
 
     static void Wire(Button button, UnityEngine.Events.UnityAction action)

@@ -94,7 +94,7 @@ public class PanelSettings : PanelBase
             // the button.
             closeButton.onClick.RemoveAllListeners();
             closeButton.onClick.AddListener(Hide);
-            TooltipSourceHandler.Bind(closeButton, "Close settings", KeyCode.O, TooltipPlacement.AboveCursor);
+            TooltipSourceHandler.Bind(closeButton, "Close settings", KeyCode.None, TooltipPlacement.AboveCursor);
         }
         BootLog.Info("PanelSettings.Start → WireAll end");
     }

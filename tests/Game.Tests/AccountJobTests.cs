@@ -200,6 +200,8 @@ public class AccountJobTests
         game.Do("click CanvasInterface/PanelSettings/goButtonKeyboard");
         Assert.Equal(0f, AudioListener.volume);
         Assert.False(CanvasInterface.Instance.isKeyboardQwerty);
+        game.Do("key O");
+        Assert.DoesNotContain("Master Volume", game.Screen("CanvasInterface/PanelSettings"));
         game.Do("quit");
 
         using var again = game.Restart().AsGuest();

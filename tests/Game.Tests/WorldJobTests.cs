@@ -250,5 +250,7 @@ public class WorldJobTests
         game.Do("click " + panel + "/invitesContent/inviteRowPrefab(Clone)");
         game.Do("click " + panel + "/declineInviteButton");
         Assert.True(game.Server.WaitUntil(s => s.GuildInvites.Count == 0 && s.GuildOf("bob") == null));
+        game.Do("key G");
+        Assert.DoesNotContain("titleLabel", game.Screen(panel));
     }
 }
