@@ -226,6 +226,7 @@ public class AccountJobTests
             Assert.Contains(game.Log, l => l.Contains("localizedText_fr.json not found"));
             Assert.Contains(game.Log, l => l.StartsWith("Localization loaded") && l.EndsWith("localizedText_en.json"));
             Assert.Contains("Playername or Email", game.Screen(Login.TrimEnd('/')));
+            Assert.Contains("goTextIntro: Choose a name to start playing.", game.Screen("CanvasInterface/PanelIntro"));
             // A text the file lacks (the boot screen's) shows as written, and is recorded.
             Assert.Throws<KeyNotFoundException>(() => LocalizationManager.instance.GetLocalizedValue("Connecting... (S)"));
             Assert.Contains("Connecting... (S)", Translate.GetMissingTranslations());
