@@ -174,7 +174,7 @@ public class FarmJobTests
     public void F4_WaterFillsBucketsAPaintBucketColoursAndJailHoldsUntilRelease()
     {
         using var game = GameRun.WithServer(Options().WithRole("ann", EnumUserRole.MODO));
-        Prepare(game.Server, "bob", "Map_0_0", -8f, (EnumRessourcesSpriteId.BUCKET_EMPTY, 2));
+        game.Server.Run(st => st.FindAccount("bob").LastX = -8f); // the kit's two empty buckets, by the sea
         game.LoginAs("bob", "secret");
         Assert.True(game.WaitFor(() => Count(Engine.GetAccount().ItemsInventory, EnumRessourcesSpriteId.BUCKET_FULL_WATER) == 2), "buckets not filled");
         Assert.True(game.Server.WaitUntil(st => Count(st.FindAccount("bob").ItemsInventory, EnumRessourcesSpriteId.BUCKET_FULL_WATER) == 2));

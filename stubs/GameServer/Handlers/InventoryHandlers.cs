@@ -27,6 +27,7 @@ namespace GameServer
             ("Wood", 20), ("Stone", 10), ("Red Mushroom", 5), ("Young Orange Flower", 4),
             ("Heal Potion", 2), ("Energy Potion", 2), ("Speed Potion", 1), ("Teleportation Potion", 1),
             ("Green Paint Bucket", 1), ("Size Up Potion", 1), ("Teal Ornament", 2),
+            ("Empty Wooden Bucket", 2),
         };
 
         public static void GiveStartingKit(ServerAccount a)
