@@ -49,7 +49,7 @@ public class QuantityItemSelectionPanel : MonoBehaviour
         inputField.onEndEdit.AddListener((string value) => ValidateAndCorrectInput());
 
         // Réinitialiser les boutons et leurs listeners
-        Button confirmButton = goConfirmButton.GetComponentInChildren<Button>();
+        Button confirmButton = goConfirmButton.GetComponentInChildren<Button>(true);
         Button cancelButton = goCancelButton.GetComponentInChildren<Button>();
         confirmButton.onClick.RemoveAllListeners();
         cancelButton.onClick.RemoveAllListeners();

@@ -74,6 +74,15 @@ public class ItemJobTests
 
         Assert.Contains("goTextQuantity: 15", game.Screen(Cell(0)));
         Assert.True(game.Server.WaitUntil(st => Held(st.FindAccount("bob"), "Wood") == 15));
+
+        // A second stack right after: the panel opens again with its confirm button.
+        game.Do("click " + Cell(1));
+        game.Do("click CanvasInterface/InventoryItemPreviewPanel/goDeleteButton");
+        game.Do("type " + quantity + "/goQuantityInputField 3");
+        game.Do("click " + quantity + "/goConfirmButton");
+        Assert.Contains("goTextQuantity: 7", game.Screen(Cell(1)));
+        Assert.True(game.Server.WaitUntil(st => Held(st.FindAccount("bob"), "Stone") == 7));
+        Assert.DoesNotContain(game.Log, l => l.Contains("NullReferenceException"));
     }
 
     [Fact]
