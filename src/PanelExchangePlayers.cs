@@ -223,7 +223,7 @@ public class PanelExchangePlayers : PanelBase
                 return;
             }
 
-            // End of edit goes through the same clamping, which also cancels and resends the deal.
+            // End of edit goes through the same clamping, which cancels and resends the deal when the amount changed.
             OnPlayerMeMoneyValueChanged(value);
         });
 
@@ -512,10 +512,11 @@ public class PanelExchangePlayers : PanelBase
 
     /// <summary>
     /// End-of-edit handler: clamps to 0..balance, rewrites the field if the value changed, and
-    /// cancels the deal; invalid text only restores the field.
+    /// cancels the deal when the amount changed; invalid text only restores the field.
     /// </summary>
     private void OnPlayerMeMoneyValueChanged(string value)
     {
+        int previousOffer = moneyPlayerMeOffer;
         if (string.IsNullOrEmpty(value))
         {
             moneyPlayerMeOffer = 0;
@@ -547,6 +548,6 @@ public class PanelExchangePlayers : PanelBase
         }
 
         // Reset agreement since offer changed after acceptance
-        OnCancelDealButtonClicked();
+        if (moneyPlayerMeOffer != previousOffer) OnCancelDealButtonClicked();
     }
 }

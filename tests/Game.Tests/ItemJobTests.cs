@@ -221,32 +221,32 @@ public class ItemJobTests
         var opened = ann.WaitFor<STCCommerce_SendExchangeOfferToPlayer>();
         Assert.Equal(("ann", "bob"), (opened.playerNameSenderOffer, opened.playerNameDestOffer));
 
+        // Each offers items and money: bob 2 Wood and 5 gold (typed), ann 1 Stone and 10 gold.
+        const string exchange = "CanvasInterface/PanelExchangePlayers";
         int mark = ann.Mark();
         game.Do("click " + Cell(0));
         game.Do("click " + Cell(0));
-        var offered = ann.WaitFor<STCCommerce_SendExchangeOfferToPlayer>(mark, o => o.itemsDestOffer.Length == 1 && o.itemsDestOffer[0].quantity == 2);
+        game.Do("type " + exchange + "/goPlayerMeMoneyText 5");
+        var offered = ann.WaitFor<STCCommerce_SendExchangeOfferToPlayer>(mark, o => o.itemsDestOffer.Length == 1 && o.itemsDestOffer[0].quantity == 2 && o.moneyDestOffer == 5);
         var annOffer = new CTSCommerce_SendExchangeOfferToPlayer
         {
-            playerNameDestOffer = "bob", itemsDestOffer = offered.itemsDestOffer, itemsSenderOffer = new GdbCharacterInventoryItem[0],
-            moneySenderOffer = 10, isSenderDecliningCurrentOffer = true,
+            playerNameDestOffer = "bob", itemsDestOffer = offered.itemsDestOffer, moneyDestOffer = 5, moneySenderOffer = 10, isSenderDecliningCurrentOffer = true,
+            itemsSenderOffer = new[] { new GdbCharacterInventoryItem { playername = "ann", type = "resource", sprite_id = Id("Stone"), quantity = 1 } },
         };
         ann.Send(annOffer);
-        const string exchange = "CanvasInterface/PanelExchangePlayers";
         Assert.True(game.WaitFor(() => game.Screen(exchange).Contains("goPlayerDestMoneyText: 10")));
 
-        mark = ann.Mark();
-        game.Do("click " + exchange + "/goAcceptDealButton");
-        Assert.True(ann.WaitFor<STCCommerce_SendExchangeOfferToPlayer>(mark).isDestAcceptingCurrentOffer);
+        // Ann accepts, then bob, each once; leaving bob's money field (unchanged) keeps ann's acceptance.
         annOffer.isSenderDecliningCurrentOffer = false;
-        annOffer.isSenderAcceptingCurrentOffer = annOffer.isDestAcceptingCurrentOffer = true;
-        mark = ann.Mark();
+        annOffer.isSenderAcceptingCurrentOffer = true;
         ann.Send(annOffer);
-        Assert.True(ann.WaitFor<STCCommerce_SendExchangeOfferToPlayer>(mark).isDestAcceptingCurrentOffer);
+        Assert.True(game.WaitFor(() => PanelExchangePlayers.Instance.goDestAcceptingOfferIcon.activeSelf));
+        game.Do("click " + exchange + "/goAcceptDealButton");
 
         Assert.True(game.WaitFor(() => Chat(game).Contains("Exchange completed")));
-        Assert.Equal((18, 110), (HeldHere("Wood"), Engine.GetAccount().money));
-        Assert.Equal((18, 110), Server(game, a => (Held(a, "Wood"), a.Money)));
-        Assert.Equal((22, 90), Server(game, a => (Held(a, "Wood"), a.Money), "ann"));
+        Assert.Equal((18, 11, 105), (HeldHere("Wood"), HeldHere("Stone"), Engine.GetAccount().money));
+        Assert.Equal((18, 11, 105), Server(game, a => (Held(a, "Wood"), Held(a, "Stone"), a.Money)));
+        Assert.Equal((22, 9, 95), Server(game, a => (Held(a, "Wood"), Held(a, "Stone"), a.Money), "ann"));
     }
 
     [Fact]
