@@ -14,6 +14,14 @@ public class ProgressionJobTests
     public void G1_G2_G3_G4_LevelUpThenSkillsSpellsAndProfessions()
     {
         using var game = GameRun.WithServer(new GameServerOptions().WithAccount("bob", "secret"));
+        // For G4: Farmer 10 XP short of level 2, a seed and a fertilizer in the bag.
+        game.Server.Run(s =>
+        {
+            ServerAccount a = s.FindAccount("bob");
+            a.ProfessionXp[ProfessionCatalog.Farmer] = 40;
+            GameServerState.AddItems(a, new SkChestGain { Type = "resource", Value = ((int)EnumRessourcesSpriteId.SEED_ECALYPTUS).ToString(), Quantity = 1 },
+                new SkChestGain { Type = "resource", Value = ((int)EnumRessourcesSpriteId.DIVINE_FERTILIZER).ToString(), Quantity = 1 });
+        });
         game.LoginAs("bob", "secret");
 
         // G1: XP the server grants (a kill, from the pets' handlers) crosses levels 2 and 3.
@@ -45,14 +53,20 @@ public class ProgressionJobTests
         game.Do("drag CanvasInterface/PanelSpellBook/contentRoot/rowPrefab(Clone)[3]/iconSpell CanvasInterface/PanelActionBar/ActionBarSlot19");
         Assert.Contains("Energy Surge", game.Screen("CanvasInterface/PanelActionBar/ActionBarSlot19"));
 
-        // G4: J shows the professions; harvests (the plots' handlers) raise Farmer to level 2.
+        // G4: J shows the professions; planting and harvesting a plot (fertilized, it ripens at once) raise Farmer to level 2.
         game.Do("key J");
-        Assert.Contains("Lv 1", game.Screen("CanvasInterface/PanelProfessions"));
-        game.Server.Run(s =>
-        {
-            while (ProfessionCatalog.GetLevel(s.FindAccount("bob").ProfessionXp, ProfessionCatalog.Farmer) < 2)
-                s.GrantHarvestXp(Bob(s), (int)EnumRessourcesSpriteId.SEED_TOMATO, "bob");
-        });
+        Assert.Contains("40 / 50 xp", game.Screen("CanvasInterface/PanelProfessions"));
+        game.Do("call Engine.GoToRoom Map_0_0 2 -3");
+        Assert.True(game.WaitFor(() => InteractiveDecorSID.Find("Map_0_0_Plot1") != null && UnityEngine.Object.FindObjectsByType<UIMapElementActionButton>().Length > 0));
+        PlayerPlant plot = InteractiveDecorSID.Find("Map_0_0_Plot1").GetComponent<PlayerPlant>();
+        game.Do("key E");
+        game.Do("wait 0.2");
+        game.Do("click CanvasInterface/PanelSeedSelection/goItemsCellsContainer/UIInventoryItem(Clone)");
+        Assert.True(game.WaitFor(() => game.Screen("CanvasInterface/PanelProfessions").Contains("45 / 50 xp")));
+        game.Do("key E");
+        Assert.True(game.WaitFor(() => plot.IsRipeForHarvest(), 5f), "not ripe");
+        game.Do("wait 0.2");
+        game.Do("key E");
         Assert.True(game.WaitFor(() => game.Screen(Chat).Contains("★ Farmer level 2!")));
         Assert.Contains("Lv 2", game.Screen("CanvasInterface/PanelProfessions/contentRoot"));
     }
@@ -74,18 +88,23 @@ public class ProgressionJobTests
         Assert.Equal("bob", seen.Playername);
         Assert.Equal(1, seen.SkinConfig.hatId);
 
-        // G6: ten items in the bag (a gathering handler's) reach Collector I; the player claims it.
-        game.Server.Run(s => s.GrantItems(Bob(s), new[] { new SkChestGain { Type = "resource", Value = "15", Quantity = 10 } }));
-        Assert.True(game.WaitFor(() => game.Screen(Chat).Contains("The achievement «Collector I» is now ready")));
+        // G6: a Wooden Pickaxe crafted at the anvil (paid) reaches First Pickaxe; the player claims it.
+        game.Do("call Engine.GoToRoom Map_-2_0 -1 -3");
+        Assert.True(game.WaitFor(() => UnityEngine.Object.FindObjectsByType<InteractiveCraftTable>().Length > 0 && UnityEngine.Object.FindObjectsByType<UIMapElementActionButton>().Length > 0));
+        game.Do("key E");
+        game.Do("wait 0.2");
+        game.Do("click CanvasInterface/PanelCraftingTable/goRecipesContainer/UICraftingRecipeItem(Clone)[1]/goButtonCraft");
+        game.Do("click CanvasInterface/PanelCraftingTable/goButtonPayForCraft");
+        Assert.True(game.WaitFor(() => game.Screen(Chat).Contains("The achievement «First Pickaxe» is now ready")));
         game.Do("click CanvasInterface/goButtonOpenAchievements");
-        string row = "CanvasInterface/PanelAchievements/contentRoot/Achievement_items_added_to_inventory_TARGET_10";
-        Assert.True(game.WaitFor(() => game.Screen(row).Contains("Collect items (10/10)")));
+        string row = "CanvasInterface/PanelAchievements/contentRoot/Achievement_items_added_to_inventory_45_TARGET_1";
+        Assert.True(game.WaitFor(() => game.Screen(row).Contains("(1/1)")));
         int money = Engine.GetAccount().money;
         game.Do("click " + row + "/ButtonClaim");
         Assert.True(game.WaitFor(() => game.Screen(row).Contains("Claimed")));
-        Assert.Contains("bob has unlocked an achievement «Collector I»!", game.Screen(Chat));
+        Assert.Contains("bob has unlocked an achievement «First Pickaxe»!", game.Screen(Chat));
         Assert.Equal(money + 10, Engine.GetAccount().money);
-        Assert.Equal("items_added_to_inventory_TARGET_10", ann.WaitFor<STCAchievementsClaimAchievement>().achievement_uuid);
+        Assert.Equal("items_added_to_inventory_45_TARGET_1", ann.WaitFor<STCAchievementsClaimAchievement>().achievement_uuid);
     }
 
     [Fact]

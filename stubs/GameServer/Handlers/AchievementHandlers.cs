@@ -23,15 +23,15 @@ namespace GameServer
             return a.ItemsInventory.Where(i => i != null && i.sprite_id == spriteId).Sum(i => i.quantity);
         }
 
-        /// <summary>Puts the gains (resources, money and techtron stacks) in the player's bag and records them.</summary>
+        /// <summary>Puts the gains in the player's bag (money in the purse, as AddItems) and records the items.</summary>
         public void GrantItems(ServerSession s, IEnumerable<SkChestGain> gains)
         {
             ServerAccount a = s.Account;
             foreach (SkChestGain gain in gains)
             {
                 if (gain == null || gain.Quantity <= 0 || !int.TryParse(gain.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int sprite)) continue;
-                CommonUtilityInventory.AddInventoryResourceItemMemoryOnly(a.ItemsInventory, a.Username, new[] { gain });
-                RecordInventoryChange(s, gain.Type, sprite, gain.Quantity);
+                AddItems(a, gain);
+                if (gain.Type != SkChestGain.TYPE_MONEY) RecordInventoryChange(s, gain.Type, sprite, gain.Quantity);
             }
         }
 

@@ -8,7 +8,8 @@
 //   CTSSendPetGotHit    (a player's or his team pet's ball on a wild) -> STCSendPetGotHit with HPLeft;
 //                       the pet aggroes the player; at 0 HP it dies: loot by CommonSettings'
 //                       monster loot rules from WildPetLootCatalog (STCWinGain), player XP and the
-//                       team pets' XP by PetProgressionCatalog (STCAddXP, STCOwnedPetXp "combat_win");
+//                       team pets' XP by PetProgressionCatalog (STCAddXP, STCOwnedPetXp "combat_win"),
+//                       and the kill counts for quests (the pet's race);
 //   CTSSendPlayerGotHit (a wild's ball on the player) -> STCSendPlayerGotHit; none while protected;
 //                       at 0 HP the wild pets drop the player;
 //   CTSOwnedPetGotHit   (a wild's ball on a team pet) -> STCOwnedPetGotHit; at 0 HP the pet faints
@@ -177,11 +178,12 @@ namespace GameServer
             List<SkChestGain> gains = CommonSettings.GetMonstersRewardsByMonsterType(w.Race, w.AdditionalRewardsJson);
             if (gains.Count > 0)
             {
-                CommonUtilityInventory.AddInventoryResourceItemMemoryOnly(a.ItemsInventory, a.Username, gains.ToArray());
+                GrantItems(s, gains);
                 SendToRoom(s.Room, new STCWinGain { Gains = gains.ToArray(), Username = a.Username, DbIdPet = w.DbId });
             }
             int xp = PetProgressionCatalog.ComputeCombatWinPool(w.Level, a.Level);
             xp = GrantXP(s, xp, w.Race);
+            ReportQuestEvent(s, QuestObjectiveType.KillPet, w.Race);
             Log(a.Username + " defeated wild " + w.Race + " #" + w.DbId + ": +" + xp + " XP, " + (gains.Count == 0 ? "no loot" : string.Join(", ", gains.Select(g => g.Quantity + "x" + g.Value))));
 
             List<GdbCharacterPet> fought = a.OwnedPets.Where(x => x != null && x.IsOnTeam() && w.OwnedPetDamage.ContainsKey(x.uuid)).ToList();

@@ -4,7 +4,8 @@
 // (RecipeCatalog, by name): the ingredients scaled to the batch (CraftingBatch) must be in the bag,
 // and a paid craft needs the instant-craft price. Then the ingredients (and the price) are taken,
 // the result is credited and everyone gets STCCrafting_SuccessfullyCraftedItem (the crafter's copy
-// credits the bag and sets the money). A refused craft gets the bag back as the server has it,
+// credits the bag and sets the money), the crafter gets the recipe's profession XP and the craft
+// (and the price paid) counts for quests. A refused craft gets the bag back as the server has it,
 // since the client took the ingredients off before asking.
 using System.Linq;
 
@@ -36,10 +37,11 @@ namespace GameServer
                 return;
             }
 
-            CommonUtilityInventory.RemoveIngredientsFromInventory(a.ItemsInventory, ingredients);
+            foreach (var ingredient in ingredients) TakeItems(s, ingredient.sprite_id, ingredient.quantity);
             a.Money -= price;
+            ReportQuestEvent(s, QuestObjectiveType.SpendMoney, "", price);
             var result = new SkChestGain { Type = recipe.resultItem.type, Value = recipe.resultItem.sprite_id.ToString(), Quantity = CraftingBatch.GetResultQuantity(recipe, quantity) };
-            AddItems(a, result);
+            GrantItems(s, new[] { result });
             Log(a.Username + " crafted " + result.Quantity + " x " + recipe.recipeName + (price > 0 ? " for " + price + "g" : ""));
             SendToAll(new STCCrafting_SuccessfullyCraftedItem
             {
@@ -52,6 +54,8 @@ namespace GameServer
                 moneyPaidForCraft = price,
                 moneyLeft = a.Money,
             });
+            GrantCraftXp(s, recipe);
+            ReportQuestEvent(s, QuestObjectiveType.CraftItem, result.Value, result.Quantity);
         }
     }
 }

@@ -50,8 +50,8 @@ namespace GameServer
                 other.Send(Mirror(state));
                 return;
             }
-            Give(s.Account, other.Account, state.itemsSenderOffer, state.moneySenderOffer);
-            Give(other.Account, s.Account, state.itemsDestOffer, state.moneyDestOffer);
+            Give(s, other, state.itemsSenderOffer, state.moneySenderOffer);
+            Give(other, s, state.itemsDestOffer, state.moneyDestOffer);
             Log(s.Username + " and " + other.Username + " exchanged " + Describe(state.itemsSenderOffer, state.moneySenderOffer) + " for " + Describe(state.itemsDestOffer, state.moneyDestOffer));
             s.Send(state);
             other.Send(Mirror(state));
@@ -82,14 +82,14 @@ namespace GameServer
                 .All(g => CountItems(a, g.Key.type, g.Key.sprite_id) >= g.Sum(i => i.quantity));
         }
 
-        private static void Give(ServerAccount from, ServerAccount to, GdbCharacterInventoryItem[] items, int money)
+        private void Give(ServerSession from, ServerSession to, GdbCharacterInventoryItem[] items, int money)
         {
-            from.Money -= money;
-            to.Money += money;
+            from.Account.Money -= money;
+            to.Account.Money += money;
             foreach (GdbCharacterInventoryItem i in items.Where(i => i != null && i.quantity > 0))
             {
                 TryRemoveItems(from, i.type, i.sprite_id, i.quantity);
-                AddItems(to, new SkChestGain { Type = i.type, Value = i.sprite_id.ToString(), Quantity = i.quantity, Metadata = i.metadata ?? "" });
+                GrantItems(to, new[] { new SkChestGain { Type = i.type, Value = i.sprite_id.ToString(), Quantity = i.quantity, Metadata = i.metadata ?? "" } });
             }
         }
 

@@ -51,7 +51,7 @@ namespace GameServer
         /// <summary>Credits the gains to the player and shows the room the arc (from the pet when one is named).</summary>
         public void WinGains(ServerSession s, SkChestGain[] gains, int dbIdPet = 0)
         {
-            AddItems(s.Account, gains);
+            GrantItems(s, gains);
             SendToRoom(s.Room, new STCWinGain { Username = s.Username, Gains = gains, DbIdPet = dbIdPet });
         }
 
@@ -76,7 +76,7 @@ namespace GameServer
             string room = s.Room;
             m_EmptyChests.Add(room);
             SkChestGain[] gains = RollGains(3, 20, 50);
-            AddItems(s.Account, gains);
+            GrantItems(s, gains);
             Log(s.Username + " opened the chest of " + room);
             SendToRoom(room, new STCOpenChest { Username = s.Username, Gains = gains });
             Host.Schedule(TimeSpan.FromSeconds(ChestRefillSeconds), st =>
@@ -131,7 +131,7 @@ namespace GameServer
             if (gift == null) return;
             gifts.Remove(gift);
             SkChestGain[] gains = RollGains(1, 5, 15);
-            AddItems(s.Account, gains);
+            GrantItems(s, gains);
             Log(s.Username + " opened " + gift.GOSID + " in " + s.Room);
             SendToRoom(s.Room, new STCRoomServerPrefabDestroy { GOSID = gift.GOSID, Gains = gains, playername = s.Username });
         }

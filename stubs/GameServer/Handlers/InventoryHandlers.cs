@@ -54,10 +54,11 @@ namespace GameServer
             => CommonUtilityInventory.GetTotalItemQuantity(a.ItemsInventory, type, spriteId);
 
         /// <summary>Takes the quantity off when the player holds it all; false (nothing taken) otherwise.</summary>
-        public static bool TryRemoveItems(ServerAccount a, string type, int spriteId, int quantity)
+        public bool TryRemoveItems(ServerSession s, string type, int spriteId, int quantity)
         {
-            if (quantity <= 0 || CountItems(a, type, spriteId) < quantity) return false;
-            CommonUtilityInventory.RemoveInventoryItemMemoryOnly(a.ItemsInventory, type, spriteId, quantity);
+            if (quantity <= 0 || CountItems(s.Account, type, spriteId) < quantity) return false;
+            CommonUtilityInventory.RemoveInventoryItemMemoryOnly(s.Account.ItemsInventory, type, spriteId, quantity);
+            RecordInventoryChange(s, type, spriteId, -quantity);
             return true;
         }
 
@@ -71,7 +72,7 @@ namespace GameServer
             GdbCharacterInventoryItem used = p.inventoryItemUsed;
             if (s.IsGuest || used == null) return;
             InventoryItemSetting setting = CommonSettings.GetInventoryItemBySpriteId(used.type, used.sprite_id);
-            if (setting == null || !TryRemoveItems(s.Account, used.type, used.sprite_id, 1))
+            if (setting == null || !TryRemoveItems(s, used.type, used.sprite_id, 1))
             {
                 Log(s + ": use of " + used.type + " " + used.sprite_id + " refused (not held)");
                 SyncInventory(s);
@@ -99,7 +100,7 @@ namespace GameServer
         {
             GdbCharacterInventoryItem item = p.GdbCharacterInventoryItem;
             if (s.IsGuest || item == null) return;
-            if (!TryRemoveItems(s.Account, item.type, item.sprite_id, item.quantity))
+            if (!TryRemoveItems(s, item.type, item.sprite_id, item.quantity))
             {
                 Log(s + ": removal of " + item.quantity + " x " + item.type + " " + item.sprite_id + " refused");
                 SyncInventory(s);

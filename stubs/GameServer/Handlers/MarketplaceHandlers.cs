@@ -3,7 +3,8 @@
 // leave the bag), a buyer pays the full price and gets the items at once, the seller is told
 // (STCMarketplace_SoldNotify) and collects the price less the sale cut from "Sell Listings". An
 // active listing can be cancelled and an expired one reclaimed: the items come back. Browse shows
-// the other players' active listings, filtered by the item's name.
+// the other players' active listings, filtered by the item's name. A listing and the gold paid
+// (fee, price) count for quests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -69,8 +70,9 @@ namespace GameServer
                 s.Send(new STCMarketplace_CreateListing { success = false, error = error, moneyLeft = a.Money });
                 return;
             }
-            TryRemoveItems(a, p.itemType, p.itemSpriteId, p.quantity);
+            TryRemoveItems(s, p.itemType, p.itemSpriteId, p.quantity);
             a.Money -= fee;
+            ReportQuestEvent(s, QuestObjectiveType.SpendMoney, "", fee);
             DateTime now = DateTime.UtcNow;
             var listing = new GdbMarketplaceListing
             {
@@ -92,6 +94,7 @@ namespace GameServer
             MarketListings.Add(listing);
             Log(a.Username + " listed " + p.quantity + " x " + ItemName(p.itemType, p.itemSpriteId) + " at " + p.unitPrice + "g (fee " + fee + "g)");
             s.Send(new STCMarketplace_CreateListing { success = true, error = "", listing = listing, moneyLeft = a.Money, listingFeePaid = fee });
+            ReportQuestEvent(s, QuestObjectiveType.ListMarketplaceItem, p.itemSpriteId.ToString());
         }
 
         void On(ServerSession s, CTSMarketplace_Buy p)
@@ -110,7 +113,8 @@ namespace GameServer
                 return;
             }
             a.Money -= (int)price;
-            AddItems(a, new SkChestGain { Type = l.item_type, Value = l.item_sprite_id.ToString(), Quantity = l.quantity, Metadata = l.item_metadata });
+            ReportQuestEvent(s, QuestObjectiveType.SpendMoney, "", (int)price);
+            GrantItems(s, new[] { new SkChestGain { Type = l.item_type, Value = l.item_sprite_id.ToString(), Quantity = l.quantity, Metadata = l.item_metadata } });
             l.status = MarketplaceCatalog.StatusSold;
             l.buyer_playername = a.Username;
             l.sold_at = CommonUtility.ConvertDateTimeToISO8601String(DateTime.UtcNow);
@@ -140,7 +144,7 @@ namespace GameServer
             else
             {
                 l.status = l.status == MarketplaceCatalog.StatusExpired ? MarketplaceCatalog.StatusReclaimed : MarketplaceCatalog.StatusCancelled;
-                AddItems(a, new SkChestGain { Type = l.item_type, Value = l.item_sprite_id.ToString(), Quantity = l.quantity, Metadata = l.item_metadata });
+                GrantItems(s, new[] { new SkChestGain { Type = l.item_type, Value = l.item_sprite_id.ToString(), Quantity = l.quantity, Metadata = l.item_metadata } });
             }
             Log(a.Username + (received > 0 ? " collected " + received + "g for " : " took back ") + l.quantity + " x " + ItemName(l.item_type, l.item_sprite_id));
             s.Send(new STCMarketplace_CancelOrReclaim { success = true, error = "", listing = l, moneyReceived = received, moneyLeft = a.Money });

@@ -2,8 +2,8 @@
 // The client changes its own money and bag first; the server applies the same change to the
 // account, at the game's prices (CommonSettings.GetInventoryItemPrice), when the NPC stands in the
 // player's room (Data/npcs.json) and sells that item (CommonSettings.GetNPCMerchantItemsForSale),
-// and shows the room the trade (STCCommerce_*: the reward arc, the coins). A refused trade gets the
-// bag back as the server has it.
+// and shows the room the trade (STCCommerce_*: the reward arc, the coins); the gold paid counts for
+// quests. A refused trade gets the bag back as the server has it.
 using System.Linq;
 
 namespace GameServer
@@ -32,8 +32,9 @@ namespace GameServer
                 return;
             }
             a.Money -= price;
+            ReportQuestEvent(s, QuestObjectiveType.SpendMoney, "", price);
             var gain = new SkChestGain { Type = p.gain.Type, Value = spriteId.ToString(), Quantity = quantity, Metadata = p.gain.Metadata ?? "" };
-            AddItems(a, gain);
+            GrantItems(s, new[] { gain });
             Log(a.Username + " bought " + quantity + " x " + spriteId + " from " + p.npcName + " for " + price + "g (" + a.Money + "g left)");
             SendToRoom(s.Room, new STCCommerce_BuyItemFromNPC { npcName = p.npcName, playername = a.Username, gain = gain });
         }
@@ -45,7 +46,7 @@ namespace GameServer
             int quantity = p.quantityToRemove;
             bool held = int.TryParse(p.gain.Value, out int spriteId) && NpcInRoom(s, p.npcName) != null
                 && CommonSettings.GetInventoryItemBySpriteId(p.gain.Type, spriteId) != null;
-            if (!held || !TryRemoveItems(a, p.gain.Type, spriteId, quantity))
+            if (!held || !TryRemoveItems(s, p.gain.Type, spriteId, quantity))
             {
                 Log(s + ": sale of " + p.gain.Value + " to " + p.npcName + " refused");
                 SyncInventory(s);

@@ -77,7 +77,7 @@ namespace GameServer
                 if (mult <= 0f) { PetsSystemMessage(s, Loc(s, "pet.invalid")); return; }
                 float bonus = PetSkillCatalog.GetBonusPercent(PetSkillCatalog.ParseSkillsJson(pet.skills_json), PetSkillCatalog.FeedBonus);
                 int xp = Math.Max(1, (int)Math.Round(PetProgressionCatalog.ComputeFoodBaseXp(food) * mult * SkillCatalog.MultFromPercentBonus(bonus)));
-                CommonUtilityInventory.RemoveInventoryItemMemoryOnly(a.ItemsInventory, type, spriteId, 1);
+                TakeItems(s, spriteId, 1);
                 packet.petId = "";
                 packet.ownedPetUuid = pet.uuid;
                 packet.xp = xp;
@@ -94,7 +94,7 @@ namespace GameServer
             bool isUsual = !isFav && w.UsualFood.Any(f => f != null && f.sprite_id == spriteId);
             w.Friendly = Math.Min(100f, w.Friendly + (isFav ? FeedFriendlyFavorite : isUsual ? FeedFriendlyUsual : 0f));
             w.Full = Math.Min(100f, w.Full + FeedFullPerMeal);
-            CommonUtilityInventory.RemoveInventoryItemMemoryOnly(a.ItemsInventory, type, spriteId, 1);
+            TakeItems(s, spriteId, 1);
             packet.petId = w.DbId.ToString(CultureInfo.InvariantCulture);
             packet.friendlyPercentage = w.Friendly;
             packet.fullPercentage = w.Full;

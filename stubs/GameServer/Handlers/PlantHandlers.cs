@@ -7,7 +7,8 @@
 // or chopped after a channel started with CTSDecors_StartChopPlant, which rolls
 // CommonPlantsSeedsSettings' rewards into the harvester's inventory and empties the plot. Every
 // change goes to the whole room; STCSendInfoRoom.InteractiveDecors lists the planted plots. A
-// request the rules refuse gets no answer (logged).
+// request the rules refuse gets no answer (logged). Planting and harvesting give profession XP;
+// planting, fertilizing, locking and harvesting count for quests.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -135,7 +136,7 @@ namespace GameServer
             if (plot.IsPlanted) { RefusePlot(s, "plant", plot, "taken by " + plot.Owner); return; }
             if (!CommonPlantsSeedsSettings.IsPlantableSeed(seed) || !HoldsResource(s, seed)) { RefusePlot(s, "plant", plot, "no seed " + seed); return; }
 
-            CommonUtilityInventory.RemoveInventoryItemMemoryOnly(s.Account.ItemsInventory, "resource", seed, 1);
+            TakeItems(s, seed, 1);
             plot.Owner = s.Username;
             plot.Seed = (EnumRessourcesSpriteId)seed;
             plot.PlantedAt = DbNow();
@@ -146,6 +147,8 @@ namespace GameServer
             plot.PadlockLocker = null;
             plot.ChoppingBy = null;
             SendToRoom(s.Room, PlotState(plot));
+            GrantPlantXp(s, seed);
+            ReportQuestEvent(s, QuestObjectiveType.PlantSeed, seed.ToString());
         }
 
         void On(ServerSession s, CTSDecors_FertilizePlant p)
@@ -156,7 +159,7 @@ namespace GameServer
             if (PlantFertilizerCatalog.IsFertilizer(plot.FertilizerSpriteId)) { RefusePlot(s, "fertilize", plot, "already fertilized"); return; }
             if (!PlantFertilizerCatalog.IsFertilizer(p.fertilizerSpriteId) || !HoldsResource(s, p.fertilizerSpriteId)) { RefusePlot(s, "fertilize", plot, "no fertilizer " + p.fertilizerSpriteId); return; }
 
-            CommonUtilityInventory.RemoveInventoryItemMemoryOnly(s.Account.ItemsInventory, "resource", p.fertilizerSpriteId, 1);
+            TakeItems(s, p.fertilizerSpriteId, 1);
             DateTime now = DbNow();
             plot.FertilizerSpriteId = p.fertilizerSpriteId;
             plot.FertilizedAt = now;
@@ -168,6 +171,8 @@ namespace GameServer
                 fertilizerSpriteId = p.fertilizerSpriteId,
                 growthSpeedMultiplier = PlantFertilizerCatalog.GetGrowthSpeedMultiplier(p.fertilizerSpriteId),
             });
+            bool ownLocked = IsPadlockActive(plot, now) && string.Equals(plot.PadlockLocker, s.Username, StringComparison.OrdinalIgnoreCase);
+            ReportQuestEvent(s, QuestObjectiveType.FertilizePlant, p.fertilizerSpriteId + (ownLocked ? "|locked" : "") + "|seed:" + (int)plot.Seed);
         }
 
         void On(ServerSession s, CTSDecors_LockPlant p)
@@ -179,7 +184,7 @@ namespace GameServer
             if (!MapPlantingCatalog.IsWorldPlanter(plot.Owner) && !string.Equals(plot.Owner, s.Username, StringComparison.OrdinalIgnoreCase)) { RefusePlot(s, "padlock", plot, "planted by " + plot.Owner); return; }
             if (!PlantPadlockCatalog.IsPadlock(p.padlockSpriteId) || !HoldsResource(s, p.padlockSpriteId)) { RefusePlot(s, "padlock", plot, "no padlock " + p.padlockSpriteId); return; }
 
-            CommonUtilityInventory.RemoveInventoryItemMemoryOnly(s.Account.ItemsInventory, "resource", p.padlockSpriteId, 1);
+            TakeItems(s, p.padlockSpriteId, 1);
             DateTime now = DbNow();
             plot.PadlockSpriteId = p.padlockSpriteId;
             plot.PadlockLockedAt = now;
@@ -194,6 +199,7 @@ namespace GameServer
                 LockedAt = DbTime(now),
                 protectionSeconds = PlantPadlockCatalog.GetProtectionDurationSeconds(p.padlockSpriteId),
             });
+            ReportQuestEvent(s, QuestObjectiveType.LockPlant, p.padlockSpriteId + "|seed:" + (int)plot.Seed);
         }
 
         /// <summary>Why the player may not harvest the plot now, or null.</summary>
@@ -235,12 +241,16 @@ namespace GameServer
             string why = plot.ChoppingBy != s.Username ? "no harvest started" : WhyNoHarvest(s, plot, DateTime.UtcNow);
             if (why != null) { RefusePlot(s, "harvest", plot, why); return; }
 
-            SkChestGain[] rewards = RollRewards(CommonPlantsSeedsSettings.GetPlantExtraSetting(plot.Seed)?.GainsSettings);
-            CommonUtilityInventory.AddInventoryResourceItemMemoryOnly(s.Account.ItemsInventory, s.Username, rewards);
+            RewardSetting[] yields = CommonPlantsSeedsSettings.GetPlantExtraSetting(plot.Seed)?.GainsSettings;
+            SkChestGain[] rewards = RollRewards(yields);
+            GrantItems(s, rewards);
             Log(s.Username + " harvested " + plot.Seed + " on " + plot.IDSID + ": " + string.Join(", ", rewards.Select(g => g.Quantity + "x" + g.Value)));
             var harvested = new STCDecors_HarvestInteractiveDecor { IDSID = plot.IDSID, Playername = s.Username, Rewards = rewards };
             PlantPlots[s.Room][plot.IDSID] = new PlantPlot { IDSID = plot.IDSID };
             SendToRoom(s.Room, harvested);
+            GrantHarvestXp(s, (int)plot.Seed, plot.Owner);
+            // The plant's yields, whatever the roll gave: harvesting the plant is what counts.
+            ReportQuestEvent(s, QuestObjectiveType.Harvest, string.Join("|", yields.Select(y => y.SpriteId).Distinct()));
         }
 
         [ServerHook(ServerHook.FillRoomInfo)]

@@ -6,7 +6,8 @@
 // too: the client only cancels a walk-away harvest after that echo); CTSCharacterPickUpResource by
 // the same player rolls the reward into its inventory and empties the node until
 // naturalResourceRespawnSeconds have passed on the server clock (STCCharacterPickUpResource to the
-// room; the clients bring the node back themselves at that time). A cancel, or the harvester
+// room; the clients bring the node back themselves at that time), gives gathering XP and counts as
+// a harvest of the resource's sprite for quests. A cancel, or the harvester
 // leaving the room, frees the node (STCCharacterCancelHarvestingResource). STCSendInfoRoom.
 // ResourceRespawns lists the room's nodes that are respawning or being harvested. A request the
 // rules refuse gets no answer (logged).
@@ -93,7 +94,7 @@ namespace GameServer
             STCCharacterWonItem won = null;
             if (gain != null)
             {
-                CommonUtilityInventory.AddInventoryResourceItemMemoryOnly(s.Account.ItemsInventory, s.Username, new[] { gain });
+                GrantItems(s, new[] { gain });
                 won = new STCCharacterWonItem
                 {
                     playername = s.Username,
@@ -111,6 +112,8 @@ namespace GameServer
                 nextRespawnServerTimestamp = node.NextRespawnUnix,
                 characterWonItem = won,
             });
+            GrantGatherXp(s, node.ResourceSpriteId);
+            ReportQuestEvent(s, QuestObjectiveType.Harvest, node.ResourceSpriteId.ToString());
         }
 
         [ServerHook(ServerHook.FillRoomInfo)]

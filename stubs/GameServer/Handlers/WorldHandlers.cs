@@ -76,7 +76,7 @@ namespace GameServer
                     Log(s + " may not teleport to " + p.Map + ": no teleport potion");
                     return;
                 }
-                CommonUtilityInventory.RemoveInventoryItemMemoryOnly(s.Account.ItemsInventory, potion, (int)EnumRessourcesSpriteId.TELEPORT_POTION, 1);
+                TakeItems(s, (int)EnumRessourcesSpriteId.TELEPORT_POTION, 1);
             }
             // The client joins the map itself (CTSJoinRoom) when it has loaded it.
             target.Send(new STCTeleportMapCommand { Map = p.Map, X = p.X, Y = p.Y });

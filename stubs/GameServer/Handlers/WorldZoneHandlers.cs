@@ -36,8 +36,8 @@ namespace GameServer
             List<GdbCharacterInventoryItem> items = s.Account.ItemsInventory;
             int empty = CommonUtilityInventory.GetTotalItemQuantity(items, "resource", (int)EnumRessourcesSpriteId.BUCKET_EMPTY);
             if (empty <= 0) return;
-            CommonUtilityInventory.RemoveInventoryItemMemoryOnly(items, "resource", (int)EnumRessourcesSpriteId.BUCKET_EMPTY, empty);
-            CommonUtilityInventory.AddInventoryResourceItemMemoryOnly(items, s.Username, new[]
+            TakeItems(s, (int)EnumRessourcesSpriteId.BUCKET_EMPTY, empty);
+            GrantItems(s, new[]
             {
                 new SkChestGain { Type = "resource", Value = ((int)EnumRessourcesSpriteId.BUCKET_FULL_WATER).ToString(), Quantity = empty, Metadata = "" },
             });
