@@ -88,8 +88,13 @@ public class QuestJobTests
         Assert.True(game.WaitFor(() => game.Screen(TrackerLine).Contains("Fertilize your growing tree")));
         game.Do("key E");
         Assert.True(game.WaitFor(() => plot.IsRipeForHarvest() && game.Screen(TrackerLine).Contains("Harvest your wood tree")));
+        // Only harvested wood counts: the server's rolls come up for this harvest (wood drops 80% of the time).
+        var rolls = typeof(GameServerState).GetField("m_Random", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        object usual = null;
+        game.Server.Run(st => { usual = rolls.GetValue(st); rolls.SetValue(st, new LuckyRolls()); });
         game.Do("key E");
         Assert.True(game.WaitFor(() => game.Screen(TrackerLine).Contains("Craft 1 Wooden Pickaxe")));
+        game.Server.Run(st => rolls.SetValue(st, usual));
         GoNear(game, "Map_-2_0", "-1");
         game.Do("key E");
         game.Do("wait 0.2");
@@ -102,6 +107,8 @@ public class QuestJobTests
         game.Do("click " + Dialogue + " FinishQuest__lumber_pickaxe");
         Assert.True(game.WaitFor(() => game.Screen(Chat).Contains("Quest complete: Tools from Trees")));
     }
+
+    private sealed class LuckyRolls : System.Random { protected override double Sample() => 0; }
 
     /// <summary>Takes bob to that spot of the room and waits for the action button of the object there.</summary>
     private static void GoNear(GameRun game, string room, string x)

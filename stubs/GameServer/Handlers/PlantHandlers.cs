@@ -241,16 +241,14 @@ namespace GameServer
             string why = plot.ChoppingBy != s.Username ? "no harvest started" : WhyNoHarvest(s, plot, DateTime.UtcNow);
             if (why != null) { RefusePlot(s, "harvest", plot, why); return; }
 
-            RewardSetting[] yields = CommonPlantsSeedsSettings.GetPlantExtraSetting(plot.Seed)?.GainsSettings;
-            SkChestGain[] rewards = RollRewards(yields);
+            SkChestGain[] rewards = RollRewards(CommonPlantsSeedsSettings.GetPlantExtraSetting(plot.Seed)?.GainsSettings);
             GrantItems(s, rewards);
             Log(s.Username + " harvested " + plot.Seed + " on " + plot.IDSID + ": " + string.Join(", ", rewards.Select(g => g.Quantity + "x" + g.Value)));
             var harvested = new STCDecors_HarvestInteractiveDecor { IDSID = plot.IDSID, Playername = s.Username, Rewards = rewards };
             PlantPlots[s.Room][plot.IDSID] = new PlantPlot { IDSID = plot.IDSID };
             SendToRoom(s.Room, harvested);
             GrantHarvestXp(s, (int)plot.Seed, plot.Owner);
-            // The plant's yields, whatever the roll gave: harvesting the plant is what counts.
-            ReportQuestEvent(s, QuestObjectiveType.Harvest, string.Join("|", yields.Select(y => y.SpriteId).Distinct()));
+            foreach (SkChestGain reward in rewards) ReportQuestEvent(s, QuestObjectiveType.Harvest, reward.Value, reward.Quantity);
         }
 
         [ServerHook(ServerHook.FillRoomInfo)]

@@ -9,8 +9,7 @@
 //
 // Entry point for the other groups' handlers, where the player does the thing:
 //   ReportQuestEvent(s, QuestObjectiveType.CraftItem, "<result sprite id>", count)
-// with the target as QuestBuilder writes it: a sprite id (craft, harvest, plant, list on market;
-// a harvest that yields several passes them "|"-joined and counts once),
+// with the target as QuestBuilder writes it: a sprite id (craft, harvest, plant, list on market),
 // a pet race (kill, "" for any), "" with the gold amount as count (spend money), and for
 // fertilize/lock the packed "<item>|locked|seed:<seed>" (QuestRuntime.TryParse*PlantTarget).
 // Inventory changes reach collect objectives through RecordInventoryChange (AchievementHandlers).
@@ -152,7 +151,7 @@ namespace GameServer
             progress.objective_counter = 0;
         }
 
-        /// <summary>Does what the player did (eventTarget, or one of its "|"-joined targets) count for an objective's target? An empty target takes anything.</summary>
+        /// <summary>Does what the player did (eventTarget) count for an objective's target? An empty target takes anything.</summary>
         public static bool QuestTargetMatches(QuestObjectiveType type, string objectiveTarget, string eventTarget)
         {
             if (string.IsNullOrWhiteSpace(objectiveTarget)) return true;
@@ -163,7 +162,7 @@ namespace GameServer
                     return false;
                 return (item < 0 || item == doneItem) && (seed < 0 || seed == doneSeed) && (!locked || doneLocked);
             }
-            return (eventTarget ?? "").Split('|').Any(t => string.Equals(objectiveTarget.Trim(), t.Trim(), StringComparison.OrdinalIgnoreCase));
+            return string.Equals(objectiveTarget.Trim(), (eventTarget ?? "").Trim(), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Objectives that are a state rather than an act: a level, being in a map, items in the bag.</summary>
