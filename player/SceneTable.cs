@@ -33,8 +33,10 @@ namespace Player
             return root;
         }
 
-        /// <summary>Where players and NPCs stand on a map (the NPCs' height; nothing falls here, there is no gravity).</summary>
+        /// <summary>Where players and NPCs stand on a map (their position, the middle of their 1-tall body; the map's ground is under their feet).</summary>
         private const float Ground = -3f;
+        /// <summary>The top of the map's ground: the characters' feet.</summary>
+        private const float GroundTop = Ground - 0.5f;
 
         public static void Register()
         {
@@ -48,23 +50,26 @@ namespace Player
                 Root("CanvasLoading", typeof(Canvas), typeof(CanvasLoading)),
                 Root("Managers", new[] { typeof(RessourcesManager), typeof(FeaturesManager), typeof(ClothesManager),
                     typeof(GameManager), typeof(PlantsManager), typeof(AudioManager), typeof(PlayInAppReview), typeof(CursorManager) },
-                    // The character: its ground check touches what lies on the game's ground layers (Water,
-                    // Jail, PaintBucket zones); it is steered in the air too (there is no floor to stand on
-                    // here); its Zzz icon shows only while it sleeps; its body is what wild pets' balls hit.
+                    // The character: its ground check, at its feet, touches what lies on the game's ground
+                    // layers (the map's ground, Water, Jail, PaintBucket zones); it is steered in the air too;
+                    // its Zzz icon shows only while it sleeps; its body is what wild pets' balls hit.
                     Root("CharacterContainerPrefab", typeof(CharacterContainer), typeof(PlatformerCharacter2DCustom), typeof(CapsuleCollider2D)).With(go =>
                     {
                         var character = go.GetComponent<PlatformerCharacter2DCustom>();
                         typeof(PlatformerCharacter2DCustom).GetField("m_WhatIsGround", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(character, (LayerMask)GroundLayers);
                         typeof(PlatformerCharacter2DCustom).GetField("m_AirControl", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(character, true);
                         go.GetComponent<CharacterContainer>().goZzzIcon.SetActive(false);
+                        go.transform.Find("GroundCheck").localPosition = new Vector3(0, GroundTop - Ground, 0);
+                        go.layer = 9; // the characters' own layer (PlatformerCharacter2DCustom's lower layer), not a ground layer
                     }),
                     Root("StickyDecorationPrefab", typeof(StickyDecorationPrefab), typeof(BoxCollider2D)),
                     // A thrown ball: a trigger moved by its body.
                     Root("MagicBallPrefab", typeof(MagicBall), typeof(CircleCollider2D), typeof(Rigidbody2D)).OnlyListed().With(go =>
                         { go.GetComponent<CircleCollider2D>().isTrigger = true; go.GetComponent<CircleCollider2D>().radius = 0.15f; }),
-                    // A pet: its body, which balls hit and the pointer clicks; no owner until one is given.
-                    Root("PetContainerPrefab", typeof(PetContainer), typeof(BoxCollider2D)).OnlyListed().With(go =>
-                        { var pet = go.GetComponent<PetContainer>(); UnityEngine.Object.DestroyImmediate(pet.owner.gameObject); pet.owner = null; }),
+                    // A pet: its body, which balls hit and the pointer clicks, moved by its code (Kinematic, nothing
+                    // lands on it); no owner until one is given.
+                    Root("PetContainerPrefab", typeof(PetContainer), typeof(BoxCollider2D), typeof(Rigidbody2D)).OnlyListed().With(go =>
+                        { var pet = go.GetComponent<PetContainer>(); UnityEngine.Object.DestroyImmediate(pet.owner.gameObject); pet.owner = null; go.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic; }),
                     Root("GiftInteractiveMapItemPrefab", typeof(PrefabInteractiveGiftMap)))
                     .With(go =>
                     {
@@ -145,7 +150,9 @@ namespace Player
         private static IEnumerable<SceneRoot> MapRoots(string map)
         {
             yield return Root("MapManager", typeof(MapManager));
-            // A gift appears 2 above its spawn point; with no gravity to drop it, it is put where it would land.
+            // The ground the characters land on and walk along, as wide as the map.
+            yield return Root("Ground", typeof(BoxCollider2D)).At(0, GroundTop - 0.5f, go => go.GetComponent<BoxCollider2D>().size = new Vector2(CommonSettings.MAP_X_SIZE_FLOAT, 1f));
+            // A gift appears 2 above its spawn point; it has no body to drop it, so it is put where it would stand.
             yield return Root("ItemSpawnPoint", typeof(Transform)).At(0, Ground - 2, go => go.tag = "ItemSpawnPoint");
             if (!GameFormula.TryParseRoomTile(map, out int x, out int y)) yield break;
             float offset = -4f;
@@ -207,9 +214,9 @@ namespace Player
                 yield return Zone("Jail", "Jail", -7f, new Vector2(3f, 2f));
         }
 
-        /// <summary>A trigger zone on the ground that the character's ground check finds by its tag.</summary>
+        /// <summary>A trigger zone standing on the ground that the character's ground check finds by its tag.</summary>
         private static SceneRoot Zone(string name, string tag, float x, Vector2 size, Type component = null, Action<GameObject> setup = null)
-            => Root(name, component == null ? new[] { typeof(BoxCollider2D) } : new[] { component, typeof(BoxCollider2D) }).At(x, GroundY, go =>
+            => Root(name, component == null ? new[] { typeof(BoxCollider2D) } : new[] { component, typeof(BoxCollider2D) }).At(x, GroundTop + size.y / 2, go =>
             {
                 go.tag = tag;
                 var box = go.GetComponent<BoxCollider2D>();

@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine's physics (Physics2D, Rigidbody2D, colliders, 3D raycasts): no
-// simulation; a Rigidbody2D moves by its velocity each fixed step (no collisions, no gravity) and
-// queries answer plainly that nothing was hit, except point tests against a collider's own bounds.
+// Stand-in for the Unity engine's physics (Physics2D, Rigidbody2D, colliders, 3D raycasts): a
+// Rigidbody2D moves by its velocity each fixed step; a Dynamic one also falls (gravity 9.81 times its
+// gravityScale) until it lands on the top of a non-trigger collider with no body of its own (the
+// map's ground), where its downward speed stops; no other collisions. Overlap queries and
+// Physics2D.Raycast test the colliders' bounds; other casts hit nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,15 +42,28 @@ namespace UnityEngine
         static Rigidbody2D() { PlayerLoop.s_FixedHooks.Add(Step); PlayerLoop.s_FixedHooks.Add(Physics2D.RaiseTriggers); }
         private static void Step()
         {
+            var solid = PlayerLoop.FindAll(typeof(Collider2D), false).Cast<Collider2D>().Where(c => c.enabled && !c.isTrigger).ToList();
             foreach (Rigidbody2D rb in PlayerLoop.FindAll(typeof(Rigidbody2D), false))
             {
                 if (!rb.m_Simulated || rb.m_BodyType == RigidbodyType2D.Static) continue;
+                bool dynamic = rb.m_BodyType == RigidbodyType2D.Dynamic;
+                if (dynamic) rb.linearVelocity += Vector2.down * (9.81f * rb.m_GravityScale * Time.fixedDeltaTime);
                 var v = rb.linearVelocity;
                 if ((rb.constraints & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0;
                 if ((rb.constraints & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0;
                 if (v == Vector2.zero) continue;
                 var p = rb.transform.position;
-                rb.transform.position = new Vector3(p.x + v.x * Time.fixedDeltaTime, p.y + v.y * Time.fixedDeltaTime, p.z);
+                float dy = v.y * Time.fixedDeltaTime;
+                var own = dynamic && dy < 0 ? solid.Where(c => c.attachedRigidbody == rb).Select(c => c.bounds).ToList() : null;
+                if (own?.Count > 0)
+                {
+                    // Lands on the highest top (of a collider with no body) that its lowest point reaches in this step.
+                    float bottom = own.Min(b => b.min.y), left = own.Min(b => b.min.x), right = own.Max(b => b.max.x);
+                    var tops = solid.Where(c => c.attachedRigidbody == null).Select(c => c.bounds)
+                        .Where(b => b.min.x < right && b.max.x > left && b.max.y <= bottom + 0.01f && b.max.y > bottom + dy).Select(b => b.max.y).ToList();
+                    if (tops.Count > 0) { dy = tops.Max() - bottom; rb.linearVelocity = new Vector2(rb.linearVelocity.x, 0); }
+                }
+                rb.transform.position = new Vector3(p.x + v.x * Time.fixedDeltaTime, p.y + dy, p.z);
             }
         }
     }
@@ -105,9 +120,31 @@ namespace UnityEngine
     public static class Physics2D
     {
         public static bool queriesHitTriggers { get; set; } = true;
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) => default;
+        /// <summary>The nearest collider whose bounds the ray enters within the distance (one it starts in is not hit).</summary>
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        {
+            var d = direction.normalized;
+            RaycastHit2D best = default;
+            float bestT = float.MaxValue;
+            foreach (var c in Live(layerMask))
+            {
+                Bounds b = c.bounds;
+                float t = 0, exit = distance;
+                Vector2 normal = Vector2.zero;
+                for (int i = 0; i < 2; i++)
+                {
+                    float o = i == 0 ? origin.x : origin.y, di = i == 0 ? d.x : d.y, min = i == 0 ? b.min.x : b.min.y, max = i == 0 ? b.max.x : b.max.y;
+                    if (di == 0) { if (o < min || o > max) exit = -1; continue; }
+                    float t0 = ((di > 0 ? min : max) - o) / di, t1 = ((di > 0 ? max : min) - o) / di;
+                    if (t0 > t) { t = t0; normal = i == 0 ? new Vector2(-Math.Sign(di), 0) : new Vector2(0, -Math.Sign(di)); }
+                    exit = Math.Min(exit, t1);
+                }
+                if (normal != Vector2.zero && t <= exit && t < bestT) { bestT = t; best = new RaycastHit2D { collider = c, point = origin + d * t, normal = normal }; }
+            }
+            return best;
+        }
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance, int layerMask) => 0;
-        // Overlap queries test the colliders' axis-aligned bounds; casts hit nothing.
+        // Overlap queries and Raycast test the colliders' axis-aligned bounds; RaycastNonAlloc hits nothing.
         private static IEnumerable<Collider2D> Live(int layerMask)
             => PlayerLoop.FindAll(typeof(Collider2D), false).Cast<Collider2D>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger));
         private static bool CircleHits(Collider2D c, Vector2 p, float r) { var b = c.bounds; return ((Vector2)b.ClosestPoint(p) - p).sqrMagnitude <= r * r; }

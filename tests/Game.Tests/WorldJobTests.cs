@@ -88,6 +88,10 @@ public class WorldJobTests
         game.Do("click " + tile + "/goTeleportButton");
         Assert.True(game.WaitFor(() => Engine.GetAccount().roomName == "Map_2_0" && CharacterContainer.Find("alice") != null));
         Assert.Equal(0, game.Server.Query(s => CommonUtilityInventory.GetTotalItemQuantity(s.FindAccount("bob").ItemsInventory, "resource", (int)EnumRessourcesSpriteId.TELEPORT_POTION)));
+        // The tile is entered at y 0: the character falls onto the ground line (about 0.8 s).
+        Assert.True(game.WaitFor(() => CharacterContainer.Mine.transform.position.y == -3f, 1.5f), "not landed");
+        Chat(game, "/pos");
+        Assert.True(Shows(game, ChatLog, "Character Position: 0.000 -3.000"));
     }
 
     [Fact]
