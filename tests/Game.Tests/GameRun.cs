@@ -48,6 +48,14 @@ public sealed class GameRun : IDisposable
         return this;
     }
 
+    /// <summary>Takes the player to that spot of the room and waits for the action button of the object there.</summary>
+    public void GoNear(string room, string x)
+    {
+        Do("call Engine.GoToRoom " + room + " " + x + " -3");
+        Do("wait 0.5");
+        Assert.True(WaitFor(() => Engine.GetAccount().roomName == room && UnityEngine.Object.FindObjectsByType<UIMapElementActionButton>().Length > 0));
+    }
+
     /// <summary>
     /// The player starts the game again: a new run on the same data folder and server (quit first,
     /// as a player would, so PlayerPrefs are saved).

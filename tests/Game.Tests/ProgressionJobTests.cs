@@ -56,8 +56,7 @@ public class ProgressionJobTests
         // G4: J shows the professions; planting and harvesting a plot (fertilized, it ripens at once) raise Farmer to level 2.
         game.Do("key J");
         Assert.Contains("40 / 50 xp", game.Screen("CanvasInterface/PanelProfessions"));
-        game.Do("call Engine.GoToRoom Map_0_0 2 -3");
-        Assert.True(game.WaitFor(() => InteractiveDecorSID.Find("Map_0_0_Plot1") != null && UnityEngine.Object.FindObjectsByType<UIMapElementActionButton>().Length > 0));
+        game.GoNear("Map_0_0", "2");
         PlayerPlant plot = InteractiveDecorSID.Find("Map_0_0_Plot1").GetComponent<PlayerPlant>();
         game.Do("key E");
         game.Do("wait 0.2");
@@ -89,8 +88,7 @@ public class ProgressionJobTests
         Assert.Equal(1, seen.SkinConfig.hatId);
 
         // G6: a Wooden Pickaxe crafted at the anvil (paid) reaches First Pickaxe; the player claims it.
-        game.Do("call Engine.GoToRoom Map_-2_0 -1 -3");
-        Assert.True(game.WaitFor(() => UnityEngine.Object.FindObjectsByType<InteractiveCraftTable>().Length > 0 && UnityEngine.Object.FindObjectsByType<UIMapElementActionButton>().Length > 0));
+        game.GoNear("Map_-2_0", "-1");
         game.Do("key E");
         game.Do("wait 0.2");
         game.Do("click CanvasInterface/PanelCraftingTable/goRecipesContainer/UICraftingRecipeItem(Clone)[1]/goButtonCraft");

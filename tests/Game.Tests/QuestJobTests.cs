@@ -80,7 +80,7 @@ public class QuestJobTests
         // Q1: that quest moves objective by objective as bob plays it: plant, fertilize, harvest, craft at the anvil, reward.
         game.Do("click " + Dialogue + " AcceptQuest__lumber_pickaxe");
         Assert.True(game.WaitFor(() => game.Screen(TrackerLine).Contains("Plant 1 Tree Wood Seed")));
-        GoNear(game, "Map_0_0", "2");
+        game.GoNear("Map_0_0", "2");
         PlayerPlant plot = InteractiveDecorSID.Find("Map_0_0_Plot1").GetComponent<PlayerPlant>();
         game.Do("key E");
         game.Do("wait 0.2");
@@ -95,13 +95,13 @@ public class QuestJobTests
         game.Do("key E");
         Assert.True(game.WaitFor(() => game.Screen(TrackerLine).Contains("Craft 1 Wooden Pickaxe")));
         game.Server.Run(st => rolls.SetValue(st, usual));
-        GoNear(game, "Map_-2_0", "-1");
+        game.GoNear("Map_-2_0", "-1");
         game.Do("key E");
         game.Do("wait 0.2");
         game.Do("click CanvasInterface/PanelCraftingTable/goRecipesContainer/UICraftingRecipeItem(Clone)[1]/goButtonCraft");
         game.Do("click CanvasInterface/PanelCraftingTable/goButtonPayForCraft");
         Assert.True(game.WaitFor(() => game.Screen(TrackerLine).Contains("Return to Lumin")));
-        GoNear(game, "Map_0_0", "-4.2");
+        game.GoNear("Map_0_0", "-4.2");
         game.Do("click CanvasInterface/PanelUIGame/UIMapElementActionButton(Clone)/gameObjectButtonAction");
         game.Do("click " + Dialogue + " OpenQuest__lumber_pickaxe");
         game.Do("click " + Dialogue + " FinishQuest__lumber_pickaxe");
@@ -109,14 +109,6 @@ public class QuestJobTests
     }
 
     private sealed class LuckyRolls : System.Random { protected override double Sample() => 0; }
-
-    /// <summary>Takes bob to that spot of the room and waits for the action button of the object there.</summary>
-    private static void GoNear(GameRun game, string room, string x)
-    {
-        game.Do("call Engine.GoToRoom " + room + " " + x + " -3");
-        game.Do("wait 0.5");
-        Assert.True(game.WaitFor(() => Engine.GetAccount().roomName == room && UnityEngine.Object.FindObjectsByType<UIMapElementActionButton>().Length > 0));
-    }
 
     private static ServerWireClient LoginBob(GameServerHost host)
     {
