@@ -294,6 +294,8 @@ public class AudioManager : MonoBehaviour
             nextSfxIndex = (nextSfxIndex + 1) % sfxSources.Length;
         }
 
+        ReleaseFinishedSource(selectedSource);
+
         selectedSource.volume = 1f;
 
         if (randomizePitch)
@@ -385,6 +387,8 @@ public class AudioManager : MonoBehaviour
             nextSfxIndex = (nextSfxIndex + 1) % sfxSources.Length;
         }
 
+        ReleaseFinishedSource(selectedSource);
+
         int safeIndex = Mathf.Clamp(stepIndex, 0, 16);
         selectedSource.pitch = Mathf.Pow(2f, safeIndex / 12f);
         selectedSource.volume = 1f;
@@ -393,12 +397,31 @@ public class AudioManager : MonoBehaviour
         lastPlayTime[key] = Time.unscaledTime;
     }
 
+    /// <summary>
+    /// Drops every tracked entry that still points at a finished source about to be reused.
+    /// </summary>
+    private void ReleaseFinishedSource(AudioSource src)
+    {
+        if (src == null || src.isPlaying)
+            return;
+
+        List<EnumSfx> staleKeys = new List<EnumSfx>();
+        foreach (KeyValuePair<EnumSfx, AudioSource> kv in activeSfxSources)
+        {
+            if (kv.Value == src)
+                staleKeys.Add(kv.Key);
+        }
+
+        foreach (EnumSfx staleKey in staleKeys)
+            activeSfxSources.Remove(staleKey);
+    }
+
     public void StopSfx(EnumSfx key)
     {
         if (activeSfxSources.TryGetValue(key, out AudioSource source))
         {
-            // An entry whose source has already finished stays in the dictionary. It is harmless
-            // because the pool search checks isPlaying.
+            // An entry whose source has already finished stays in the dictionary until the pool
+            // hands that source to another play, which removes the entry.
             if (source != null && source.isPlaying)
             {
                 source.Stop();
