@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TMPro;
@@ -1172,7 +1173,7 @@ public class CanvasInterface : MonoBehaviour
 				currentMobileTabletMessage = keyboard.text;
 				onClickSendMessage(currentMobileTabletMessage);
 
-				keyboard.text = "";
+				if (keyboard != null) keyboard.text = "";
 				currentMobileTabletMessage = "";
 				keyboard = null;
 			}
@@ -1609,7 +1610,7 @@ public class CanvasInterface : MonoBehaviour
 						characterEffect = new CharacterEffect()
 						{
 							EffectType = ApplyEffectType.SET_OPACITY,
-							floatValue = float.Parse(splittedMessage[2])
+							floatValue = float.Parse(splittedMessage[2], CultureInfo.InvariantCulture)
 						}
 					});
 
@@ -1730,6 +1731,7 @@ public class CanvasInterface : MonoBehaviour
 				break;
 			case COMMAND_PRIVATE_MESSAGE:
 			case COMMAND_PRIVATE_MESSAGE2:
+				if (splittedMessage.Count < 2) { commandFound = true; break; }
 				// The body is the text after "/p name ". The sent text is also echoed locally,
 				// because the sender does not otherwise see their own private message.
 				string commandMessage = messageContent.Trim().Replace(splittedMessage[0] + " " + splittedMessage[1] + " ", "");
@@ -1750,6 +1752,7 @@ public class CanvasInterface : MonoBehaviour
 					break;
 				}
 
+				if (splittedMessage.Count < 2) { commandFound = true; break; }
 				Engine.Main.SendClass(new CTSCommerce_SendExchangeOfferToPlayer() { playerNameDestOffer = splittedMessage[1] });
 
 				// The sender's exchange panel opens at once with empty, neutral offers from both

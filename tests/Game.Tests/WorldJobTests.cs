@@ -128,6 +128,8 @@ public class WorldJobTests
             Assert.Equal("hello world", alice.WaitFor<STCSendGlobalMessage>(mark).Message);
             Chat(game, "/p alice psst");
             Assert.Equal("psst", alice.WaitFor<STCSendPrivateMessage>(mark, p => p.From == "bob").Message);
+            Chat(game, "/p");
+            Assert.DoesNotContain("goInputMessage: /p", game.Screen("CanvasInterface/goInputMessage"));
             alice.Send(new CTSSendPrivateMessage { To = "bob", Message = "hi bob" });
             Assert.True(Shows(game, ChatLog, "From alice: hi bob"));
             Chat(game, "/staff staff only");
