@@ -1553,7 +1553,7 @@ public class CharacterContainer : MonoBehaviour
 
     public bool IsDestroyed()
     {
-        return this.gameObject == null;
+        return this == null;
     }
 
 
