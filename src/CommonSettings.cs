@@ -853,6 +853,8 @@ public class CommonSettings {
     public static int GetInventoryItemPrice(string skChestGain_TYPE_, int frameId, string mode_BUY_or_SELL_or_NONE = "NONE") {
         // When the type and sprite id match no catalog entry, this lookup gives null.
         InventoryItemSetting item = GetInventoryItemSettingForTypeAndSpriteId(skChestGain_TYPE_, frameId);
+        if (item == null)
+            return 0;
         double value = 0;
         if (mode_BUY_or_SELL_or_NONE == "SELL") {
             // The sell price is a tenth of MoneyValue, rounded, with a floor of 1 coin. Math.Round
