@@ -51,9 +51,9 @@ public class CommonUtility
     }
     public static TimeSpan GetLocalTimeZoneUTCDiff()
     {
-        // Two separate clock reads, which can differ by a few ticks. Callers use only the Hours
-        // part.
-        return (DateTime.Now - DateTime.UtcNow);
+        // The local offset currently in effect, taken from a single clock read. Callers use only
+        // the Hours part.
+        return TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
     }
     public static DateTime SetTimeInDateTime(DateTime dateTime, int hours, int minutes = 0, int seconds = 0, int milliseconds = 0)
     {
