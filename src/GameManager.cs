@@ -22,7 +22,7 @@ public class GameManager : MonoBehaviour
     }
     private static bool hasNPCNameInRoom(RoomNameInfoData roomInfo, string npcName)
     {
-        return npcs.ToList().Any(npc => npc.name == npcName && npc.tile_y == roomInfo.tileY && npc.tile_x == roomInfo.tileY);
+        return npcs.ToList().Any(npc => npc.name == npcName && npc.tile_y == roomInfo.tileY && npc.tile_x == roomInfo.tileX);
     }
 
     /// <summary>所有 tile_x/tile_y 与传入一致的 NPC；无则返回空列表。</summary>
