@@ -84,6 +84,11 @@ public class InventoryItemPreviewPanel : MonoBehaviour
 
         // The setting is matched by type and sprite_id together, not by uuid.
         InventoryItemSetting inventoryItemSetting = ServerGameSettingsManager.GetServerInventoryItems().Find(v => v.InventoryItemType == item.type && v.SpriteId == item.sprite_id);
+        if (inventoryItemSetting == null)
+        {
+            Hide();
+            return;
+        }
 
         goMainContainer.GetComponentInChildren<UIInventoryItem>().Setup(inventoryItemSetting.InventoryItemType, item.quantity, inventoryItemSetting.SpriteId, item.metadata, true);
         if (goUseButton != null)
@@ -294,10 +299,11 @@ public class InventoryItemPreviewPanel : MonoBehaviour
                 {
                     // The decoration is created in editor mode so the player can place it.
                     GameObject stickyDecoration = StickyDecorationPrefab.CreateStickyDecoration(item.uuid, item.sprite_id, 0, 0, account.playername, 0, null);
-                    if (stickyDecoration != null)
+                    if (stickyDecoration == null)
                     {
-                        stickyDecoration.GetComponentInChildren<StickyDecorationPrefab>().SetEditorModeEnabled(true);
+                        return false;
                     }
+                    stickyDecoration.GetComponentInChildren<StickyDecorationPrefab>().SetEditorModeEnabled(true);
                     // The decoration moves to the point inside a decoration collider that is
                     // nearest the player's position.
                     Vector2 closestPointInsideAnyCollider = StickyDecorationCollider.GetClosestPointInsideAnyCollider(new Vector2(CharacterContainer.Mine.transform.position.x, CharacterContainer.Mine.transform.position.y));
