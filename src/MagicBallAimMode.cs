@@ -280,9 +280,9 @@ public class MagicBallAimMode : MonoBehaviour
 
         bool mobileAim = UseMobileAimUx();
 
-        // While pressed, OnPointerDown and OnDrag supply the position, so the crosshair is only
-        // redrawn.
-        if (_pointerDownOnOverlay)
+        // While pressed on desktop, OnPointerDown and OnDrag supply the position, so the crosshair
+        // is only redrawn.
+        if (_pointerDownOnOverlay && !mobileAim)
         {
             ShowCrosshairAt(GetAimScreenPos(_lastScreenPos, mobileAim));
         }
