@@ -31,6 +31,9 @@ public static class MapSceneLoader
     /// it when the player moves on to a different map.</summary>
     private static Coroutine _adjacentPreloadRoutine;
 
+    /// <summary>Pin handle the neighbour preloader is currently waiting on, if any.</summary>
+    private static AsyncOperationHandle _adjacentPinInFlight;
+
     /// <summary>After this many seconds without isDone we start showing numbers (cached loads stay silent).</summary>
     private const float LoadingPercentRevealAfterSeconds = 0.45f;
     private const float LoadingPercentRefreshInterval = 0.4f;
@@ -208,7 +211,8 @@ public static class MapSceneLoader
             yield break;
         }
 
-        WarmBundles[mapName] = pin;
+        if (IsBundleWarm(mapName)) Addressables.Release(pin);
+        else WarmBundles[mapName] = pin;
     }
 
     /// <summary>
@@ -224,6 +228,8 @@ public static class MapSceneLoader
         // Only one neighbour preloader runs at a time. A new map cancels the old queue, and pins
         // it already made stay in WarmBundles.
         if (_adjacentPreloadRoutine != null) host.StopCoroutine(_adjacentPreloadRoutine);
+        if (_adjacentPinInFlight.IsValid()) Addressables.Release(_adjacentPinInFlight);
+        _adjacentPinInFlight = default;
         _adjacentPreloadRoutine = host.StartCoroutine(PreloadAdjacentMapBundles(currentMapName));
     }
 
@@ -257,11 +263,14 @@ public static class MapSceneLoader
             // The pins are downloaded one after another. Each pin is stored only on success, so a
             // failed neighbour is retried on a later preload.
             AsyncOperationHandle pin = Addressables.DownloadDependenciesAsync(n, autoReleaseHandle: false);
+            _adjacentPinInFlight = pin;
             yield return pin;
+            _adjacentPinInFlight = default;
 
             if (pin.Status == AsyncOperationStatus.Succeeded)
             {
-                WarmBundles[n] = pin;
+                if (IsBundleWarm(n)) Addressables.Release(pin);
+                else WarmBundles[n] = pin;
             }
             else
             {
