@@ -236,11 +236,13 @@ public class PanelBase : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         {
             originalSiblingIndex = transform.GetSiblingIndex();
         }
-        // When the marker shares this panel's parent, the panel moves to the index the marker
-        // holds now; otherwise it becomes the last sibling.
+        // When the marker shares this panel's parent, the panel moves directly beneath the
+        // marker; otherwise it becomes the last sibling.
         if(maxZIndexPanelsTransform != null && maxZIndexPanelsTransform.parent == transform.parent)
         {
             int maxZIndexPanelSiblingIndex = maxZIndexPanelsTransform.GetSiblingIndex();
+            if (transform.GetSiblingIndex() < maxZIndexPanelSiblingIndex)
+                maxZIndexPanelSiblingIndex--;
             transform.SetSiblingIndex(maxZIndexPanelSiblingIndex);
         }
         else transform.SetAsLastSibling();
