@@ -27,8 +27,8 @@ public class PanelExchangePlayers : PanelBase
     public GameObject goCloseButton;
 
     /// <summary>
-    /// Sender and dest game objects are resolved once from incoming offers and kept until replaced;
-    /// later offers never overwrite an already set target.
+    /// Sender and dest game objects are resolved from incoming offers and kept until replaced;
+    /// each later offer naming a player overwrites the matching target.
     /// </summary>
     private GameObject goTargetPlayerSender; // Sender sets this
     private GameObject goTargetPlayerDest;   // Dest (received) sets this
@@ -82,7 +82,7 @@ public class PanelExchangePlayers : PanelBase
                 previousMoneyValue = currentMoney;
                 // The offer is then clamped to the new balance by Refresh, e.g. offering 500 with
                 // a balance dropping to 300 leaves an offer of 300.
-                moneyPlayerMeOffer = currentMoney; // Update my offer value
+                moneyPlayerMeOffer = Math.Min(moneyPlayerMeOffer, currentMoney); // Update my offer value
                 // Cancelling also clears both acceptances and sends the updated offer, so the
                 // other side cannot accept terms that changed.
                 OnCancelDealButtonClicked(); // Refresh to show new money value
@@ -150,9 +150,9 @@ public class PanelExchangePlayers : PanelBase
             moneyPlayerMeOffer = Math.Max(0, moneyPlayerMeOffer);
         }
 
-        // Setting the text fires onValueChanged on listeners still attached from the previous
+        // The text is set without notifying listeners still attached from the previous
         // Refresh, which are removed only after this line.
-        moneyInputField.text = moneyPlayerMeOffer.ToString();
+        moneyInputField.SetTextWithoutNotify(moneyPlayerMeOffer.ToString());
 
         // Configure as number-only input
         moneyInputField.contentType = InputField.ContentType.IntegerNumber;
@@ -459,7 +459,7 @@ public class PanelExchangePlayers : PanelBase
         moneyPlayerMeOffer = offer.moneySenderOffer;
 
         // Update target players
-        if (!string.IsNullOrEmpty(offer.playerNameSenderOffer) && goTargetPlayerSender == null)
+        if (!string.IsNullOrEmpty(offer.playerNameSenderOffer))
         {
             var sender = CharacterContainer.Find(offer.playerNameSenderOffer);
             if (sender != null)
@@ -468,7 +468,7 @@ public class PanelExchangePlayers : PanelBase
             }
         }
 
-        if (!string.IsNullOrEmpty(offer.playerNameDestOffer) && goTargetPlayerDest == null)
+        if (!string.IsNullOrEmpty(offer.playerNameDestOffer))
         {
             var dest = CharacterContainer.Find(offer.playerNameDestOffer);
             if (dest != null)

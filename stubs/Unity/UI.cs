@@ -259,6 +259,7 @@ namespace UnityEngine.UI
         public int caretPosition { get; set; }
         public bool isFocused => m_Focused;
         public string text { get => m_Text; set => SetText(value, true); }
+        public void SetTextWithoutNotify(string value) => SetText(value, false);
         private void SetText(string value, bool notify)
         {
             value = value ?? "";

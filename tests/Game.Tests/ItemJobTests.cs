@@ -18,7 +18,7 @@ public class ItemJobTests
     /// <summary>Logs bob in where the server places him (the room and spot of his next login).</summary>
     private static GameRun LoginAt(string room, float x, Action<ServerAccount> setup = null)
     {
-        var game = GameRun.WithServer(new GameServerOptions().WithAccount("bob", "secret").WithAccount("ann", "secret").WithRole("bob", EnumUserRole.ADMIN));
+        var game = GameRun.WithServer(new GameServerOptions().WithAccount("bob", "secret").WithAccount("ann", "secret").WithAccount("cid", "secret").WithRole("bob", EnumUserRole.ADMIN));
         game.Server.Run(st =>
         {
             ServerAccount bob = st.FindAccount("bob");
@@ -32,10 +32,10 @@ public class ItemJobTests
     private static T Server<T>(GameRun game, Func<ServerAccount, T> read, string name = "bob") => game.Server.Query(st => read(st.FindAccount(name)));
 
     /// <summary>Ann on her own socket, in the room.</summary>
-    private static ServerWireClient Ann(GameServerHost host, string room)
+    private static ServerWireClient Ann(GameServerHost host, string room, string name = "ann")
     {
         var c = ServerWireClient.ConnectAsGuest(host);
-        c.Ask<STCSendLoginInfo>(new CTSLoginCredentials { Login = "ann", Password = "secret" });
+        c.Ask<STCSendLoginInfo>(new CTSLoginCredentials { Login = name, Password = "secret" });
         c.Ask<STCSendInfoRoom>(new CTSJoinRoom { Room = room, InitialX = 0, InitialY = -3 });
         return c;
     }
@@ -247,6 +247,16 @@ public class ItemJobTests
         Assert.Equal((18, 11, 105), (HeldHere("Wood"), HeldHere("Stone"), Engine.GetAccount().money));
         Assert.Equal((18, 11, 105), Server(game, a => (Held(a, "Wood"), Held(a, "Stone"), a.Money)));
         Assert.Equal((22, 9, 95), Server(game, a => (Held(a, "Wood"), Held(a, "Stone"), a.Money), "ann"));
+
+        // A second exchange, with another player, offers to that player.
+        using var cid = Ann(game.Server, GameServerState.StartRoom, "cid");
+        Assert.True(game.WaitFor(() => CharacterContainer.Find("cid") != null));
+        game.Do("type CanvasInterface/goInputMessage /exchange cid");
+        game.Do("key Return");
+        cid.WaitFor<STCCommerce_SendExchangeOfferToPlayer>();
+        mark = cid.Mark();
+        game.Do("click " + Cell(0));
+        Assert.Equal(1, cid.WaitFor<STCCommerce_SendExchangeOfferToPlayer>(mark, o => o.itemsDestOffer.Length == 1).itemsDestOffer[0].quantity);
     }
 
     [Fact]
