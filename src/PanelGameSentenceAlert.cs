@@ -8,6 +8,8 @@ public class PanelGameSentenceAlert : PanelBase
 
     public GameObject goText;
 
+    private Coroutine displayRoutine = null;
+
     void Start()
     {
         // Instance is set in Start rather than Awake, so it is null until this object's first
@@ -23,9 +25,10 @@ public class PanelGameSentenceAlert : PanelBase
 
     public void DisplayText(string text)
     {
-        // Each call starts its own coroutine; an earlier one still waiting can hide the panel
-        // before the newer text has had its 10 seconds.
-        StartCoroutine(IEDisplayText(text));
+        // Each call stops any earlier coroutine still waiting, so the newer text has its 10 seconds.
+        if (displayRoutine != null)
+            StopCoroutine(displayRoutine);
+        displayRoutine = StartCoroutine(IEDisplayText(text));
     }
 
     IEnumerator IEDisplayText(string text)
