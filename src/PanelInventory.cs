@@ -120,14 +120,14 @@ public class PanelInventory : PanelBase
 
         // Text components are also looked up lazily here, so Refresh still works if it is called
         // before Start has cached them.
-        if (cachedMoneyText != null)
+        if (cachedMoneyText != null && Engine.GetAccount() != null)
         {
             cachedMoneyText.text = (Engine.GetAccount().money).ToString();
         }
         else if (goMoneyText != null)
         {
             cachedMoneyText = goMoneyText.GetComponent<TextMeshProUGUI>();
-            if (cachedMoneyText != null)
+            if (cachedMoneyText != null && Engine.GetAccount() != null)
             {
                 cachedMoneyText.text = (Engine.GetAccount().money).ToString();
             }
