@@ -386,6 +386,11 @@ public class PanelLogin : PanelBase
 			return false;
 		}
 
+		if (goButtonLogin != null && !goButtonLogin.activeSelf)
+		{
+			return true;
+		}
+
 		ClickLogin();
 		return true;
 	}
@@ -395,7 +400,7 @@ public class PanelLogin : PanelBase
 		// A second failure restarts the refocus instead of queuing another one. Stopping by name
 		// only matches coroutines that were started by name.
 		StopCoroutine(nameof(IERefocusAfterSubmit));
-		StartCoroutine(IERefocusAfterSubmit());
+		StartCoroutine(nameof(IERefocusAfterSubmit));
 	}
 
 	private IEnumerator IERefocusAfterSubmit()

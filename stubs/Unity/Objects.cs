@@ -267,7 +267,14 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
-        public void StopCoroutine(string methodName) { } // by name Unity stops only what was started by name, and nothing here is
+        public Coroutine StartCoroutine(string methodName) // by name: a parameterless method of this component, which StopCoroutine(string) can stop
+        {
+            var method = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            var co = Coroutines.Start(this, (IEnumerator)method.Invoke(this, null));
+            if (co != null) co.methodName = methodName;
+            return co;
+        }
+        public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
 
         public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
         public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);

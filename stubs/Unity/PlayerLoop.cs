@@ -438,6 +438,7 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
+        internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal Coroutines.Phase phase;
@@ -470,6 +471,10 @@ namespace UnityEngine
         internal static void Stop(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (var co in s_Running.Where(c => c.owner == owner && c.root == routine).ToArray()) Finish(co);
+        }
+        internal static void Stop(MonoBehaviour owner, string methodName)
+        {
+            foreach (var co in s_Running.Where(c => c.owner == owner && c.methodName == methodName).ToArray()) Finish(co);
         }
         internal static void StopAll(MonoBehaviour owner)
         {
