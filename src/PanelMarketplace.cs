@@ -1143,13 +1143,14 @@ public class PanelMarketplace : PanelBase
         if (listingsContent == null || listingRowPrefab == null || data?.listings == null)
             return;
 
-        // A Browse reply always switches the view to Browse, even if the player moved to Sell
-        // Listings meanwhile.
-        _listingsMode = ListingsMode.Browse;
+        // A Browse reply updates the cache but only redraws when Browse is still the current view.
         // The listings are copied so later changes to the reply list do not alter the cache.
         _cachedBrowseListings = new List<GdbMarketplaceListing>(data.listings);
         _cachedBrowseTotalCount = data.totalCount;
         _cachedBrowsePage = data.page;
+
+        if (_listingsMode != ListingsMode.Browse)
+            return;
 
         UpdateModeButtons();
         RefreshBrowseListingsDisplay();
