@@ -64,7 +64,8 @@ public class PanelMenu : PanelBase
             {
                 // Toggles only between exclusive full screen and windowed; any other mode, such as
                 // borderless, switches to exclusive.
-                if (Screen.fullScreenMode != FullScreenMode.ExclusiveFullScreen)
+                bool toExclusive = Screen.fullScreenMode != FullScreenMode.ExclusiveFullScreen;
+                if (toExclusive)
                 {
                     Screen.fullScreenMode = FullScreenMode.ExclusiveFullScreen;
                 }
@@ -72,8 +73,8 @@ public class PanelMenu : PanelBase
                 {
                     Screen.fullScreenMode = FullScreenMode.Windowed;
                 }
-                // Persists the mode actually applied rather than the requested one.
-                GameSettings.SetFullscreen(Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen, true);
+                // Persists the requested mode, since the change is applied only at the end of the frame.
+                GameSettings.SetFullscreen(toExclusive, true);
             });
         }
 
