@@ -51,11 +51,11 @@ public class PanelMerchant : PanelBase
     /// </summary>
     public void Refresh()
     {
-        goMoneyText.GetComponent<TextMeshProUGUI>().text = Engine.GetAccount().money.ToString();
         if (Engine.GetAccount() == null || Engine.GetAccount().ItemsInventory == null || goTarget == null)
         {
             return;
         }
+        goMoneyText.GetComponent<TextMeshProUGUI>().text = Engine.GetAccount().money.ToString();
         // The NPC name keys the merchant's goods, stock rules and the commerce messages.
         string npcName = GetCurrentNPCName();
         List<GdbCharacterInventoryItem> merchantItemsToBuy = CommonSettings.GetNPCMerchantItemsForSale(npcName);
@@ -226,6 +226,7 @@ public class PanelMerchant : PanelBase
         Engine.GetAccount().RemoveInventoryItemFrontendOnly((EnumRessourcesSpriteId)int.Parse(gain.Value), 1);
         Engine.Main.SendClass(new CTSCommerce_SellItemToNPC { npcName = GetCurrentNPCName(), quantityToRemove = 1, gain = uiItem.GetSkChestGain() });
         GameAnalytics.Record("shop_sell", "item", gain.Value, "price", price);
+        Refresh();
         return false;
     }
 
