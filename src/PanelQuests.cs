@@ -122,6 +122,8 @@ public class PanelQuests : PanelBase
     {
         // Show runs OnShow, which already refreshes. The detail view is then opened on top of the
         // list.
+        if (GuestGate.Block("panel_quests"))
+            return;
         Show();
         Refresh();
 
