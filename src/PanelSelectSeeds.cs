@@ -29,6 +29,14 @@ public class PanelSelectSeeds : PanelBase
     {
         int index = 0;
         Log.show("Refresh()", EnumLogLevel.NORMAL);
+        foreach (UIStackPlantSeed oldStack in stacks)
+        {
+            if (oldStack != null)
+            {
+                Destroy(oldStack.gameObject);
+            }
+        }
+        stacks.Clear();
         // Only SEED_ECALUPTOS stacks are shown, and index counts only those, so the cells stay
         // packed with no gaps.
         foreach (SkInventoryStack stack in Engine.GetAccount().StacksInventory)
@@ -43,7 +51,7 @@ public class PanelSelectSeeds : PanelBase
     }
 
     /// <summary>
-    /// Earlier cells are never removed, so a second Refresh adds a second set of cells.
+    /// Earlier cells are removed by Refresh before new cells are added.
     /// </summary>
     private void AddStack(SkInventoryStack stack, int indexX)
     {
