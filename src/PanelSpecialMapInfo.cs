@@ -62,8 +62,8 @@ public class PanelSpecialMapInfo : PanelBase
         if (goMainButtonAdaptableSize) {
             goMainButtonAdaptableSize.SetActive(true);
             goMainButtonAdaptableSize.GetComponentInChildren<Text>().text = Translate.Get("Release");
-            // Each finished run adds one more listener to the same button, and none is ever
-            // removed.
+            // Each finished run replaces the listener added by any earlier run on the same button.
+            goMainButtonAdaptableSize.GetComponent<Button>().onClick.RemoveAllListeners();
             goMainButtonAdaptableSize.GetComponent<Button>().onClick.AddListener(delegate {
                 CanvasInterface.Instance.FreeSomeone(username);
                 goMainButtonAdaptableSize.SetActive(false);
