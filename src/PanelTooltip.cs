@@ -352,8 +352,8 @@ public class PanelTooltip : PanelBase
         float qw = 2f * PointerGap;
         float qh = 2f * PointerGap;
         // The rect is clear when it lies wholly on one side of the square; touching an edge counts
-        // as overlap.
-        return maxX < qx || minX > qx + qw || maxY < qy || minY > qy + qh;
+        // as clear.
+        return maxX <= qx || minX >= qx + qw || maxY <= qy || minY >= qy + qh;
     }
 
     void GetScreenAabb(RectTransform rt, out float minX, out float minY, out float maxX, out float maxY)
