@@ -218,7 +218,7 @@ public class PanelWardrobe : PanelBase
 
                 // Read once before the loop, outside the null-conditional used for the wardrobe
                 // above.
-                bool isAdmin = Engine.GetAccount().hasRole(EnumUserRole.ADMIN);
+                bool isAdmin = Engine.GetAccount()?.hasRole(EnumUserRole.ADMIN) == true;
                 for (int j = 0; j < clothes.Count; j++)
                 {
                     SkWardrobeItem? item = clothes[j];
