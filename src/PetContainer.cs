@@ -1652,7 +1652,7 @@ public class PetContainer : MonoBehaviour
 
 				// Only hits by the local player or the local player's pets are rolled and
 				// reported; other players' hits wait for the server.
-				if (hitByPlayerOrOwned && (ballerName == Engine.GetAccount()?.playername || (hitByOwnedPet && Engine.GetAccount() != null)))
+				if (hitByPlayerOrOwned && Engine.GetAccount() != null && ballerName == Engine.GetAccount().playername)
 				{
 
                     IsAttackedByMePeriod = true;
@@ -1736,8 +1736,9 @@ public class PetContainer : MonoBehaviour
 		// Panel uses SetActive; it must stay active until the timeout.
 		TryShowPanelPetInfo();
 		yield return new WaitForSeconds(TIME_BEFORE_HIDE_PANEL_INFO);
-		TryHidePanelPetInfoIfAllowed();
 		IsAttackedByMePeriod = false;
+		if (!_ownedPetMouseOver)
+			TryHidePanelPetInfoIfAllowed();
 	}
 
 	private void TryShowPanelPetInfo()
@@ -2299,6 +2300,10 @@ public class PetContainer : MonoBehaviour
 
 		string address = PetSkinLoader.GetAddressForRace(race);
 		AsyncOperationHandle<GameObject> handle = Addressables.LoadAssetAsync<GameObject>(address);
+		if (_hasSkinHandle && _skinHandle.IsValid())
+			Addressables.Release(_skinHandle);
+		_skinHandle = handle;
+		_hasSkinHandle = true;
 		yield return handle;
 
 		if (handle.Status != AsyncOperationStatus.Succeeded || handle.Result == null)
@@ -2308,6 +2313,7 @@ public class PetContainer : MonoBehaviour
 			// caller's setup aborts.
 			if (handle.IsValid())
 				Addressables.Release(handle);
+			_hasSkinHandle = false;
 			yield break;
 		}
 
