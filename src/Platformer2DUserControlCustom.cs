@@ -44,7 +44,7 @@ public class Platformer2DUserControlCustom : MonoBehaviour
         long now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
         long jumpdelta = 50;
 
-        // While a jump is still pending for FixedUpdate, no new input is polled, so one key press
+        // While a jump is still pending for FixedUpdate, no new jump input is polled, so one key press
         // cannot queue two jumps.
         if (!m_Jump
             && lastJumpTime< now - jumpdelta
@@ -74,29 +74,30 @@ public class Platformer2DUserControlCustom : MonoBehaviour
                 // it.
                 m_Jump = false;
             }
+        }
 
-            if (FeaturesManager.Instance.ThrowBallEnabled && !PanelCraftingTable.IsCraftMiniGameConsumingInput())
+        if (FeaturesManager.Instance.ThrowBallEnabled && !PanelCraftingTable.IsCraftMiniGameConsumingInput()
+            && !CanvasInterface.IsUserBusyWithInterfaceInputfield())
+        {
+            bool throwStarted = (Engine.Main.isCursorHitEnabled && Input.GetMouseButtonUp(0))
+                               || (CanvasInterface.Instance != null && CanvasInterface.Instance.IsJoystickThrowBallTriggered());
+
+            bool chargeStarted = Input.GetKeyDown(KeyCode.Space);
+            bool chargeHeld = Input.GetKey(KeyCode.Space);
+
+            // Attacking stays true for every frame Space is held, not just the frame it is
+            // pressed.
+            m_Attacking = throwStarted || chargeStarted || chargeHeld;
+
+            // A mouse release or joystick throw casts immediately; otherwise the charge path
+            // is polled, even with both Space flags false, so a charge can end on release.
+            if (throwStarted)
             {
-                bool throwStarted = (Engine.Main.isCursorHitEnabled && Input.GetMouseButtonUp(0))
-                                   || (CanvasInterface.Instance != null && CanvasInterface.Instance.IsJoystickThrowBallTriggered());
-
-                bool chargeStarted = Input.GetKeyDown(KeyCode.Space);
-                bool chargeHeld = Input.GetKey(KeyCode.Space);
-
-                // Attacking stays true for every frame Space is held, not just the frame it is
-                // pressed.
-                m_Attacking = throwStarted || chargeStarted || chargeHeld;
-
-                // A mouse release or joystick throw casts immediately; otherwise the charge path
-                // is polled, even with both Space flags false, so a charge can end on release.
-                if (throwStarted)
-                {
-                    PanelActionBar.CastSpell("magic_ball");
-                }
-                else
-                {
-                    PanelActionBar.PollMagicBallThrow(chargeStarted, chargeHeld);
-                }
+                PanelActionBar.CastSpell("magic_ball");
+            }
+            else
+            {
+                PanelActionBar.PollMagicBallThrow(chargeStarted, chargeHeld);
             }
         }
     }
@@ -145,8 +146,9 @@ public class Platformer2DUserControlCustom : MonoBehaviour
         }
 
         m_Character.Move(directionMovingX, m_IsUserWantCrouch, m_Jump, m_Attacking, isUserWantMove: isUserWantMove, isUserWantPassBelow: isUserWantPassBelow);
-        // The jump request is consumed once per physics step so it cannot fire twice.
+        // The jump and attack requests are consumed once per physics step so they cannot fire twice.
         m_Jump = false;
+        m_Attacking = false;
     }
 
     private bool OnSlope()
