@@ -17,7 +17,7 @@ public class PlayInAppReview : MonoBehaviour
     {
         if (Instance == null)
         {
-            Instance = new PlayInAppReview();
+            Instance = new GameObject(nameof(PlayInAppReview)).AddComponent<PlayInAppReview>();
         }
         return Instance;
     }
