@@ -10,6 +10,7 @@ public class PrefabInteractiveGiftMap : RoomServerPrefab
 {
     bool IsGrounded = false;
     bool isAvailable = false;
+    bool isTouchShown = false;
     public GameObject goCanvas;
     public GameObject goButtonGet;
 
@@ -40,6 +41,7 @@ public class PrefabInteractiveGiftMap : RoomServerPrefab
             if (isAvailable)
             {
                 CanvasInterface.Instance?.ShowTouchMain(TryOpenGift);
+                isTouchShown = true;
                 goCanvas.SetActive(true);
                 goButtonGet.SetActive(true);
 
@@ -59,7 +61,11 @@ public class PrefabInteractiveGiftMap : RoomServerPrefab
         }
         else
         {
-            CanvasInterface.Instance?.HideTouchMain();
+            if (isTouchShown)
+            {
+                CanvasInterface.Instance?.HideTouchMain();
+                isTouchShown = false;
+            }
             goCanvas.SetActive(false);
             goButtonGet.SetActive(false);
         }
