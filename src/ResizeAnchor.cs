@@ -141,10 +141,9 @@ public class ResizeAnchor : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
         newWidth = Mathf.Max(newWidth, minWidth);
         newHeight = Mathf.Max(newHeight, minHeight);
 
-        Vector2 currentSize = panelRect.sizeDelta;
-        // Compared with the current size, not the size at drag start, so the offset follows the
-        // latest frame.
-        Vector2 sizeChange = new Vector2(newWidth, newHeight) - currentSize;
+        // Compared with the size at drag start, since the offset is applied to the drag-start
+        // position.
+        Vector2 sizeChange = new Vector2(newWidth, newHeight) - originalPanelSize;
 
         Vector3 positionDelta = CalculatePositionDelta(sizeChange, deltaFromOpposite);
 
