@@ -188,13 +188,11 @@ public class SkinManager : MonoBehaviour
     private List<string> GetCurrentColorsAsStringList()
     {
         var colorsList = new List<string>();
-        SkinElement[] _elState = GetComponentsInChildren<SkinElement>();
         int max = CountColorGroups();
         for (int i = 0; i < max; i++)
         {
-            // Find returns null for a group id no element has, which throws here; ids must run
-            // from 0 with no gaps.
-            colorsList.Add(UtilsUnity.ToHex(_elState.ToList().Find(t => t.groupId == i).GetCurrentSeeingColor()));
+            // A group id no element has is written as white, so positions still match group ids.
+            colorsList.Add(UtilsUnity.ToHex(GetGroupSeeingColor(i)));
         }
         return colorsList;
     }
@@ -202,11 +200,10 @@ public class SkinManager : MonoBehaviour
     public List<Color> GetCurrentColors()
     {
         var result = new List<Color>();
-        SkinElement[] _elState = GetComponentsInChildren<SkinElement>();
         int max = CountColorGroups();
         for (int i = 0; i < max; i++)
         {
-            result.Add(_elState.ToList().Find(t => t.groupId == i).GetCurrentSeeingColor());
+            result.Add(GetGroupSeeingColor(i));
         }
         return result;
     }
