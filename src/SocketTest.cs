@@ -4,6 +4,8 @@ using UnityEngine;
 
 public class SocketTest : MonoBehaviour
 {
+    WebSocket socket;
+
     // Use this for initialization
     void Start()
     {
@@ -16,7 +18,7 @@ public class SocketTest : MonoBehaviour
     /// </summary>
     IEnumerator ISocketClient()
     {
-        WebSocket w = new WebSocket(new Uri("ws://127.0.0.1/DranonoSocketService"));
+        WebSocket w = socket = new WebSocket(new Uri("ws://127.0.0.1/DranonoSocketService"));
         yield return StartCoroutine(w.Connect());
             var target = "test";
             var sendMsg = System.Text.Encoding.Default.GetBytes(target);
@@ -45,10 +47,20 @@ public class SocketTest : MonoBehaviour
             yield return 0;
         }
         w.Close();
+        socket = null;
     }
 
     // Update is called once per frame
     void Update()
     {
+    }
+
+    void OnDestroy()
+    {
+        if (socket != null)
+        {
+            socket.Close();
+            socket = null;
+        }
     }
 }
