@@ -99,7 +99,7 @@ public class StickyDecorationCollider : MonoBehaviour
     /// <summary>
     /// Returns the position itself when it is inside the zone. When it is outside, returns the
     /// nearest edge point moved 0.1 units toward the bounds center. If that moved point is not
-    /// inside the shape, returns the bounds center instead.
+    /// inside the shape, returns the bounds center when that is inside, else the edge point.
     /// </summary>
     public static Vector2 GetClosestPointInsideCollider(StickyDecorationCollider collider, Vector2 position)
     {
@@ -132,7 +132,7 @@ public class StickyDecorationCollider : MonoBehaviour
         // Ensure the adjusted point is still inside
         if (!col.OverlapPoint(safePoint))
         {
-            safePoint = center; // Fallback to center if something goes wrong
+            safePoint = col.OverlapPoint(center) ? center : closestPoint; // Fallback to center, or to the edge point if the center is outside
         }
 
         return safePoint;
