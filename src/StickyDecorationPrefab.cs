@@ -140,6 +140,7 @@ public class StickyDecorationPrefab : MonoBehaviour
     /// </summary>
     public void SetEditorModeEnabled(bool isEditorEnabled)
     {
+        bool wasEditorEnabled = this.isEditorEnabled;
         this.isEditorEnabled = isEditorEnabled;
         
         if (isEditorEnabled)
@@ -158,7 +159,10 @@ public class StickyDecorationPrefab : MonoBehaviour
         }
         else
         {
-            StickyDecorationCollider.ShowAllStickyDecorationColliders(false);
+            if (wasEditorEnabled)
+            {
+                StickyDecorationCollider.ShowAllStickyDecorationColliders(false);
+            }
             goConfirmPositionButton.SetActive(false);
             goRotateButton.SetActive(false);
             goIndicator.SetActive(false);
