@@ -199,25 +199,18 @@ public class SvWardrobe
 
         if (jt.Type == JTokenType.Array)
         {
-            try
+            List<SkWardrobeItem> list = jt.ToObject<List<SkWardrobeItem>>() ?? new List<SkWardrobeItem>();
+            for (int i = 0; i < list.Count; i++)
             {
-                List<SkWardrobeItem> list = jt.ToObject<List<SkWardrobeItem>>() ?? new List<SkWardrobeItem>();
-                for (int i = 0; i < list.Count; i++)
-                {
-                    // Array entries may omit their slot, so it is filled from the key they were
-                    // stored under.
-                    if (list[i] != null && string.IsNullOrEmpty(list[i].ClothType))
-                        list[i].ClothType = clothTypeKey;
-                    if (list[i] != null && list[i].Affixes == null)
-                        list[i].Affixes = new List<SkClothAffixRoll>();
-                }
+                // Array entries may omit their slot, so it is filled from the key they were
+                // stored under.
+                if (list[i] != null && string.IsNullOrEmpty(list[i].ClothType))
+                    list[i].ClothType = clothTypeKey;
+                if (list[i] != null && list[i].Affixes == null)
+                    list[i].Affixes = new List<SkClothAffixRoll>();
+            }
 
-                return list;
-            }
-            catch
-            {
-                return new List<SkWardrobeItem>();
-            }
+            return list;
         }
 
         return new List<SkWardrobeItem>();
