@@ -55,10 +55,17 @@ public class Translate
             stringsNotTranslated.Add(stringOrStringKey);        
         };    
         //Replace the dynamic parameters of the localized string      
-        localizedString = string.Format(localizedString, Get(dynamicParamString) ?? "{0}"
-            , Get(dynamicParamString2) ?? "{1}"
-            , Get(dynamicParamString3) ?? "{2}"
-            , Get(dynamicParamString4)?? "{3}");
+        try
+        {
+            localizedString = string.Format(localizedString, Get(dynamicParamString) ?? "{0}"
+                , Get(dynamicParamString2) ?? "{1}"
+                , Get(dynamicParamString3) ?? "{2}"
+                , Get(dynamicParamString4)?? "{3}");
+        }
+        catch (System.FormatException)
+        {
+            // Text that is not a valid format string is returned without parameter replacement
+        }
         return localizedString;
     }
     /// <summary>
