@@ -12,6 +12,10 @@ public class UIButtonClothItemInventory : MonoBehaviour
 
 	private SkWardrobeItem wardrobeItem;
 
+	private bool hasBaseTransform;
+	private Vector3 baseLocalScale;
+	private Vector3 baseLocalPosition;
+
 	/// <summary>
 	/// For skin color the string is an HTML color code; for every other type it is a cloth id,
 	/// where a negative id means nothing is worn.
@@ -25,6 +29,16 @@ public class UIButtonClothItemInventory : MonoBehaviour
 	{
 		stringFrameId = stringClothIdOrHtmlColorCode;
 		wardrobeItem = item;
+
+		Transform imageTransform = ImageCloth.transform;
+		if (!hasBaseTransform)
+		{
+			baseLocalScale = imageTransform.localScale;
+			baseLocalPosition = imageTransform.localPosition;
+			hasBaseTransform = true;
+		}
+		imageTransform.localScale = baseLocalScale;
+		imageTransform.localPosition = baseLocalPosition;
 
 		// Listeners are cleared first so that reusing a button does not stack click handlers.
 		GetComponent<Button>().onClick.RemoveAllListeners();
