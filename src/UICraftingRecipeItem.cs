@@ -492,9 +492,11 @@ public class UICraftingRecipeItem : MonoBehaviour
         resultUiItem = null;
         resultBaseQty = 1;
 
-        if (resultItem == null || goResultItemContainer == null) return;
+        if (goResultItemContainer == null) return;
 
         UtilsUnity.DeleteAllChildren(goResultItemContainer);
+
+        if (resultItem == null) return;
 
         var itemObj = Object.Instantiate(RessourcesManager.Main.UIInventoryItem);
         var itemRT = itemObj.GetComponent<RectTransform>();
