@@ -147,11 +147,12 @@ public partial class UIInputFieldQuantity : MonoBehaviour
             return;
         }
 
+        bool changed = next != _value;
         _value = next;
         WriteToField();
         RefreshButtons();
 
-        if (notify)
+        if (notify && changed)
             onValueChanged?.Invoke(_value);
     }
 
