@@ -306,8 +306,12 @@ public class UIInventoryItem : MonoBehaviour, IPointerEnterHandler, IPointerExit
         goSpriteActionIcon.GetComponent<Image>().sprite = RessourcesManager_SPRITE_;
 
         goButtonActionWithText.SetActive(true);
+        goButtonActionWithText.GetComponent<Image>().enabled = true;
+        goButtonActionWithText.GetComponent<Button>().interactable = !_merchantOutOfStock;
         goIconCoins.SetActive(true);
-        goButtonActionWithText.GetComponentInChildren<TextMeshProUGUI>().text = textButtonAction;
+        var actionLabel = goButtonActionWithText.GetComponentInChildren<TextMeshProUGUI>(true);
+        actionLabel.gameObject.SetActive(true);
+        actionLabel.text = textButtonAction;
         goButtonActionWithText.GetComponent<Button>().onClick.AddListener(() => { funcButtonAction(gameObject); });
     }
 
@@ -426,6 +430,8 @@ public class UIInventoryItem : MonoBehaviour, IPointerEnterHandler, IPointerExit
         _lastCachedProfessionLevel = -1;
         _feedEffectLine = null;
         _lastCachedFeedEffectLine = null;
+        if (_merchantOutOfStock)
+            SetMerchantInStock(true);
 
         // Clear transient action presentation when rebinding pooled slots.
         if (goButtonAction != null)
