@@ -109,6 +109,7 @@ public class UIItemPanelQuests : MonoBehaviour
         if (rowButton != null)
         {
             rowButton.onClick.RemoveAllListeners();
+            rowButton.enabled = true;
             // In link mode the row button is disabled so a click on a link does not also trigger
             // the row action.
             if (!enableLocationLinks)
