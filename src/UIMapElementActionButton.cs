@@ -210,6 +210,9 @@ public class UIMapElementActionButton : MonoBehaviour
         if (CanvasInterface.IsSelectedInWritableArea())
             return;
 
+        if (PanelCraftingTable.IsCraftMiniGameConsumingInput())
+            return;
+
         if (Input.GetKeyDown(SecondaryShortcutKey) || Input.GetKeyDown(SecondaryGamepadKey))
             TriggerSecondaryAction();
     }
