@@ -181,15 +181,14 @@ public class UIMapElementActionProgress : MonoBehaviour
         UpdateProgress(1f);
 
         // Exécuter l'action de complétion
-        if(onGatherComplete != null)
-        {
-            // The callback runs before isGathering is cleared, so inside it the bar still counts
-            // as gathering.
-            onGatherComplete();
-        }
-
+        Action completed = onGatherComplete;
         isGathering = false;
         gatherCoroutine = null;
+        if(completed != null)
+        {
+            // The state is cleared before the callback runs, so the callback may start a new fill.
+            completed();
+        }
     }
 
     /// <summary>
