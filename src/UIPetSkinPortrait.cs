@@ -155,6 +155,8 @@ public class UIPetSkinPortrait : MonoBehaviour
     {
         string address = PetSkinLoader.GetAddressForRace(pet.race);
         AsyncOperationHandle<GameObject> handle = Addressables.LoadAssetAsync<GameObject>(address);
+        _skinHandle = handle;
+        _hasHandle = true;
         yield return handle;
 
         if (handle.Status != AsyncOperationStatus.Succeeded || handle.Result == null)
@@ -162,11 +164,12 @@ public class UIPetSkinPortrait : MonoBehaviour
             // A failed load still owns a handle that must be released; the preview stays hidden.
             if (handle.IsValid())
                 Addressables.Release(handle);
+            _hasHandle = false;
             _loadRoutine = null;
             yield break;
         }
 
-        // The handle is stored only on success, so CleanupSkin releases exactly what was
+        // The handle is kept on success, so CleanupSkin releases exactly what was
         // instantiated from.
         _skinHandle = handle;
         _hasHandle = true;
