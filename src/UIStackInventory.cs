@@ -6,14 +6,12 @@ public class UIStackInventory : MonoBehaviour
     public GameObject goTextQuantity;
     public GameObject goIcon;
 
-    int quantity;
-    EnumItemId itemId;
+    int quantity = 0;
+    // Starts empty so the slot shows no icon or count until SetItem is called.
+    EnumItemId itemId = EnumItemId.NONE;
 
     void Start()
     {
-        quantity = 0;
-        // Starts empty so the slot shows no icon or count until SetItem is called.
-        itemId = EnumItemId.NONE;
         Refresh();
     }
 
