@@ -198,7 +198,7 @@ public static class WildPetSpawnCatalog
             if (rarity > maxAllowedRarity)
             {
                 chosenColor = PickColorAtOrBelow(spawn.race, maxAllowedRarity, randomRange);
-                if (chosenColor != null)
+                if (chosenColor != null && WildPetRarityRules.FromColorEntry(chosenColor) <= maxAllowedRarity)
                 {
                     skinSettings = chosenColor.Colors;
                     rarity = WildPetRarityRules.FromColorEntry(chosenColor);
@@ -230,6 +230,9 @@ public static class WildPetSpawnCatalog
                 skinSettings = chosenColor.Colors;
                 rarity = WildPetRarityRules.FromColorEntry(chosenColor);
             }
+
+            if (rarity > maxAllowedRarity)
+                rarity = maxAllowedRarity;
         }
 
         if (chosenColor?.AdditionalRewards != null && chosenColor.AdditionalRewards.Length > 0)
