@@ -115,7 +115,7 @@ public class PanelQuestTracker : MonoBehaviour
         bool hasQuests = active.Count > 0;
 
         if (textHeader != null)
-            textHeader.text = "Quests (" + active.Count + "/" + 3 + ")";
+            textHeader.text = "Quests (" + active.Count + "/" + QuestConstants.MAX_ACTIVE_QUESTS + ")";
 
         // Hides the whole panel when no quests are tracked. Resetting the flag makes the next
         // quest that appears open the panel expanded.

@@ -325,7 +325,7 @@ public class PanelRPCMessage : PanelBase
                         msg += DisabledQuestLine(string.Format(
                             "Quest slots full ({0}/{1}) - finish one first",
                             QuestsManager.CountActiveQuests(),
-                            3));
+                            QuestConstants.MAX_ACTIVE_QUESTS));
                         continue;
                     }
                     msg += LinkLine(label, LINK_ID_ACCEPT_QUEST + quest.quest_global_key);
@@ -597,7 +597,7 @@ public class PanelRPCMessage : PanelBase
             msg += "\n<color=#FF7A7A>" + string.Format(
                 "Quest slots full ({0}/{1}) - finish one before accepting new.",
                 QuestsManager.CountActiveQuests(),
-                3) + "</color>\n";
+                QuestConstants.MAX_ACTIVE_QUESTS) + "</color>\n";
         }
 
         if (quests != null && quests.Count > 0)

@@ -80,7 +80,7 @@ public class QuestBuilder
     public QuestBuilder TurnInNpc(string npcName) { _turnInNpc = npcName; return this; }
 
     /// <summary>Mark quest as daily/repeatable with cooldown in seconds.</summary>
-    public QuestBuilder Daily(int cooldownSeconds = 21600) { _isDaily = true; _cooldownSeconds = cooldownSeconds > 0 ? cooldownSeconds : 21600; if (_chapter == "main" || string.IsNullOrEmpty(_chapter)) _chapter = "daily"; return this; }
+    public QuestBuilder Daily(int cooldownSeconds = QuestConstants.DAILY_COOLDOWN_SECONDS) { _isDaily = true; _cooldownSeconds = cooldownSeconds > 0 ? cooldownSeconds : QuestConstants.DAILY_COOLDOWN_SECONDS; if (_chapter == "main" || string.IsNullOrEmpty(_chapter)) _chapter = "daily"; return this; }
 
     /// <summary>Add a bonus reward item given at turn-in in addition to selectable rewards.</summary>
     public QuestBuilder BonusRewardItem(int spriteId, int quantity = 1, string itemKey = null)
@@ -478,7 +478,7 @@ public class QuestBuilder
             objectives = _objectives,
             discussion = _discussion,
             is_daily = _isDaily,
-            cooldown_seconds = _isDaily ? (_cooldownSeconds > 0 ? _cooldownSeconds : 21600) : _cooldownSeconds,
+            cooldown_seconds = _isDaily ? (_cooldownSeconds > 0 ? _cooldownSeconds : QuestConstants.DAILY_COOLDOWN_SECONDS) : _cooldownSeconds,
             bonus_reward_items = _bonusRewardItems.Count > 0 ? _bonusRewardItems : new List<QuestRewardItemDef>(),
             start_grant_items = _startGrantItems.Count > 0 ? _startGrantItems : new List<QuestRewardItemDef>(),
             silent_auto_claim = _silentAutoClaim

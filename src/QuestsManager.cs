@@ -328,12 +328,12 @@ public class QuestsManager
     {
         // Three active quests fill every slot. GetActiveQuestSlotsFullMessage and
         // GetActiveTrackerQuests use the same limit.
-        return CountActiveQuests() >= 3;
+        return CountActiveQuests() >= QuestConstants.MAX_ACTIVE_QUESTS;
     }
 
     public static string GetActiveQuestSlotsFullMessage()
     {
-        return "Maximum " + 3 + " active quests. Finish one first.";
+        return "Maximum " + QuestConstants.MAX_ACTIVE_QUESTS + " active quests. Finish one first.";
     }
 
     public static bool IsAvailable(RaQuests quest)
@@ -428,7 +428,7 @@ public class QuestsManager
                 result.Add(BuildDataItem(q, progress, 1));
         }
 
-        return SortQuestsForDisplay(result).Take(3).ToList();
+        return SortQuestsForDisplay(result).Take(QuestConstants.MAX_ACTIVE_QUESTS).ToList();
     }
 
     /// <summary>Non-daily first, then onboarding order, then alphabetical by title.</summary>
