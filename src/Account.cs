@@ -91,8 +91,8 @@ public class Account
         if (Energy < 0)
             Energy = 0;
 
-        if (Energy > 100)
-            Energy = 100;
+        if (Energy > CommonSettings.DEFAULT_MAX_ENERGY)
+            Energy = CommonSettings.DEFAULT_MAX_ENERGY;
         return Energy;
     }
 

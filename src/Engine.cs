@@ -1312,7 +1312,7 @@ public class Engine : MonoBehaviour
                                         // maximum of 0.01 or less skips the bar update.
                                         CanvasInterface.Instance?.SetLifeBar(account.HP / maxHp);
                                     }
-                                    CanvasInterface.Instance?.SetEnergyBar(account.Energy / Engine.REFERENCE_MIN_ZOOM);
+                                    CanvasInterface.Instance?.SetEnergyBar(account.Energy / CommonSettings.DEFAULT_MAX_ENERGY);
                                 }
                                 catch {}
                             }
@@ -2112,7 +2112,7 @@ public class Engine : MonoBehaviour
                                     {
                                         CanvasInterface.Instance.SetLifeBar(account.HP / maxHp);
                                     }
-                                    CanvasInterface.Instance.SetEnergyBar(account.Energy / Engine.REFERENCE_MIN_ZOOM);
+                                    CanvasInterface.Instance.SetEnergyBar(account.Energy / CommonSettings.DEFAULT_MAX_ENERGY);
                                 }
                             }
                             catch {}
@@ -2525,7 +2525,7 @@ public class Engine : MonoBehaviour
                             {
                                 // Surge energy is added locally and the energy bar refreshed.
                                 Engine.GetAccount()?.AddEnergy(sData.effectPower);
-                                CanvasInterface.Instance?.SetEnergyBar(Engine.GetAccount().Energy / Engine.REFERENCE_MIN_ZOOM);
+                                CanvasInterface.Instance?.SetEnergyBar(Engine.GetAccount().Energy / CommonSettings.DEFAULT_MAX_ENERGY);
                             }
                             if (sData.spellId == "heal_human")
                             {
@@ -3625,7 +3625,7 @@ public class Engine : MonoBehaviour
         // The XP labels are reset to the new total with 0 added.
         CanvasInterface.Instance?.AddXPAndRefreshLabels(sData.XP, 0);
         CanvasInterface.Instance?.RefreshLevelExpInfos();
-        CanvasInterface.Instance?.SetEnergyBar(sData.Energy / Engine.REFERENCE_MIN_ZOOM);
+        CanvasInterface.Instance?.SetEnergyBar(sData.Energy / CommonSettings.DEFAULT_MAX_ENERGY);
         PanelInventory.Instance?.Refresh();
         Engine.Main?.ApplyServerConfirmedHP(sData.HP, false);
 
@@ -4466,7 +4466,7 @@ public class Engine : MonoBehaviour
 
         // AddEnergy returns the resulting energy, which drives the bar.
         float energyLeft = account.AddEnergy(e);
-        CanvasInterface.Instance.SetEnergyBar(energyLeft / Engine.REFERENCE_MIN_ZOOM);
+        CanvasInterface.Instance.SetEnergyBar(energyLeft / CommonSettings.DEFAULT_MAX_ENERGY);
     }
 
     public bool RemoveMyEnergyFullFlow(float e)
@@ -4479,7 +4479,7 @@ public class Engine : MonoBehaviour
         }
 
         float energyLeft = account.RemoveEnergy(e);
-        CanvasInterface.Instance.SetEnergyBar(energyLeft / Engine.REFERENCE_MIN_ZOOM);
+        CanvasInterface.Instance.SetEnergyBar(energyLeft / CommonSettings.DEFAULT_MAX_ENERGY);
         return true;
     }
 
