@@ -83,8 +83,8 @@ public class PanelGuild : PanelBase
         Wire(kickButton, OnClickKick);
         // Role numbers sent to the server: 2 for promote, 1 for demote; leader is 3 or more, per
         // UpdateActionButtons.
-        Wire(promoteButton, () => OnClickSetRole(2));
-        Wire(demoteButton, () => OnClickSetRole(1));
+        Wire(promoteButton, () => OnClickSetRole(GuildCatalog.RoleOfficer));
+        Wire(demoteButton, () => OnClickSetRole(GuildCatalog.RoleMember));
         Wire(leaveButton, OnClickLeave);
         Wire(transferLeaderButton, OnClickTransfer);
         Wire(disbandButton, OnClickDisband);
@@ -207,14 +207,14 @@ public class PanelGuild : PanelBase
     void UpdateActionButtons()
     {
         bool inGuild = GuildsManager.InGuild;
-        bool canInvite = inGuild && GuildsManager.Can("invite");
-        bool canKick = inGuild && GuildsManager.Can("kick");
-        bool canMotd = inGuild && GuildsManager.Can("set_motd");
-        bool canRole = inGuild && GuildsManager.Can("set_role");
-        bool canDisband = inGuild && GuildsManager.Can("disband");
-        bool canTransfer = inGuild && GuildsManager.Can("transfer_leader");
+        bool canInvite = inGuild && GuildsManager.Can(GuildCatalog.PermInvite);
+        bool canKick = inGuild && GuildsManager.Can(GuildCatalog.PermKick);
+        bool canMotd = inGuild && GuildsManager.Can(GuildCatalog.PermSetMotd);
+        bool canRole = inGuild && GuildsManager.Can(GuildCatalog.PermSetRole);
+        bool canDisband = inGuild && GuildsManager.Can(GuildCatalog.PermDisband);
+        bool canTransfer = inGuild && GuildsManager.Can(GuildCatalog.PermTransferLeader);
         // Role 3 or higher counts as leader; leaders cannot leave and must transfer or disband.
-        bool isLeader = GuildsManager.MyRole >= 3;
+        bool isLeader = GuildsManager.MyRole >= GuildCatalog.RoleLeader;
 
         SetInteractable(inviteButton, canInvite);
         SetInteractable(setMotdButton, canMotd);
