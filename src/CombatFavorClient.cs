@@ -7,7 +7,7 @@ public static class CombatFavorClient
     /// Heat restarts at 50 on each ResetSession; every change goes through CombatFavor so its range
     /// rules live there.
     /// </summary>
-    static int s_heat = 50;
+    static int s_heat = CombatFavor.HeatDefault;
     /// <summary>Drama rubs: wild db ids whose drama token is already consumed.</summary>
     static readonly System.Collections.Generic.HashSet<int> s_dramaConsumed
         = new System.Collections.Generic.HashSet<int>();
@@ -16,7 +16,7 @@ public static class CombatFavorClient
 
     public static void ResetSession()
     {
-        s_heat = 50;
+        s_heat = CombatFavor.HeatDefault;
         s_dramaConsumed.Clear();
         s_lastDecayRealtime = Time.realtimeSinceStartup;
     }

@@ -1432,7 +1432,7 @@ public class PetContainer : MonoBehaviour
 	{
 		// Dividing by 6 makes the path advance one step per idle bucket. With a 6 s interval the
 		// caller passes qstep * 6, so qstep here moves by exactly one per pick.
-		int qstep = tseed / 6;
+		int qstep = tseed / WILD_IDLE_TIME_BUCKET_SECONDS;
 		int sk = Seed + DBId + (int)(initialPosition.x * 1000f + initialPosition.y);
 		float step = WANDER_STEP_DISTANCE * (0.92f + DeterministicRandom(sk + 7) * 0.16f);
 		float span = MAX_DISTANCE_FROM_INITIAL_POSITION * (0.4f + DeterministicRandom(sk + 2) * 0.35f);
@@ -1496,7 +1496,7 @@ public class PetContainer : MonoBehaviour
 		{
 			CharacterContainer target = GetPlayerTarget();
 			bool attacking = target != null;
-			int moveInterval = attacking ? 2 : 6;
+			int moveInterval = attacking ? WILD_COMBAT_TIME_BUCKET_SECONDS : WILD_IDLE_TIME_BUCKET_SECONDS;
 			// The tick seed is the server time rounded down to the move interval, plus the spawn
 			// time of day, plus a per-pet offset. All of these are the same on every client, so
 			// every client computes the same destination for the same tick.
@@ -1544,7 +1544,7 @@ public class PetContainer : MonoBehaviour
 			{
 				// Idle waits are random and local. Only the destination depends on server time, so
 				// the cadence varies per client but the targets do not.
-				float waitSec = UnityEngine.Random.Range(5f, 7f);
+				float waitSec = UnityEngine.Random.Range(TIME_BETWEEN_NEW_MOVE_POSITION_IDLE_MIN, TIME_BETWEEN_NEW_MOVE_POSITION_IDLE_MAX);
 				const float poll = 0.12f;
 				// Polling every 0.12 s lets a newly acquired target break the idle wait and switch
 				// to combat picks quickly.
@@ -2588,7 +2588,7 @@ public class PetContainer : MonoBehaviour
 		if (target == null)
 			return;
 
-		const int moveInterval = 2;
+		const int moveInterval = WILD_COMBAT_TIME_BUCKET_SECONDS;
 		// This tick must match the IEAutoMove attack branch exactly (2 s interval, same offsets),
 		// or the snapped point would differ from the next regular pick.
 		int tickSecs = UtilsUnity.GetLastTimestampRoundedFromDateTime(TimeServer.GetTimeServerNow(), moveInterval)
