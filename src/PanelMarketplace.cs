@@ -857,8 +857,8 @@ public class PanelMarketplace : PanelBase
         // The fee percent is cast to int for display only, so a fractional percent shows rounded
         // down.
         int feePercent = (int)MarketplaceCatalog.GetListingFeePercent(ListingDurationDays);
-        // The 5% here is display text only; the figures shown come from ComputeSellerPayout.
-        int saleCutPercent = 5;
+        // The sale cut percent is display text only; the figures shown come from ComputeSellerPayout.
+        int saleCutPercent = (int)MarketplaceCatalog.SaleCutPercent;
 
         if (_selectedInv == null)
         {

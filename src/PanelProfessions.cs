@@ -94,7 +94,7 @@ public class PanelProfessions : PanelBase
             // 150 it is 0.25. If next is not above floor it is shown as full.
             float progress = next > floor ? (float)(xp - floor) / (next - floor) : 1f;
             // Level 50 is treated as the cap shown to the player.
-            bool maxed = level >= 50;
+            bool maxed = level >= ProfessionCatalog.MaxLevel;
 
             UIProfessionRow row = UiListUtil.Spawn(contentRoot, rowPrefab);
             row.Setup(UiCatalogLoc.Profession(def.id, def.displayName), def.description, level, xp, next, progress, maxed);

@@ -668,7 +668,7 @@ public class PlatformerCharacter2DCustom : MonoBehaviour
                 continue;
             }
 
-            if (col.gameObject.layer == 8)
+            if (col.gameObject.layer == LayerColliderPassover)
             {
                 return true;
             }
@@ -678,7 +678,7 @@ public class PlatformerCharacter2DCustom : MonoBehaviour
         RaycastHit2D passoverRay = Physics2D.Raycast(m_GroundCheck.position, Vector2.down, 0.55f, m_WhatIsGround);
         if (passoverRay.collider != null
             && passoverRay.collider.gameObject != gameObject
-            && passoverRay.collider.gameObject.layer == 8)
+            && passoverRay.collider.gameObject.layer == LayerColliderPassover)
         {
             return true;
         }
@@ -799,7 +799,7 @@ public class PlatformerCharacter2DCustom : MonoBehaviour
         // Distance to check ground (raycast) below: short distance so the ground is just under the player
        float groundCheckHeight = 0.5f * totalScaleY;
 
-        int passoverLayer = 8;
+        int passoverLayer = LayerColliderPassover;
         // The passover layer is left out of the roof check so one-way platforms overhead never
         // block a jump.
         LayerMask blockingMask = (int)m_WhatIsGround & ~(1 << passoverLayer);

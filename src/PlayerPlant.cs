@@ -614,10 +614,11 @@ public class PlayerPlant : MonoBehaviour
     /// </summary>
     private float GetChopDuration(int toolSpriteId)
     {
-        const float defaultChopDuration = 5f;
         // The bare hand takes one second longer. With an axe that gives a 25% bonus, the time is 5
         // / 1.25 = 4 s before any skill bonus.
-        float baseDuration = toolSpriteId >= 0 ? defaultChopDuration : defaultChopDuration + 1f;
+        float baseDuration = toolSpriteId >= 0
+            ? CommonSettings.PLANT_WOOD_CHOP_DURATION_SECONDS
+            : CommonSettings.PLANT_WOOD_HAND_CHOP_DURATION_SECONDS;
         InventoryItemSetting toolSetting = toolSpriteId >= 0
             ? CommonSettings.GetInventoryItemBySpriteId("resource", toolSpriteId)
             : null;

@@ -134,7 +134,7 @@ public class PlayerProgressionManager : MonoBehaviour
     {
         // Only a bar of exactly 20 slots replaces the current one; any other length keeps the old
         // bar, yet listeners are still notified.
-        if (data?.slots != null && data.slots.Length == 20) ActionBarSlots = data.slots;
+        if (data?.slots != null && data.slots.Length == SpellCatalog.ActionBarSlots) ActionBarSlots = data.slots;
         OnActionBarChanged?.Invoke();
     }
     public void SetLocalActionBarSlot(int index, SpellCatalog.ActionBarSlotDto slot)

@@ -162,7 +162,7 @@ public static class UseHealItemVfx
         bool reduce = GameSettings.ReduceCombatJuice;
         float peakScale = reduce ? PeakScale * 0.85f : PeakScale;
         float holdScale = reduce ? HoldScale * 0.85f : HoldScale;
-        float bobAmp = reduce ? 0.06f * 0.6f : BobAmplitude;
+        float bobAmp = reduce ? BobAmplitude * 0.6f : BobAmplitude;
 
         GameObject go = new GameObject("UseHealItemVfx");
         SpriteRenderer sr = go.AddComponent<SpriteRenderer>();
