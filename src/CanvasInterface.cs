@@ -2248,10 +2248,9 @@ public class CanvasInterface : MonoBehaviour
 	static readonly List<RaycastResult> s_blockingUiRaycasts = new List<RaycastResult>(16);
 
 	/// <summary>True when pointer is free for magic-ball aim / throw (not over toolbar, panels, buttons, joysticks).</summary>
-	public static bool IsUserPointerOverUI()
+	public static bool IsPointerFreeForAim()
 	{
-		// Despite its name, this returns true when the pointer is not over blocking UI, meaning it
-		// is free to aim.
+		// Returns true when the pointer is not over blocking UI.
 		return !IsPointerOverBlockingUI();
 	}
 

@@ -1480,11 +1480,11 @@ public class CharacterContainer : MonoBehaviour
             bool isKeyboardPressed = Input.anyKey;
             Vector2 currentMousePosition = Input.mousePosition;
             // A mouse move counts as activity only above 0.1 pixel, which ignores sub-pixel noise.
-            bool isMoregeThanSmallSizedMouse = Vector2.Distance(currentMousePosition, lastMousePosition) > 0.1f;
+            bool hasMouseMoved = Vector2.Distance(currentMousePosition, lastMousePosition) > 0.1f;
 
             // Input of any kind during an inactivity sleep sends a wake posture once and clears
             // the flag. Sleep started by other means is left alone here, since the flag is false.
-            if (isSleepingDueToInactivity && goZzzIcon.activeSelf && (isKeyboardPressed | isMoregeThanSmallSizedMouse))
+            if (isSleepingDueToInactivity && goZzzIcon.activeSelf && (isKeyboardPressed | hasMouseMoved))
             {
                 //player was asleep due to inactivity, send awake packet
                 Engine.Main.SendClass(new CTSSetPosture()
@@ -1495,7 +1495,7 @@ public class CharacterContainer : MonoBehaviour
                 inactiveTimeAccumulated = 0f;
                 lastMousePosition = currentMousePosition;
             }
-            else if (isKeyboardPressed | isMoregeThanSmallSizedMouse)
+            else if (isKeyboardPressed | hasMouseMoved)
             {
                 inactiveTimeAccumulated = 0f;
                 lastMousePosition = currentMousePosition;
@@ -1803,16 +1803,16 @@ public class CharacterContainer : MonoBehaviour
         }
     }
 
-    internal void AddPet(string v)
+    internal void AddPet(string skinCodename)
     {
-        GameObject sodPet = Instantiate(RessourcesManager.Main.PetContainerPrefab);
-        sodPet.transform.position = new Vector3(this.transform.position.x, this.transform.position.y);
-        PetContainer pc = sodPet.GetComponent<PetContainer>();
+        GameObject goPet = Instantiate(RessourcesManager.Main.PetContainerPrefab);
+        goPet.transform.position = new Vector3(this.transform.position.x, this.transform.position.y);
+        PetContainer pc = goPet.GetComponent<PetContainer>();
         pets.Add(pc);
-        (pc as PetContainer).GetComponent<PetContainer>().SetOwner(this);
+        pc.SetOwner(this);
         // An empty skin name falls back to "Ratonon".
-        string skinCodename = string.IsNullOrEmpty(v) ? "Ratonon" : v;
-        pc.EnsureDefaultSkinAsync(skinCodename);
+        string skinOrDefault = string.IsNullOrEmpty(skinCodename) ? "Ratonon" : skinCodename;
+        pc.EnsureDefaultSkinAsync(skinOrDefault);
 
     }
 

@@ -596,7 +596,7 @@ public class Engine : MonoBehaviour
         
         if (IsZoomEnabled)
         {
-            if (CanvasInterface.IsUserPointerOverUI())
+            if (CanvasInterface.IsPointerFreeForAim())
             {
                 // Scroll adds zoomSpeed times the axis value to the current camera zoom. At 1920
                 // wide an axis of 0.1 gives 400 × 1 × 0.1 = +40, and negative values zoom out by
@@ -1183,16 +1183,16 @@ public class Engine : MonoBehaviour
     {
         if (reply != null)
         {
-            string _ev = "?";
+            string packetTypeName = "?";
             // The event name is only extracted when "|||" appears after position 0; otherwise "?"
             // is logged.
-            int _bar = reply.IndexOf("|||", StringComparison.Ordinal);
-            if (_bar > 0)
-                _ev = reply.Substring(0, _bar);
-            BootLog.Info("SOCKET RECV type=" + _ev + " len=" + reply.Length);
+            int separatorIndex = reply.IndexOf("|||", StringComparison.Ordinal);
+            if (separatorIndex > 0)
+                packetTypeName = reply.Substring(0, separatorIndex);
+            BootLog.Info("SOCKET RECV type=" + packetTypeName + " len=" + reply.Length);
             // Login-info frames log only their type name, keeping their payload, which can carry
             // the JWT, out of the log.
-            Log.show("RECV: " + (_ev == "STCSendLoginInfo" ? _ev : reply), EnumLogLevel.DATA_RECEIVED);
+            Log.show("RECV: " + (packetTypeName == "STCSendLoginInfo" ? packetTypeName : reply), EnumLogLevel.DATA_RECEIVED);
             string[] replyExplode = reply.Split(new string[]{"|||"},StringSplitOptions.None);
             
             // The part before the first separator must be a type name Type.GetType can resolve,
@@ -1201,10 +1201,10 @@ public class Engine : MonoBehaviour
             Type resultType = Type.GetType(replyExplode[0], true);
             System.Object messageObject = JsonUtility.FromJson(replyExplode[1], resultType);
             
-            BootLog.Info("SOCKET EmitSTCAuto " + _ev);
+            BootLog.Info("SOCKET EmitSTCAuto " + packetTypeName);
             // Generic listeners receive the object before the typed handler below runs.
             EventManager.Instance.EmitSTCAuto(messageObject);
-            BootLog.Info("SOCKET EmitSTCAuto ok " + _ev);
+            BootLog.Info("SOCKET EmitSTCAuto ok " + packetTypeName);
             
             // The table is rebuilt for every frame and assigned to typeTests just before the
             // lookup. Each lambda captures this engine and reads its current fields.
@@ -1263,22 +1263,22 @@ public class Engine : MonoBehaviour
                         // automatic JWT login once per connection when a stored token and the
                         // remember flag exist. Second, after a soft resume, it only refreshes HP
                         // and energy. Otherwise it loads the full account, UI and room.
-                        string perisitentToken = null;
+                        string persistentToken = null;
                         bool wasLoggedInWithJWT = false;
                         // A stored empty string means no token, so null and "" are both treated as
                         // absent.
-                        perisitentToken = PlayerPrefs.GetString(Account.PLAYERPREFS_TOKEN_KEY, null);
-                        if (perisitentToken == "") {
-                            perisitentToken = null;
+                        persistentToken = PlayerPrefs.GetString(Account.PLAYERPREFS_TOKEN_KEY, null);
+                        if (persistentToken == "") {
+                            persistentToken = null;
                         }
                         // If we get back from a disconnect, we try to restaure the session automatically
                         wasLoggedInWithJWT = PlayerPrefs.GetInt(Account.PLAYERPREFS_WAS_LOGGED_IN_WITH_JWT_KEY, 0) == 1;
                         // mustNotTryAutoLoginAnymore limits this to one attempt per connection, so
                         // the next login info on the same connection is handled normally instead
                         // of resending the JWT.
-                        if (perisitentToken != null && wasLoggedInWithJWT && (Engine.mustNotTryAutoLoginAnymore == false)) {
+                        if (persistentToken != null && wasLoggedInWithJWT && (Engine.mustNotTryAutoLoginAnymore == false)) {
                             // STCSendLoginInfo Sends => CTSLoginFromJWT
-                            Engine.Main.jwt = perisitentToken;
+                            Engine.Main.jwt = persistentToken;
                             Debug.Log("Auto-login with JWT on reconnect. Token exists and wasLoggedInWithJWT flag is set.");
                             Engine.Main.SendClass(new CTSLoginFromJWT()
                             {
@@ -1337,12 +1337,12 @@ public class Engine : MonoBehaviour
                         
                         STCSendLoginInfo sData = (STCSendLoginInfo)sObj;
                         SkUser user = sData.User;
-                        // A JWT in the packet replaces the stored one and makes perisitentToken
+                        // A JWT in the packet replaces the stored one and makes persistentToken
                         // non-null, which the remember flag below depends on.
                         if (!string.IsNullOrEmpty(sData.Jwt))
                         {
                             Engine.Main.jwt = sData.Jwt;
-                            perisitentToken = sData.Jwt;
+                            persistentToken = sData.Jwt;
                             PlayerPrefs.SetString(Account.PLAYERPREFS_TOKEN_KEY, sData.Jwt);
                         }
                         Debug.Log(user.Username);
@@ -1398,7 +1398,7 @@ public class Engine : MonoBehaviour
                         // A non-guest login with a token turns the remember flag on, enabling
                         // auto-login and soft reconnect after later drops. Guest and token-less
                         // logins turn it off.
-                        if (account.role != EnumUserRole.GUEST && perisitentToken != null) {
+                        if (account.role != EnumUserRole.GUEST && persistentToken != null) {
                             // Login successful with JWT token (automatic or manual). Set flag to enable auto-login on next reconnect.
                             PlayerPrefs.SetInt(Account.PLAYERPREFS_WAS_LOGGED_IN_WITH_JWT_KEY, 1);
                             Debug.Log("JWT login successful. Setting wasLoggedInWithJWT flag. Role: " + account.role);
@@ -5093,23 +5093,23 @@ public class Engine : MonoBehaviour
         {
             _isAnimatingLoginButton = true;
             GameObject goBtnLogin = CanvasInterface.Instance.goButtonLogin;
-            Vector3 initialVec3 = goBtnLogin.transform.localScale;
-            Vector3 initialVec3Pos = goBtnLogin.transform.localPosition;
+            Vector3 initialScale = goBtnLogin.transform.localScale;
+            Vector3 initialLocalPosition = goBtnLogin.transform.localPosition;
             float duration = 0.2f;
             float distanceY = 50f;
             // Two bounces, each moving 50 units down and scaling to 1.2 over 0.2 s, then returning
             // over 0.2 s: 0.8 s in all, ending on the initial position and scale.
-            LeanTween.moveLocalY(goBtnLogin, initialVec3Pos.y - distanceY, duration);
+            LeanTween.moveLocalY(goBtnLogin, initialLocalPosition.y - distanceY, duration);
             LeanTween.scale(goBtnLogin, new Vector2(1.2f, 1.2f), duration);
             yield return new WaitForSeconds(duration);
-            LeanTween.moveLocalY(goBtnLogin, initialVec3Pos.y, duration);
-            LeanTween.scale(goBtnLogin, initialVec3, duration);
+            LeanTween.moveLocalY(goBtnLogin, initialLocalPosition.y, duration);
+            LeanTween.scale(goBtnLogin, initialScale, duration);
             yield return new WaitForSeconds(duration);
-            LeanTween.moveLocalY(goBtnLogin, initialVec3Pos.y - distanceY, duration);
+            LeanTween.moveLocalY(goBtnLogin, initialLocalPosition.y - distanceY, duration);
             LeanTween.scale(goBtnLogin, new Vector2(1.2f, 1.2f), duration);
             yield return new WaitForSeconds(duration);
-            LeanTween.moveLocalY(goBtnLogin, initialVec3Pos.y, duration);
-            LeanTween.scale(goBtnLogin, initialVec3, duration);
+            LeanTween.moveLocalY(goBtnLogin, initialLocalPosition.y, duration);
+            LeanTween.scale(goBtnLogin, initialScale, duration);
             yield return new WaitForSeconds(duration);
             _isAnimatingLoginButton = false;
         }

@@ -71,15 +71,12 @@ public class PanelWorldMap : PanelBase
         {
             UtilsUnity.DeleteAllChildren(goGridLayout);
 
-            GridLayoutGroup glc = goGridLayout.GetComponentInChildren<GridLayoutGroup>();
+            GridLayoutGroup gridLayout = goGridLayout.GetComponentInChildren<GridLayoutGroup>();
             int maxX = System.Math.Abs(CommonSettings.MIN_MAP_CELL_X) + System.Math.Abs(CommonSettings.MAX_MAP_CELL_X) + 1;
-            // Unlike maxX this has no +1, but maxY is not used for the layout. Rows are bounded by
-            // the loop below.
-            int maxY = System.Math.Abs(CommonSettings.MIN_MAP_CELL_Y) + System.Math.Abs(CommonSettings.MAX_MAP_CELL_Y);
 
             // With a fixed column count of maxX, each row of the loop fills exactly one grid line.
-            glc.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
-            glc.constraintCount = maxX; // number of STRETCH + 1 so we only have one line for each constraint.
+            gridLayout.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+            gridLayout.constraintCount = maxX; // number of STRETCH + 1 so we only have one line for each constraint.
 
             bool hasMyTile = TryGetMyMapTile(out int myTileX, out int myTileY, out string currentRoomName);
 
