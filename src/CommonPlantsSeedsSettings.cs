@@ -168,22 +168,18 @@ public class CommonPlantsSeedsSettings
     // time, so every non-seed id is rejected before the list is built. A seed listed here whose
     // item setting lacks a grow time also yields null.
     if (CommonSettings.GetInventoryItemSettingForTypeAndSpriteId("resource", (int) enumRessourcesSpriteId)?.TotalTimeToGrowInSeconds.HasValue != true)
-      return (CommonPlantsSeedsSettings.PlantExtraSetting) null;
+      return null;
     // The whole list is rebuilt on every call, so each caller gets fresh RewardSetting objects and
     // may change them without affecting other callers.
     List<CommonPlantsSeedsSettings.PlantExtraSetting> plantSettings = new List<CommonPlantsSeedsSettings.PlantExtraSetting>();
-    List<CommonPlantsSeedsSettings.PlantExtraSetting> plantExtraSettingList1 = plantSettings;
-    CommonPlantsSeedsSettings.PlantExtraSetting plantExtraSetting1 = new CommonPlantsSeedsSettings.PlantExtraSetting();
-    plantExtraSetting1.KeySeedPlant = EnumRessourcesSpriteId.SEED_ECALYPTUS;
-    CommonPlantsSeedsSettings.PlantExtraSetting plantExtraSetting2 = plantExtraSetting1;
-    int? nullable1 = CommonSettings.GetInventoryItemSettingForTypeAndSpriteId("resource", 0)?.TotalTimeToGrowInSeconds;
-    int? nullable2 = nullable1;
+    CommonPlantsSeedsSettings.PlantExtraSetting ecalyptusSetting = new CommonPlantsSeedsSettings.PlantExtraSetting();
+    ecalyptusSetting.KeySeedPlant = EnumRessourcesSpriteId.SEED_ECALYPTUS;
+    int? ecalyptusGrowSeconds = CommonSettings.GetInventoryItemSettingForTypeAndSpriteId("resource", 0)?.TotalTimeToGrowInSeconds;
     // Eucalyptus defaults to 30 seconds, unlike the 60 used by MakeSeedPlant, and reads the
     // setting for sprite 0 rather than the requested id.
-    plantExtraSetting2.TotalTimeToGrowInSeconds = nullable2.GetValueOrDefault(30);
-    plantExtraSetting1.GainsSettings = BuildEcalyptusGains();
-    CommonPlantsSeedsSettings.PlantExtraSetting plantExtraSetting3 = plantExtraSetting1;
-    plantExtraSettingList1.Add(plantExtraSetting3);
+    ecalyptusSetting.TotalTimeToGrowInSeconds = ecalyptusGrowSeconds.GetValueOrDefault(30);
+    ecalyptusSetting.GainsSettings = BuildEcalyptusGains();
+    plantSettings.Add(ecalyptusSetting);
     plantSettings.Add(MakeSeedPlant(EnumRessourcesSpriteId.SEED_TOMATO, EnumRessourcesSpriteId.TOMATO));
     plantSettings.Add(MakeSeedPlant(EnumRessourcesSpriteId.SEED_TREE_WOOD, EnumRessourcesSpriteId.WOOD, -1));
     plantSettings.Add(MakeSeedPlant(EnumRessourcesSpriteId.SEED_TREE_OLIVE, EnumRessourcesSpriteId.OLIVE));
@@ -200,7 +196,7 @@ public class CommonPlantsSeedsSettings
     plantSettings.Add(MakeSeedPlant(EnumRessourcesSpriteId.SEED_TREE_SUNFLOWER, EnumRessourcesSpriteId.SUNFLOWER));
     // Find returns the first entry whose KeySeedPlant matches, or null when none does; a seed in
     // SeedsList without an entry here therefore gets null even though IsPlantableSeed accepts it.
-    return plantSettings.Find((Predicate<CommonPlantsSeedsSettings.PlantExtraSetting>) (item => item.KeySeedPlant == enumRessourcesSpriteId));
+    return plantSettings.Find(item => item.KeySeedPlant == enumRessourcesSpriteId);
   }
 
   public static bool IsPlantableSeed(EnumRessourcesSpriteId spriteId)
