@@ -560,7 +560,7 @@ public class CanvasInterface : MonoBehaviour
 				else
 				{
 					goPanelWardrobe.GetComponentInChildren<PanelWardrobe>().Refresh();
-					Engine.Main.SetGameAreaZoomPixelsPerUnit((float)Engine.Main.MAX_ZOOM_PIXELS_PER_UNIT, true);
+					Engine.Main.SetGameAreaZoomPixelsPerUnit(Engine.Main.MAX_ZOOM_PIXELS_PER_UNIT, true);
 				}
 			});
 		}

@@ -305,8 +305,8 @@ public class CharacterContainer : MonoBehaviour
         {
             currentStartPositionSequence = transform.position;
             SequencePosition nextSequence = sequencesToPlay[currentSequencePlayedIndex];
-            SetNextDestination((float)nextSequence.X, (float)nextSequence.Y, (float)nextSequence.Speed, (float)nextSequence.vSpeed);
-            SetAnimatorParams(nextSequence.Ground, (float)nextSequence.Speed, (float)nextSequence.vSpeed, (bool)nextSequence.isSwimming, (bool)nextSequence.isSitting, (bool)nextSequence.isSleeping);
+            SetNextDestination(nextSequence.X, nextSequence.Y, nextSequence.Speed, nextSequence.vSpeed);
+            SetAnimatorParams(nextSequence.Ground, nextSequence.Speed, nextSequence.vSpeed, nextSequence.isSwimming, nextSequence.isSitting, nextSequence.isSleeping);
             UpdateSide(nextSequence.isRight);
 
             // Clamps the step time to the nominal sample interval when the recorded gap is more
@@ -1181,8 +1181,8 @@ public class CharacterContainer : MonoBehaviour
         SequencePosition sequence = new SequencePosition
         {
             millisecondsPassedSincePreviousSequence = durationMs,
-            X = (float)roundDecimalFloat(transform.position.x),
-            Y = (float)roundDecimalFloat(transform.position.y),
+            X = roundDecimalFloat(transform.position.x),
+            Y = roundDecimalFloat(transform.position.y),
             AnimName = animator.GetCurrentAnimatorStateInfo(0).fullPathHash,
             Ground = animator.GetBool("Ground"),
             Speed = roundDecimalFloat(animator.GetFloat("Speed")),
@@ -1207,8 +1207,8 @@ public class CharacterContainer : MonoBehaviour
             new CTSUpdatePosition()
             {
                 Username = GetUsername(),
-                X = (float)(roundDecimalFloat(transform.position.x)),
-                Y = (float)(roundDecimalFloat(transform.position.y)),
+                X = roundDecimalFloat(transform.position.x),
+                Y = roundDecimalFloat(transform.position.y),
                 AnimName = animator.GetCurrentAnimatorStateInfo(0).fullPathHash,
                 Ground = animator.GetBool("Ground"),
                 Speed = roundDecimalFloat(animator.GetFloat("Speed")),

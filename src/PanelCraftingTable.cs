@@ -62,7 +62,7 @@ public class PanelCraftingTable : PanelBase
     /// </summary>
     public static bool IsCraftMiniGameConsumingInput()
     {
-        return (UnityEngine.Object)Instance != (UnityEngine.Object)null && !Instance.IsHidden() && Instance.isMiniGameActive;
+        return Instance != null && !Instance.IsHidden() && Instance.isMiniGameActive;
     }
     protected override void Awake()
     {
@@ -219,7 +219,7 @@ public class PanelCraftingTable : PanelBase
             if (goRecipesContainer != null)
             {
                 RectTransform contentRt = goRecipesContainer.GetComponent<RectTransform>();
-                if ((UnityEngine.Object)contentRt != null)
+                if (contentRt != null)
                 {
                     LayoutRebuilder.ForceRebuildLayoutImmediate(contentRt);
                 }
@@ -289,13 +289,13 @@ public class PanelCraftingTable : PanelBase
     /// </summary>
     public void ScrollChildIntoRecipesView(RectTransform child)
     {
-        if ((UnityEngine.Object)child == null)
+        if (child == null)
         {
             return;
         }
 
         ScrollRect sr = GetRecipesScrollRect();
-        if ((UnityEngine.Object)sr == null || (UnityEngine.Object)sr.content == null || (UnityEngine.Object)sr.viewport == null)
+        if (sr == null || sr.content == null || sr.viewport == null)
         {
             return;
         }
@@ -589,12 +589,12 @@ public class PanelCraftingTable : PanelBase
         // server message is skipped.
         CharacterContainer.Mine?.SetIsMakingAction(active);
 
-        if ((UnityEngine.Object)Engine.Main == null)
+        if (Engine.Main == null)
         {
             return;
         }
 
-        string targetName = (UnityEngine.Object)currentGameObjectCraftingTable != null
+        string targetName = currentGameObjectCraftingTable != null
             ? currentGameObjectCraftingTable.name
             : "";
 
@@ -894,7 +894,7 @@ public class PanelCraftingTable : PanelBase
             // Ingredients are removed locally before the server report, so the refreshed recipe
             // list below already shows the new counts.
             RemoveIngredientsFromInventory(currentRecipe, craftedAmount);
-            string targetName = (UnityEngine.Object)currentGameObjectCraftingTable != null
+            string targetName = currentGameObjectCraftingTable != null
                 ? currentGameObjectCraftingTable.name
                 : "";
             Engine.Main.SendClass(new CTSCrafting_SuccessfullyCraftedItem
@@ -1192,7 +1192,7 @@ public class PanelCraftingTable : PanelBase
 
         bool spacePressed = Input.GetKeyDown(KeyCode.Space);
         bool ePressed = Input.GetKeyDown(KeyCode.E);
-        bool joystickTapPressed = (UnityEngine.Object)CanvasInterface.Instance != null
+        bool joystickTapPressed = CanvasInterface.Instance != null
             && CanvasInterface.Instance.IsJoystickThrowBallTriggered();
         if (spacePressed || ePressed || joystickTapPressed)
         {

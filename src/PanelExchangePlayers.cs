@@ -264,7 +264,7 @@ public class PanelExchangePlayers : PanelBase
             {
                 // Rows are rebuilt from scratch on each refresh; the final true argument is passed
                 // to Setup for both offer lists.
-                GameObject uiNewObject = (GameObject)Instantiate(RessourcesManager.Main.UIInventoryItem);
+                GameObject uiNewObject = Instantiate(RessourcesManager.Main.UIInventoryItem);
                 uiNewObject.transform.SetParent(goPlayerDestItemsContainer.transform);
                 uiNewObject.transform.localScale = Vector3.one;
                 uiNewObject.GetComponent<UIInventoryItem>().Setup(item.type, item.quantity, item.sprite_id, item.metadata, true);
@@ -277,7 +277,7 @@ public class PanelExchangePlayers : PanelBase
         {
             foreach (GdbCharacterInventoryItem item in itemsPlayerMeOffer)
             {
-                GameObject uiNewObject = (GameObject)Instantiate(RessourcesManager.Main.UIInventoryItem);
+                GameObject uiNewObject = Instantiate(RessourcesManager.Main.UIInventoryItem);
                 uiNewObject.transform.SetParent(goPlayerMeItemsContainer.transform);
                 uiNewObject.transform.localScale = Vector3.one;
                 uiNewObject.GetComponent<UIInventoryItem>().Setup(item.type, item.quantity, item.sprite_id, item.metadata, true);

@@ -1765,7 +1765,7 @@ public class PetContainer : MonoBehaviour
 		isInterfacePinned = false;
 		// The Unity null check catches a destroyed object whose C# reference is still held by a
 		// caller.
-		if ((UnityEngine.Object)this == null || gameObject == null) return;
+		if (this == null || gameObject == null) return;
 		TryHidePanelPetInfoIfAllowed();
 		RefreshManageActionButton();
 	}

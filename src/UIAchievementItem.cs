@@ -68,7 +68,7 @@ public class UIAchievementItem : MonoBehaviour
 
 		SkCharacterStat stat = PanelAchievements.listCharacterStats.Find(v => v.stat_key == achievement.stat_target_key);
 		// Progress is capped at the target, so the text never reads past max, for example 12/10.
-		ulong currentValue = (ulong)(stat == null ? 0 : stat.stat_value);
+		ulong currentValue = stat == null ? 0 : stat.stat_value;
 		currentValue = currentValue > achievement.stat_target_value ? achievement.stat_target_value : currentValue;
 		ulong maxValue = achievement.stat_target_value;
 
