@@ -97,16 +97,14 @@ public class UIMapElementActionProgress : MonoBehaviour
     {
         // Conversion des coordonnées du monde en coordonnées d’écran UI
         var pos = Camera.main.WorldToScreenPoint(target.position);
-        // Only x and y are kept; the depth returned by WorldToScreenPoint is dropped.
-        var pos2 = new Vector3(pos.x, pos.y);
 
         // Ajustement spécifique pour l'affichage au-dessus de l'objet
         gameObjectIndicatorBottom.SetActive(true);
-        // Places the bar 115 screen pixels below the target's projected point.
-        pos2.y = pos.y-115;
 
 
-        transform.position = new Vector3(pos2.x, pos2.y);
+        // Places the bar 115 screen pixels below the target's projected point. Only x and y are
+        // kept; the depth returned by WorldToScreenPoint is dropped.
+        transform.position = new Vector3(pos.x, pos.y-115);
     }
 
     /// <summary>
