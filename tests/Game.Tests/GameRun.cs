@@ -56,6 +56,16 @@ public sealed class GameRun : IDisposable
         Assert.True(WaitFor(() => Engine.GetAccount().roomName == room && UnityEngine.Object.FindObjectsByType<UIMapElementActionButton>().Length > 0));
     }
 
+    /// <summary>Walks to the anvil of Map_-2_0, opens it and pays for the craft of that recipe row.</summary>
+    public void CraftAtAnvilByPaying(int recipe)
+    {
+        GoNear("Map_-2_0", "-1");
+        Do("key E");
+        Do("wait 0.2");
+        Do("click CanvasInterface/PanelCraftingTable/goRecipesContainer/UICraftingRecipeItem(Clone)[" + recipe + "]/goButtonCraft");
+        Do("click CanvasInterface/PanelCraftingTable/goButtonPayForCraft");
+    }
+
     /// <summary>
     /// The player starts the game again: a new run on the same data folder and server (quit first,
     /// as a player would, so PlayerPrefs are saved).

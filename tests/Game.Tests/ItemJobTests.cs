@@ -31,7 +31,7 @@ public class ItemJobTests
 
     private static T Server<T>(GameRun game, Func<ServerAccount, T> read, string name = "bob") => game.Server.Query(st => read(st.FindAccount(name)));
 
-    /// <summary>Ann on her own socket, in the room.</summary>
+    /// <summary>A second player (ann unless another name is given) on her own socket, in the room.</summary>
     private static ServerWireClient Ann(GameServerHost host, string room, string name = "ann")
     {
         var c = ServerWireClient.ConnectAsGuest(host);

@@ -88,11 +88,7 @@ public class ProgressionJobTests
         Assert.Equal(1, seen.SkinConfig.hatId);
 
         // G6: a Wooden Pickaxe crafted at the anvil (paid) reaches First Pickaxe; the player claims it.
-        game.GoNear("Map_-2_0", "-1");
-        game.Do("key E");
-        game.Do("wait 0.2");
-        game.Do("click CanvasInterface/PanelCraftingTable/goRecipesContainer/UICraftingRecipeItem(Clone)[1]/goButtonCraft");
-        game.Do("click CanvasInterface/PanelCraftingTable/goButtonPayForCraft");
+        game.CraftAtAnvilByPaying(1);
         Assert.True(game.WaitFor(() => game.Screen(Chat).Contains("The achievement «First Pickaxe» is now ready")));
         game.Do("click CanvasInterface/goButtonOpenAchievements");
         string row = "CanvasInterface/PanelAchievements/contentRoot/Achievement_items_added_to_inventory_45_TARGET_1";

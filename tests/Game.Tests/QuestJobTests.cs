@@ -95,11 +95,7 @@ public class QuestJobTests
         game.Do("key E");
         Assert.True(game.WaitFor(() => game.Screen(TrackerLine).Contains("Craft 1 Wooden Pickaxe")));
         game.Server.Run(st => rolls.SetValue(st, usual));
-        game.GoNear("Map_-2_0", "-1");
-        game.Do("key E");
-        game.Do("wait 0.2");
-        game.Do("click CanvasInterface/PanelCraftingTable/goRecipesContainer/UICraftingRecipeItem(Clone)[1]/goButtonCraft");
-        game.Do("click CanvasInterface/PanelCraftingTable/goButtonPayForCraft");
+        game.CraftAtAnvilByPaying(1);
         Assert.True(game.WaitFor(() => game.Screen(TrackerLine).Contains("Return to Lumin")));
         game.GoNear("Map_0_0", "-4.2");
         game.Do("click CanvasInterface/PanelUIGame/UIMapElementActionButton(Clone)/gameObjectButtonAction");
