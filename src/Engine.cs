@@ -1337,6 +1337,7 @@ public class Engine : MonoBehaviour
                         
                         STCSendLoginInfo sData = (STCSendLoginInfo)sObj;
                         SkUser user = sData.User;
+                        CombatFavorClient.ResetSession();
                         // A JWT in the packet replaces the stored one and makes persistentToken
                         // non-null, which the remember flag below depends on.
                         if (!string.IsNullOrEmpty(sData.Jwt))
@@ -2355,6 +2356,7 @@ public class Engine : MonoBehaviour
                         PetContainer pc = PetContainer.Find(sData.ServerDBPetId);
                         if (pc != null)
                             pc.ForceDisappears(false);
+                        CombatFavorClient.ClearWild(sData.ServerDBPetId);
                     }
                     
                 },
@@ -2884,7 +2886,8 @@ public class Engine : MonoBehaviour
                 { typeof(STCSendPetGotHit), (object sObj) => {
                         STCSendPetGotHit sData = (STCSendPetGotHit)sObj;
                         // Server HP is authoritative. Damage numbers are skipped for this player's
-                        // own hits, and 0 HP or less forces the pet out.
+                        // own hits, and 0 HP or less forces the pet out (this player's kill counts
+                        // for CombatFavor's heat, as on the server).
                         PetContainer pc = PetContainer.Find(sData.DbID);
                         if (pc == null)
                             return;
@@ -2893,7 +2896,11 @@ public class Engine : MonoBehaviour
                             pc.DisplayDamage(sData.HPDamage, sData.CritTier);
                         pc.SetCurrentPlayernameTarget(sData.CurrentPlayernamePetTarget);
                         if (sData.HPLeft <= 0.0f)
+                        {
+                            if (sData.From == account.playername)
+                                CombatFavorClient.OnKill(account.Level, pc.GetLevel(), sData.DbID);
                             pc.ForceDisappears(true);
+                        }
                     }
                 },
                 { typeof(STCSendPlayerGotHit), (object sObj) => {

@@ -22,13 +22,21 @@ namespace GameServer
         public float PetFuryPercent;
 
         /// <summary>
-        /// CombatFavor's heat as the player's client keeps it (CombatFavorClient): 50 at start, down on
-        /// a death or a pet faint, back toward 50 each idle minute. The rolls use it on both sides.
+        /// CombatFavor's heat as the player's client keeps it (CombatFavorClient): 50 at each login, up
+        /// on a kill, down on a death or a pet faint, back toward 50 each idle minute. The rolls use it on both sides.
         /// </summary>
         public int Heat = CombatFavor.HeatDefault;
         public DateTime HeatDecayAt;
         /// <summary>Wild pets whose drama token a roll against this player already used.</summary>
         public readonly HashSet<int> DramaConsumed = new HashSet<int>();
+
+        /// <summary>A new login starts CombatFavor's session again, as the client's CombatFavorClient.ResetSession does.</summary>
+        public void ResetFavorSession()
+        {
+            Heat = CombatFavor.HeatDefault;
+            HeatDecayAt = DateTime.UtcNow;
+            DramaConsumed.Clear();
+        }
 
         public int CurrentHeat(DateTime now)
         {

@@ -28,6 +28,9 @@ public class PetsJobTests
         ((System.Collections.IDictionary)typeof(PanelActionBar).GetField("s_lastSentAt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         var game = GameRun.WithServer(new GameServerOptions().WithAccount("bob", "secret"));
         game.AsGuest();
+        // The guest died before logging in: the login starts CombatFavor's heat again on both sides,
+        // else the client predicts other hits than the server rolls.
+        CombatFavorClient.OnPlayerDeath();
         game.Server.Run(s =>
         {
             ServerWildPet pet = s.WildPetsIn(GameServerState.StartRoom)[0];
@@ -94,6 +97,8 @@ public class PetsJobTests
         game.Do("wait 0.3");
         Assert.Equal(game.Server.Query(s => s.FindAccount("bob").ItemsInventory.Sum(i => i.quantity)), Engine.GetAccount().ItemsInventory.Sum(i => i.quantity));
         Assert.True(game.WaitFor(() => wild == null));
+        Assert.True(CombatFavorClient.GetHeat() > CombatFavor.HeatDefault, "a kill raises the heat");
+        Assert.Equal(game.Server.Query(s => s.FindAccount("bob").PetsCombat.CurrentHeat(DateTime.UtcNow)), CombatFavorClient.GetHeat());
         Assert.Contains("You just received", ChatLog(game));
         Assert.True(Engine.GetAccount().XP > 0);
         Assert.Contains("CTSCastSpell", game.Server.ReceivedTypeNames("bob"));

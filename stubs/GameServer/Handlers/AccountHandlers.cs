@@ -230,6 +230,7 @@ namespace GameServer
                     Kick(other, "Server", Loc(other, "kick.elsewhere"));
             }
             s.Account = account;
+            account.PetsCombat.ResetFavorSession();
             s.Send(BuildLoginInfo(s, account, Tokens.Issue(account.Username)));
             Log(s + " logged in (" + how + ", role " + account.Role + ", " + account.LastRoom + ")");
             RunHooks(ServerHook.AfterLogin, s, false);

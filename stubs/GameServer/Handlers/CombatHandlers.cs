@@ -9,7 +9,7 @@
 //                       the pet aggroes the player; at 0 HP it dies: loot by CommonSettings'
 //                       monster loot rules from WildPetLootCatalog (STCWinGain), player XP and the
 //                       team pets' XP by PetProgressionCatalog (STCAddXP, STCOwnedPetXp "combat_win"),
-//                       and the kill counts for quests (the pet's race);
+//                       CombatFavor's heat after a kill, and the kill counts for quests (the pet's race);
 //   CTSSendPlayerGotHit (a wild's ball on the player) -> STCSendPlayerGotHit; none while protected;
 //                       at 0 HP the wild pets drop the player;
 //   CTSOwnedPetGotHit   (a wild's ball on a team pet) -> STCOwnedPetGotHit; at 0 HP the pet faints
@@ -181,6 +181,8 @@ namespace GameServer
                 GrantItems(s, gains);
                 SendToRoom(s.Room, new STCWinGain { Gains = gains.ToArray(), Username = a.Username, DbIdPet = w.DbId });
             }
+            a.PetsCombat.Heat = CombatFavor.HeatAfterKill(a.PetsCombat.CurrentHeat(DateTime.UtcNow), a.Level, w.Level);
+            a.PetsCombat.DramaConsumed.Remove(w.DbId);
             int xp = PetProgressionCatalog.ComputeCombatWinPool(w.Level, a.Level);
             xp = GrantXP(s, xp, w.Race);
             ReportQuestEvent(s, QuestObjectiveType.KillPet, w.Race);
