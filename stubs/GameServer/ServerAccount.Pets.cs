@@ -23,7 +23,8 @@ namespace GameServer
 
         /// <summary>
         /// CombatFavor's heat as the player's client keeps it (CombatFavorClient): 50 at each login, up
-        /// on a kill, down on a death or a pet faint, back toward 50 each idle minute. The rolls use it on both sides.
+        /// on a kill, down on a death or a pet faint, back toward 50 each idle minute. The rolls use it
+        /// on both sides.
         /// </summary>
         public int Heat = CombatFavor.HeatDefault;
         public DateTime HeatDecayAt;

@@ -9,7 +9,8 @@
 //                       the pet aggroes the player; at 0 HP it dies: loot by CommonSettings'
 //                       monster loot rules from WildPetLootCatalog (STCWinGain), player XP and the
 //                       team pets' XP by PetProgressionCatalog (STCAddXP, STCOwnedPetXp "combat_win"),
-//                       CombatFavor's heat after a kill, and the kill counts for quests (the pet's race);
+//                       CombatFavor's heat after a kill, and the kill counts for quests (the pet's
+//                       race);
 //   CTSSendPlayerGotHit (a wild's ball on the player) -> STCSendPlayerGotHit; none while protected;
 //                       at 0 HP the wild pets drop the player;
 //   CTSOwnedPetGotHit   (a wild's ball on a team pet) -> STCOwnedPetGotHit; at 0 HP the pet faints
