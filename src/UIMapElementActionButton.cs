@@ -1202,6 +1202,8 @@ public class UIMapElementActionButton : MonoBehaviour
     {
         if (isChanneling || funcActionSecondary == null)
             return;
+        if (!allowGuestAction && GuestGate.Block("world_action"))
+            return;
         funcActionSecondary.Invoke();
     }
 
@@ -1315,7 +1317,7 @@ public class UIMapElementActionButton : MonoBehaviour
     }
 
     /// <summary>
-    /// Lets this button's action run for guest players.
+    /// Lets this button's actions run for guest players.
     /// </summary>
     public void SetAllowGuestAction(bool allow)
     {

@@ -120,6 +120,12 @@ public class AccountJobTests
         game.Do("click CanvasInterface/goButtonOpenQuests");
         Assert.True(PanelQuests.Instance.IsHidden());
         Assert.Contains(GuestGate.GateMessage, ChatLog(game));
+
+        // A wild pet's manage action (F), as its attack (E), is refused to a guest.
+        game.Do("key Tab");
+        Assert.NotEqual(0, CombatTargetManager.Instance.GetTargetPetDbId());
+        game.Do("key F");
+        Assert.True(PanelPetManager.Instance.IsHidden());
     }
 
     [Fact]
