@@ -55,9 +55,8 @@ public class PanelWardrobe : PanelBase
         var nbClothes = ClothesManager.Main.clothesTypes.Find(clothes => clothes.ClothType == clothType).clothes.Count;
         var clothes = new List<SkWardrobeItem>();
         string? db = SvWardrobe.EnumClothTypeToDb(clothType);
-        // Starts at 1, so catalogue index 0 gets no entry. Four catalogue clothes give ids 1, 2
-        // and 3.
-        for (int i = 1; i < nbClothes; i++)
+        // One entry per catalogue index: four catalogue clothes give ids 0, 1, 2 and 3.
+        for (int i = 0; i < nbClothes; i++)
         {
             // ClothType intentionally omitted: the UnlockAll branch in Refresh() passes clothType
             // explicitly to UIButtonClothItemInventory.Setup, so the synthesized item's ClothType

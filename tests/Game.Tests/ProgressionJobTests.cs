@@ -86,6 +86,10 @@ public class ProgressionJobTests
         var seen = ann.WaitFor<STCSendSkinConfigUpdate>();
         Assert.Equal("bob", seen.Playername);
         Assert.Equal(1, seen.SkinConfig.hatId);
+        // The tattoo category lists the whole catalogue, from its first cloth (id 0), after the "-1" button.
+        ClothesManager.Main.clothesTypes.Find(t => t.ClothType == EnumClothType.TATTOO_FACE).clothes.AddRange(new Sprite[2]);
+        game.Do("click CanvasInterface/goPanelWardrobe/goButtonTattoosCategory");
+        Assert.Equal(3, Player.Commands.Find("CanvasInterface/goPanelWardrobe/goGridLayout").transform.childCount);
 
         // G6: a Wooden Pickaxe crafted at the anvil (paid) reaches First Pickaxe; the player claims it.
         game.CraftAtAnvilByPaying(1);
