@@ -23,8 +23,7 @@ public class SkinElement : MonoBehaviour
     private void Awake()
     {
         spriteRenderer = GetComponent<SpriteRenderer>();
-        // The renderer's colour from the prefab becomes the initial real colour; Start reads it
-        // again.
+        // The renderer's colour from the prefab becomes the initial real colour.
         realColor = spriteRenderer.color;
         updateZ();
     }
@@ -32,7 +31,6 @@ public class SkinElement : MonoBehaviour
     private void Start()
     {
         spriteRenderer = GetComponent<SpriteRenderer>();
-        realColor = spriteRenderer.color;
         updateZ();
     }
 
