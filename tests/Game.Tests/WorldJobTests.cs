@@ -46,7 +46,8 @@ public class WorldJobTests
         Assert.True(game.WaitFor(() => CharacterContainer.Find("alice").transform.position.x > 4.5f));
         int mark = alice.Mark();
         game.Do("key D 0.3");
-        Assert.True(alice.WaitFor<STCSendSequencePositions>(mark, p => p.Username == "bob" && p.Sequence.Last().X > 1f) != null);
+        // The game keeps running while alice waits: the walk's later positions go out after the key is up.
+        Assert.True(game.WaitFor(() => alice.Received.Skip(mark).OfType<STCSendSequencePositions>().Any(p => p.Username == "bob" && p.Sequence.Last().X > 1f)));
 
         alice.Ask<STCSendInfoRoom>(new CTSJoinRoom { Username = "alice", Room = "Map_1_0", InitialX = 0, InitialY = -3 });
         Assert.True(game.WaitFor(() => CharacterContainer.Find("alice") == null && !game.Screen("CanvasInterface/PanelPlayersList").Contains("alice")));
