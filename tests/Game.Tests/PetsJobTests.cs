@@ -53,14 +53,14 @@ public class PetsJobTests
         return game;
     }
 
-    /// <summary>The player keeps Space pressed (a throw every few frames) until the condition holds.</summary>
-    private static bool PressSpaceUntil(GameRun game, Func<bool> condition, float seconds = 20f)
+    /// <summary>The player presses Space (a throw every <paramref name="gap"/> seconds) until the condition holds.</summary>
+    private static bool PressSpaceUntil(GameRun game, Func<bool> condition, float seconds = 20f, float gap = 0.3f)
     {
         return game.WaitFor(() =>
         {
             if (condition()) return true;
             game.Do("key Space");
-            game.Do("wait 0.3");
+            game.Do("wait " + gap.ToString(System.Globalization.CultureInfo.InvariantCulture));
             return condition();
         }, seconds);
     }
@@ -85,8 +85,9 @@ public class PetsJobTests
         game.Do("click " + wild.name);
         Assert.Equal(wild.DBId, CombatTargetManager.Instance.GetTargetPetDbId());
 
-        // P1: Space throws at the target; the hit aggroes the pet, which throws back at bob (P3).
-        Assert.True(PressSpaceUntil(game, () => game.Log.Any(l => l.Contains("RECV: STCSendPetGotHit"))));
+        // P1: Space throws at the target; the hit aggroes the pet, which throws back at bob (P3). One ball
+        // at a time: more in flight could kill the pet before its own ball lands.
+        Assert.True(PressSpaceUntil(game, () => game.Log.Any(l => l.Contains("RECV: STCSendPetGotHit")), gap: 1.5f));
         Assert.Contains(game.Log, l => l.Contains("RECV: STCWildPetAggroTarget") && l.Contains("\"bob\""));
         Assert.True(game.WaitForLog("RECV: STCSendPlayerGotHit"));
         Assert.True(Engine.GetAccount().HP < Engine.GetAccount().GetPlayerMaxHP());
